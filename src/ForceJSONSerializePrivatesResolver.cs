@@ -1,0 +1,45 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace Evnonex
+{
+    public class ForceJSONSerializePrivatesResolver : DefaultContractResolver
+    {
+        /// <summary>
+        /// Every instance property and field, public or not, becomes a JSON member and is forced
+        /// both readable and writable. The attribute-based opt-in and opt-out of the base resolver
+        /// is bypassed. A property and its backing field may both appear.
+        /// </summary>
+        protected override IList<JsonProperty> CreateProperties(System.Type type, MemberSerialization memberSerialization)
+        {
+            var PropertyInfos = type.GetProperties(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+            var props = new List<JsonProperty>();
+
+            for (int i = 0; i < PropertyInfos.Length; i++)
+            {
+                var info = PropertyInfos[i];
+                props.Add(base.CreateProperty(info, memberSerialization));
+            }
+
+            var fieldInfos = type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+            for (int i = 0; i < fieldInfos.Length; i++)
+            {
+                var fieldInfo = fieldInfos[i];
+                props.Add(base.CreateProperty(fieldInfo, memberSerialization));
+            }
+            
+            for (int i = 0; i < props.Count; i++)
+            {
+                var prop = props[i];
+                // Forcing Writable lets get-only properties and readonly or private fields be
+                // filled on deserialize.
+                prop.Writable = true;
+                prop.Readable = true;
+            }
+
+            return props;
+        }
+    }
+}

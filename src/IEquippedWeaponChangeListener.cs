@@ -1,0 +1,10 @@
+namespace Evnonex {
+
+public interface IEquippedWeaponChangeListener {
+	/// <summary>
+	/// Passes the hero instance model, not the weapon itself.
+	/// </summary>
+	void OnEquippedWeaponChanged(HeroInstanceDbModel imodel);
+}
+
+} // namespace Evnonex

@@ -1,0 +1,12 @@
+namespace Evnonex
+{
+
+/// <summary>
+/// CONTROL is 0, the default.
+/// </summary>
+public enum MovingTypes {
+	CONTROL,
+	FORCE
+}
+
+} // namespace Evnonex

@@ -1,0 +1,13 @@
+using Evnonex;
+using UnityEngine;
+
+namespace Evnonex
+{
+	/// <summary>
+	/// Adds nothing to BossRoomSetting; only the type is distinct.
+	/// </summary>
+	public class NeedleBossRoomSetting : BossRoomSetting
+	{
+
+	}
+}

@@ -1,0 +1,8 @@
+namespace Evnonex
+{
+	/// <summary>
+	/// Declares no members in this file.
+	/// </summary>
+	public class NetAction {
+	}
+}

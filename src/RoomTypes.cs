@@ -1,0 +1,10 @@
+namespace Evnonex {
+/// <summary>
+/// NORMAL is 0, the default.
+/// </summary>
+public enum RoomTypes {
+	NORMAL,
+	BOSS
+}
+
+} // namespace Evnonex

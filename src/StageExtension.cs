@@ -1,0 +1,25 @@
+using UnityEngine;
+
+
+namespace Evnonex {
+    public static class StageExtension
+    {
+        /// <summary>
+        /// Valid only while a Stage exists; unmapped values return null.
+        /// </summary>
+        public static Transform GetNode(this NodeTypes t) {
+            switch (t) {
+                case NodeTypes.OBJECT:
+                    return Stage.Shared.NodeObject;
+                case NodeTypes.FX_UNDER:
+                    return Stage.Shared.NodeFxUnder;
+                case NodeTypes.PROJECTILE:
+                    return Stage.Shared.NodeProjectile;
+                case NodeTypes.FX_OVER:
+                    return Stage.Shared.NodeFxOver;
+            }
+
+            return null;
+        }
+    }
+}
