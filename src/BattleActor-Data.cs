@@ -580,22 +580,6 @@ namespace Evnonex
     }
 
     /// <summary>
-    /// Initialize 가능한 MonoBehaviour의 상위 인터페이스
-    /// </summary>
-    public interface IClearInit
-    {
-        void ClearInit();
-    }
-
-    /// <summary>
-    /// Close 가능한 MonoBehaviour의 상위 인터페이스
-    /// </summary>
-    public interface IClosable
-    {
-        void Close();
-    }
-
-    /// <summary>
     /// These interfaces derive from IEventSystemHandler, so their handlers can be invoked through
     /// Unity's ExecuteEvents on a GameObject.
     /// </summary>

@@ -36,7 +36,7 @@ namespace Evnonex {
 				case ConditionTypes.BLEED:
 					return "Fx/bleed-hit+fx";
 
-				case ConditionTypes.NONE:
+				case ConditionTypes.NULL:
 				default:
 					return null;
 			}
@@ -55,7 +55,7 @@ namespace Evnonex {
 				case ConditionTypes.BLEED:
 					return "Fx/bleed-apply+fx";
 
-				case ConditionTypes.NONE:
+				case ConditionTypes.NULL:
 				default:
 					return null;
 			}
@@ -131,7 +131,7 @@ namespace Evnonex {
 			d.type     = model.type;
 			// For example, attack power 20 with a scale of 1.5 gives 30.
 			d.amount   = attacker.LiveModel.AttackPower * model.scale;
-			if ( model.conditionTypes != ConditionTypes.NONE ) {
+			if ( model.conditionTypes != ConditionTypes.NULL ) {
 				d.conditionDamages.Add(
 					new ConditionDamageData {
 						type   = model.conditionTypes,

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using DarkTonic.MasterAudio;
 using Evnonex.AiHero;
 using Sirenix.OdinInspector;
-using Sirenix.Utilities;
 using UnityAsync;
 using UnityEngine;
 using UnityEngine.Defines;

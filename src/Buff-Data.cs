@@ -41,6 +41,7 @@ namespace Evnonex
 		BuffTypes Type { get; }
 		float Mod { get; set; }
 		bool IsInvalid { get; }
+		bool IsPassive();
 		void Invalidate();
 		/// <summary>
 		/// Both methods take the stats by ref and change the caller's values in place.

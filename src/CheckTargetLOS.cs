@@ -1,4 +1,3 @@
-using DG.Tweening;
 using NodeCanvas.Framework;
 using ParadoxNotion;
 using ParadoxNotion.Design;

@@ -115,5 +115,11 @@ namespace Evnonex {
 			// test.
 			return (self & other) == 0 ? false : true;
 		}
+		public static bool IsMatch(this BattleSideFlags self, BattleSideFlags other) {
+			return (self & other) != 0;
+		}
+		public static bool IsMatch(this SideBlockFlags self, SideBlockFlags other) {
+			return (self & other) != 0;
+		}
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 
 namespace Evnonex

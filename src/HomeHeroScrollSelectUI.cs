@@ -198,7 +198,7 @@ namespace Evnonex {
         public void OnChildUiReturn(LayeredUiManager.UiReturn r) {
             if(isConfirmUnlock == false) { return; }
 
-            if(r.type == LayeredUiManager.UiReturn.Types.POSITIVE) {
+            if(r.type == LayeredUiReturnTypes.CONFIRM) {
                 HeroInstanceDbModel hinst = r.value as HeroInstanceDbModel;
                 if(hinst != null) {                    
                     

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using DarkTonic.MasterAudio;
 using Sirenix.OdinInspector;
-using Sirenix.Serialization;
 using Evnonex.AiHero;
 
 namespace Evnonex

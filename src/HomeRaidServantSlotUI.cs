@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Rendering;
 using Sirenix.OdinInspector;
-using Sirenix.Serialization;
 
 namespace Evnonex
 {

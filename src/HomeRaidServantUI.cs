@@ -3,7 +3,6 @@ using System.Linq;
 using TMPro;
 using DarkTonic.MasterAudio;
 using Sirenix.OdinInspector;
-using Sirenix.Serialization;
 
 namespace Evnonex
 {

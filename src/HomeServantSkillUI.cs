@@ -3,14 +3,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.UI;
-using DG.Tweening;
 using System.Threading;
 using System.Timers;
 using System.Collections.Concurrent;
 using Timer = System.Timers.Timer;
 using UnityAsync;
 
-using ArabicSupport;
 using TMPro;
 
 using UnityEngine.Purchasing;

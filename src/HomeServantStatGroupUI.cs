@@ -1,14 +1,12 @@
 using UnityEngine;
 using System;
 using UnityEngine.UI;
-using DG.Tweening;
 using System.Threading;
 using System.Timers;
 using System.Collections.Concurrent;
 using Timer = System.Timers.Timer;
 using UnityAsync;
 
-using ArabicSupport;
 using TMPro;
 
 using UnityEngine.Purchasing;

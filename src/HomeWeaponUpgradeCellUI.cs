@@ -1,14 +1,12 @@
 #pragma warning disable 649
 
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 using Evnonex;
 using TMPro;
 using Evnonex.Battle;
 using Keiwando.BigInteger;
 using DarkTonic.MasterAudio;
-using DG.Tweening;
 using CIL = Evnonex.CustomInspectorLabel;
 using CIH = Evnonex.CustomInspectorHeader;
 

@@ -7,12 +7,10 @@ using Evnonex;
 using TMPro;
 using UnityEngine.U2D;
 using UnityEngine.UI;
-using DG.Tweening;
 using Evnonex.Misc;
 using UnityAsync;
 using P_Signal = UnityEngine.UI.Button.ButtonClickedEvent;
 using UnityEngine.Events;
-using UnityEngine.Assertions;
 using Sirenix.OdinInspector;
 
 namespace Evnonex

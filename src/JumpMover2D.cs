@@ -1,5 +1,4 @@
 using Chronos;
-using DG.Tweening;
 using UnityEngine;
 
 

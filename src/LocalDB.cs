@@ -1,7 +1,6 @@
 using Evnonex;
 using System.Collections.Generic;
 using UnityEngine;
-using Sirenix;
 using System;
 using System.Reflection;
 using Sirenix.OdinInspector;

@@ -232,7 +232,7 @@ namespace Evnonex
 
                 case ChildUiState.COREPAY_CONFIRM:
                     {
-                        if (r.type == LayeredUiManager.ReturnTypes.OK)
+                        if (r.type == LayeredUiReturnTypes.CONFIRM)
                         {
                             PurchaseCorePay();
                         }

@@ -3,8 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Pathfinding;
-using Unity.Collections;
-using Unity.Jobs;
 using KY;
 
 using Physics = UnityEngine.Physics2D;

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.Rendering;
-using NodeCanvas.Tasks.Actions;
 
 namespace Evnonex {
   /// <summary>

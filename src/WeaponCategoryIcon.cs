@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using Sirenix.OdinInspector;
-using Sirenix.Serialization;
 
 namespace Evnonex
 {

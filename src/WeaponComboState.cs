@@ -1,5 +1,4 @@
 using UnityEngine;
-using DG.Tweening;
 using NodeCanvas.StateMachines;
 using ParadoxNotion.Design;
 

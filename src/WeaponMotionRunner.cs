@@ -220,7 +220,7 @@ namespace Evnonex
             for (int i = 0, count = weapon_table_data.cdamageTypes.Length; i < count; ++i)
             {
                 ConditionTypes type = weapon_table_data.cdamageTypes[i];
-                if (type == ConditionTypes.NONE) continue;
+                if (type == ConditionTypes.NULL) continue;
                 dmg.conditionDamages.Add(new ConditionDamageData()
                 {
                     type = type,

@@ -1,7 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using UnityEngine.Assertions;
-using UnityEngine.Audio;
 using Evnonex.QueueWorker;
 using Evnonex;
 using Evnonex.Boss;

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using DG.Tweening;
 using Evnonex;
 using Evnonex.AiMon;
 using Evnonex.Boss;

@@ -409,7 +409,7 @@ namespace Evnonex.AiHero
                 case HeroMovingUnit.EvasionStates.ACTIVE:
                     this.aimingController.HandleEvasion();
                     break;
-                case HeroMovingUnit.EvasionStates.NONE:
+                case HeroMovingUnit.EvasionStates.INACTIVE:
 
                     break;
             }

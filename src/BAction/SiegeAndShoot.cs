@@ -34,7 +34,7 @@ namespace Evnonex.BAction
         public override void ExecutionUpdateTime(float delta)
 		{
 		}
-        public override void Handle_MotionStateChanged(MonoActionMotion.ActionMotionStates oldvalue,MonoActionMotion.ActionMotionStates newvalue)
+        public override void Handle_MotionStateChanged(ActionMotionStates oldvalue,ActionMotionStates newvalue)
 		{
 		}
 		protected override void InternalStopExecution(bool motion_finished)

@@ -26,7 +26,7 @@ namespace Evnonex.BAction
         public override void ExecutionUpdateTime(float delta)
         {
         }
-        public override void Handle_MotionStateChanged(MonoActionMotion.ActionMotionStates oldvalue, MonoActionMotion.ActionMotionStates newvalue)
+        public override void Handle_MotionStateChanged(ActionMotionStates oldvalue, ActionMotionStates newvalue)
         {
         }
 

@@ -11,7 +11,6 @@ using Evnonex.Boss;
 using Evnonex.AiMon;
 using Evnonex.AiBoss;
 using UnityEngine;
-using UnityEngine.Audio;
 
 namespace Evnonex.Boss
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Cinemachine;
-using DG.Tweening;
 using Evnonex.AiBoss;
 using Evnonex.AiMon;
 using Newtonsoft.Json;

@@ -1,0 +1,13 @@
+// The scenes: there are no scene files, so each scene name has the shortest code that creates its
+// root objects with the game's real components, as the scene would hold them.
+using UnityEngine.StandIn;
+
+namespace EvnonexHost
+{
+    public static partial class Scenes
+    {
+        public static void Register()
+        {
+        }
+    }
+}

@@ -1,0 +1,70 @@
+// Stand-in for UnityEngine.UI.Slider, Scrollbar and ScrollRect (Unity UI): values the game sets and reads.
+using System;
+using UnityEngine.Events;
+
+namespace UnityEngine.UI
+{
+    // The value stays in the slider's default 0..1 range (the game never changes the range).
+    public class Slider : Selectable
+    {
+        [SerializeField] float m_Value;
+
+        public float value
+        {
+            get { return m_Value; }
+            set { m_Value = Mathf.Clamp01(value); }
+        }
+    }
+
+    public class Scrollbar : Selectable
+    {
+        [SerializeField] float m_Value;
+        [NonSerialized] internal Action<float> valueChanged;
+
+        public float value
+        {
+            get { return m_Value; }
+            set
+            {
+                float v = Mathf.Clamp01(value);
+                if (v == m_Value) { return; }
+                m_Value = v;
+                valueChanged?.Invoke(v);
+            }
+        }
+    }
+
+    // Moving the horizontal scrollbar scrolls the view and reports the new normalized position.
+    public class ScrollRect : Behaviour
+    {
+        [SerializeField] Scrollbar m_HorizontalScrollbar;
+        [NonSerialized] Scrollbar hooked;
+        [NonSerialized] UnityEvent<Vector2> m_OnValueChanged;
+        [NonSerialized] Vector2 normalizedPosition;
+
+        public Scrollbar horizontalScrollbar
+        {
+            get { Hook(); return m_HorizontalScrollbar; }
+            set { m_HorizontalScrollbar = value; Hook(); }
+        }
+
+        public UnityEvent<Vector2> onValueChanged
+        {
+            get { return m_OnValueChanged ??= new UnityEvent<Vector2>(); }
+        }
+
+        void Hook()
+        {
+            if (ReferenceEquals(hooked, m_HorizontalScrollbar)) { return; }
+            if (!ReferenceEquals(hooked, null)) { hooked.valueChanged -= HorizontalScrolled; }
+            hooked = m_HorizontalScrollbar;
+            if (!ReferenceEquals(hooked, null)) { hooked.valueChanged += HorizontalScrolled; }
+        }
+
+        void HorizontalScrolled(float x)
+        {
+            normalizedPosition.x = x;
+            if (isActiveAndEnabled) { onValueChanged.Invoke(normalizedPosition); }
+        }
+    }
+}

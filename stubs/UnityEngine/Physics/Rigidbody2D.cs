@@ -1,0 +1,57 @@
+// Stand-in for UnityEngine.Rigidbody2D and ForceMode2D (Unity engine): velocity moves the object
+// each physics step; there is no gravity and no solver.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum ForceMode2D { Force, Impulse }
+
+    public class Rigidbody2D : Component
+    {
+        const float kMass = 1f;
+        internal static readonly List<Rigidbody2D> all = new List<Rigidbody2D>();
+        [NonSerialized] Vector2 pendingForce;
+
+        public Rigidbody2D() { all.Add(this); }
+
+        Vector2 m_Velocity;
+        bool m_Simulated = true;
+
+        public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
+
+        /// When false, the body and its colliders leave the physics world: no contacts, no hits.
+        public bool simulated { get { return m_Simulated; } set { m_Simulated = value; } }
+
+        public void AddForce(Vector2 force) { AddForce(force, ForceMode2D.Force); }
+
+        public void AddForce(Vector2 force, ForceMode2D mode)
+        {
+            if (mode == ForceMode2D.Impulse) { velocity += force / kMass; }
+            else { pendingForce += force; }
+        }
+
+        /// The colliders in this object and its children whose attached rigidbody is this one.
+        public int GetAttachedColliders(List<Collider2D> results)
+        {
+            results.Clear();
+            foreach (Collider2D c in GetComponentsInChildren<Collider2D>(true))
+            {
+                if (c.isActiveAndEnabled && c.attachedRigidbody == this) { results.Add(c); }
+            }
+            return results.Count;
+        }
+
+        internal void Integrate(float dt)
+        {
+            velocity += pendingForce / kMass * dt;
+            pendingForce = Vector2.zero;
+            Vector2 v = velocity;
+            if (v.x != 0f || v.y != 0f)
+            {
+                Vector3 p = transform.position;
+                transform.position = new Vector3(p.x + v.x * dt, p.y + v.y * dt, p.z);
+            }
+        }
+    }
+}
