@@ -8,6 +8,7 @@ namespace EvnonexHost
     {
         public static void Register()
         {
+            Engine.SceneBuilders["home"] = Home;
         }
     }
 }

@@ -6,7 +6,6 @@ using Evnonex.AiHero;
 using Sirenix.OdinInspector;
 using UnityAsync;
 using UnityEngine;
-using UnityEngine.Defines;
 using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
 

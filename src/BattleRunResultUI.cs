@@ -2,7 +2,6 @@ using System.Collections;
 using Keiwando.BigInteger;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Defines;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 

@@ -9,7 +9,6 @@ using UnityAsync;
 using UnityEngine;
 using UnityEngine.UI;
 using Evnonex.AiHero;
-using Evnonex.AiMonster;
 
 namespace Evnonex
 {
@@ -103,7 +102,7 @@ namespace Evnonex
 
             this.TouchManager = new ActionTouchManager();
             TouchManager.Init();
-            this.BattleCamera = new BattleCamera( this.GetComponentInChildren<CinemachineVirtualCamera>() );
+            this.BattleCamera = new BattleCamera( null );
         }
 
         protected override async Task DoRun()

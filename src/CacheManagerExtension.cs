@@ -21,7 +21,7 @@ namespace Evnonex {
             return loadedAsset;
         }
 
-        public static T NewResourceGameObjectAsset<T>(this string path, Transform parent) where T : Component {
+        public static T NewResourceGameObjectAsset<T>(this string path, Transform parent = null) where T : Component {
             var asset = Resources.Load<GameObject>(path).NewAndGetOrAdd<T>(parent);
             return asset;
         }

@@ -87,12 +87,12 @@ namespace Evnonex
         public void OnPointerClick(PointerEventData eventData)
         {
             // Each click restarts the same handle, so only one delayed load is pending.
-            this.StartSchedulerUpdate(CO_Load(), ref handleLoad);
+            ScheduleExtension.StartSchedulerUpdate(CO_Load(), ref handleLoad);
         }
 
         IEnumerator CO_Load()
         {
-            yield return this.WaitScaledSec(2);
+            yield return ScheduleExtension.WaitScaledSec(2);
             SceneManager.LoadScene("home");
         }
     }

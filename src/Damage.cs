@@ -263,12 +263,14 @@ namespace Evnonex
         /// <summary>
         /// Returns a new Damage rather than a pooled one, since Claim always allocates.
         /// </summary>
-        public object Clone()
+        public Damage Clone()
         {
             var result = Claim();
             result.CopyFrom(this);
             return result;
         }
+
+        object ICloneable.Clone() => Clone();
 
         #region IPoolable
         public bool IsInPool { get; set; }

@@ -81,12 +81,12 @@ namespace Evnonex
 
         public void DropAndHeroCatch(Vector2 pos, float begin_height = 1f, float dist_min = 5f, float dist_max = 5f, float height_min = 3f, float height_max = 3.5f) {
             this.SetWorldPosition2D(pos);
-            CO_DropAndHeroCatch(begin_height, dist_min, dist_max, height_min, height_max).StartSchedulerUpdate(out handleDrop);
+            CO_DropAndHeroCatch(begin_height, dist_min, dist_max, height_min, height_max).StartSchedulerUpdate(ref handleDrop);
         }
 
         public void DropAndFadeout(Vector2 pos, float begin_height = 1f, float dist_min = 5f, float dist_max = 5f, float height_min = 3f, float height_max = 3.5f) {
             this.transform.position = pos;
-            CO_DropFade(begin_height, dist_min, dist_max, height_min, height_max).StartSchedulerUpdate(out handleDrop);
+            CO_DropFade(begin_height, dist_min, dist_max, height_min, height_max).StartSchedulerUpdate(ref handleDrop);
         }
 
         private System.Collections.IEnumerator CO_DropFade(float begin_height = 1f, float dist_min = 5f, float dist_max = 5f, float height_min = 3f, float height_max = 3.5f) {

@@ -46,7 +46,7 @@ namespace Evnonex
                 break;
             }
             // GetOrAdd keeps this from stacking a second spawner on a reused cached object.
-            var spawner = drop.GetOrAddComponent<DropObjectSpawner>();
+            var spawner = drop.gameObject.GetOrAddComponent<DropObjectSpawner>();
             spawner.type = type;
             return drop;
         }

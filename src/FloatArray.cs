@@ -20,7 +20,7 @@ namespace Evnonex
         public static implicit operator FloatArray(float[] ar) { return new FloatArray(ar); }
         public static implicit operator float[](FloatArray ar) { return ar.array; }
 
-        public override object Clone()
+        public override FloatArray Clone()
         {
             return new FloatArray(array.Copy());
         }

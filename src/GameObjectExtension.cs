@@ -104,6 +104,16 @@ namespace Evnonex
             return g.transform.position;
         }
 
+        public static Vector2 SetWorldPosition2D(this Component c, Vector2 pos)
+        {
+            return c.gameObject.SetWorldPosition2D(pos);
+        }
+
+        public static Vector2 GetWorldPosition2D(this Component c)
+        {
+            return c.gameObject.GetWorldPosition2D();
+        }
+
         public static GameObject SetLocalXYZ(this GameObject g, float x = 0, float y = 0, float z = 0)
         {
             g.transform.localPosition = new Vector3(x, y, z);
@@ -142,6 +152,58 @@ namespace Evnonex
             {
                 Object.Destroy(g, delay);
             }
+        }
+
+        /// <summary>
+        /// Returns null without starting when the behaviour is destroyed or its object is inactive,
+        /// where Unity would refuse the coroutine.
+        /// </summary>
+        public static Coroutine SafeStartCoroutine(this MonoBehaviour m, System.Collections.IEnumerator routine)
+        {
+            if (m == null || !m.gameObject.activeInHierarchy)
+            {
+                return null;
+            }
+            return m.StartCoroutine(routine);
+        }
+
+        /// <summary>
+        /// Stops the coroutine held in holder first, so one holder runs one routine at a time.
+        /// </summary>
+        public static void SafeStartCoroutine(this MonoBehaviour m, ref Coroutine holder, System.Collections.IEnumerator routine)
+        {
+            m.SafeStopCoroutine(ref holder);
+            holder = m.SafeStartCoroutine(routine);
+        }
+
+        public static void SafeStopCoroutine(this MonoBehaviour m, ref Coroutine holder)
+        {
+            if (holder != null && m != null)
+            {
+                m.StopCoroutine(holder);
+            }
+            holder = null;
+        }
+
+        public static bool GetActiveSelf(this Component c)
+        {
+            return c != null && c.gameObject.activeSelf;
+        }
+
+        public static void SafeSetActive(this Component c, bool active)
+        {
+            if (c != null)
+            {
+                c.gameObject.SetActive(active);
+            }
+        }
+
+        /// <summary>
+        /// The scale of the IScaleOwner on the modifier's own object, or null when it has none.
+        /// </summary>
+        public static CoValueVector3 GetCoScale(this IScaleModifier m)
+        {
+            return m.transform.GetComponent<IScaleOwner>()?.GetCoScale();
         }
     }
 }

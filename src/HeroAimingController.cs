@@ -65,7 +65,7 @@ namespace Evnonex
 			// Any earlier token is released first, so a repeated Run holds only one zoom-out claim
 			// on the camera.
 			zoomOutToken?.Release ();
-			zoomOutToken = BattleStage.Shared.BattleCamera.ShouldZoomOut.ClaimToken ();
+			zoomOutToken = BattleStage.Shared.BattleCamera.ShouldZoomOut.ClaimToken (true);
 			zoomOutToken.Value = true;
 
 			Actor.SafeStartCoroutine (ref routineUpdate, CO_Update ());

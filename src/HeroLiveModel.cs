@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 
 namespace Evnonex{
-    using StageDatabase;
 
     /// <summary>
     /// Live hero stats built from the hero table, level table and instance levels, plus the

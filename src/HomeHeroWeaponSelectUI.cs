@@ -94,7 +94,7 @@ namespace Evnonex
         void Handle_DidClickCancel()
         {
             MasterAudio.PlaySoundAndForget("Cancel");
-            InvokeRequestUiClose(LayeredUiReturnTypes.CANCEL);
+            InvokeRequestUiClose(LayeredUiReturnTypes.CANCEL, null);
         }
 
         void Handle_DidClickSelect()

@@ -30,7 +30,7 @@ namespace Evnonex
         readonly int kDEPTH_UP = KyExtension.AnimatorHash("depth-up");
 
         bool isInitialized = false;
-        Scheduler.UpdateHandle handleWobble = null;
+        Scheduler.UpdateHandle handleWobble;
 
         [BoxGroup("wobble")]
         public float power = 10f;

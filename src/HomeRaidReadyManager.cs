@@ -22,7 +22,7 @@ namespace Evnonex
 
         public long soulScaleCost = 0L;
 
-        Scheduler.UpdateHandle handleSequence = null;
+        Scheduler.UpdateHandle handleSequence;
 
         bool waitConfirm = true;
 

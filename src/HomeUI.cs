@@ -169,6 +169,8 @@ namespace Evnonex {
 
             MasterAudio.PlaySoundAndForget("Ok");
             var ui = "home@HomeWeaponUpgradeUI".ToAssetPath().NewNow<HomeWeaponUpgradeScrollUI>();
+            // The list opens on the raid hero's first mastery type.
+            ui.HeroModel = VKGameSystem.Shared.userData.RaidActiveHeroInstanceKey.LoadInstanceDB<HeroInstanceDbModel>();
             UiManager.PushUi(ui);
         }
 

@@ -4,11 +4,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Evnonex;
 using TMPro;
-using Evnonex.Battle;
 using Keiwando.BigInteger;
 using DarkTonic.MasterAudio;
-using CIL = Evnonex.CustomInspectorLabel;
-using CIH = Evnonex.CustomInspectorHeader;
 
 using Sirenix.OdinInspector;
 
@@ -189,7 +186,7 @@ namespace Evnonex
         }
         private void Handle_ClickLevelup()
         {
-            Evnonex.Misc.KyExtension.DLog("click levelup weapon");
+            Evnonex.KyExtension.DLog("click levelup weapon");
 
             // Level-up needs an existing instance that is not at max level. Clicks in any other
             // state are ignored.
@@ -218,7 +215,7 @@ namespace Evnonex
         }
         private void Handle_ClickBuild()
         {
-            Evnonex.Misc.KyExtension.DLog("click build weapon");
+            Evnonex.KyExtension.DLog("click build weapon");
 
             // An instance already exists, so building again would create a duplicate.
             if(model.instanceModel != null)

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Evnonex.Misc;
 using Evnonex;
 
 namespace Evnonex

@@ -7,7 +7,6 @@ using Evnonex;
 using TMPro;
 using UnityEngine.U2D;
 using UnityEngine.UI;
-using Evnonex.Misc;
 using UnityAsync;
 using P_Signal = UnityEngine.UI.Button.ButtonClickedEvent;
 using UnityEngine.Events;

@@ -462,7 +462,7 @@ namespace Evnonex
 		#region -- Heal --
 		public event Action<HpUnit, float> Healed;
 
-		public void Heal(float amount, bool over_heal, bool use_fx)
+		public void Heal(float amount, bool over_heal = false, bool use_fx = false)
 		{
             // An over-heal ignores HpMax. The amount reported to Healed is the requested amount,
             // not the amount actually gained.
@@ -507,6 +507,14 @@ namespace Evnonex
             // Sides must share at least one bit. Flags must be equal or share a bit, and the
             // equality test lets two zero flag sets match.
             return (side & other.side) != 0 && (flags == other.flags || (flags & other.flags) != 0);
+        }
+
+        /// <summary>
+        /// The mask of what this entity attacks: characters and obstacles of every other side.
+        /// </summary>
+        public BattleEntityInfo GetAttackTargetEntity()
+        {
+            return new BattleEntityInfo() { side = BattleSideFlags.ALL & ~side, flags = BattleEntityFlags.CHARACTER | BattleEntityFlags.OBSTACLE };
         }
 
         public bool IsHeroCharacter

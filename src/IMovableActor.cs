@@ -32,6 +32,7 @@ public interface IMovableActor
 	/// </summary>
 	void RunMoving(MovableMoving moving);
 	void StopMoving();
+	void FollowPath(Pathfinding.Path path);
 }
 
 }

@@ -8,7 +8,7 @@ public interface IScaleOwner
 	/// </summary>
 	CoValueVector3 GetCoScale();
 	float RotateFlipX { get; set; }
-	void UpdateScaleNow(bool force);
+	void UpdateScaleNow(bool force = false);
 }
 
 } // namespace Evnonex

@@ -150,6 +150,60 @@ namespace Evnonex
             return VectorExtension.RandomMax(b.size, 0f, 0f) - b.size * 0.5f + b.offset + ((Vector2)b.transform.position);
         }
 
+        /// <summary>
+        /// The mean of the contact points, and the mean contact normal normalized; both are zero
+        /// when there is no contact.
+        /// </summary>
+        public static Vector2 ContactCenter(this Collision2D c, out Vector2 normal)
+        {
+            var contacts = c.contacts;
+            Vector2 center = Vector2.zero;
+            normal = Vector2.zero;
+            for (int i = 0; i < contacts.Length; i++)
+            {
+                center += contacts[i].point;
+                normal += contacts[i].normal;
+            }
+            if (contacts.Length > 0)
+            {
+                center /= contacts.Length;
+                normal = normal.normalized;
+            }
+            return center;
+        }
+
+        public static void SetEmissionRate(this ParticleSystem p, float rate)
+        {
+            var emission = p.emission;
+            emission.rateOverTime = rate;
+        }
+
+        public static void SetStartSize(this ParticleSystem p, float size)
+        {
+            var main = p.main;
+            main.startSize = size;
+        }
+
+        public static void SetStartSpeed(this ParticleSystem p, float speed)
+        {
+            var main = p.main;
+            main.startSpeed = speed;
+        }
+
+        /// <summary>
+        /// Scales the renderer's object so its sprite shows pixel_size texture pixels; at 100 pixels
+        /// per unit, 100 pixels span one world unit.
+        /// </summary>
+        public static void SetSize(this SpriteRenderer r, Vector2 pixel_size)
+        {
+            if (r.sprite == null)
+            {
+                return;
+            }
+            var tex = r.sprite.texture;
+            r.transform.localScale = new Vector3(pixel_size.x / tex.width, pixel_size.y / tex.height, r.transform.localScale.z);
+        }
+
         public static Rect ToRect(this BoxCollider2D b)
         {
             Vector2 v = b.offset;

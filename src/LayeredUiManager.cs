@@ -60,7 +60,7 @@ namespace Evnonex
         public ILayerableUi PeekTopUi { get { return this.uiDataStack.Count > 0 ? this.uiDataStack.Peek().ui : null; } }
 
 
-        public void PushUi( ILayerableUi ui, IUiReturnListener listener )
+        public void PushUi( ILayerableUi ui, IUiReturnListener listener = null )
         {
             // Only the current top is blocked, which leaves deeper layers in whatever state they
             // already had.

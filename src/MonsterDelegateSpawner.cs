@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using UnityAsync;
 using UnityEngine;
-using UnityEngine.Defines;
 
 namespace Evnonex {
     public class MonsterDelegateSpawner : MonoBehaviour {

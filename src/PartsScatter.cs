@@ -97,7 +97,7 @@ namespace Evnonex {
 
         public void DoScatter() {
             // The handle is kept so the update can be stopped when finished or on destroy.
-            this.CO_Scatter().StartSchedulerUpdate(out this.handleScatter);
+            this.CO_Scatter().StartSchedulerUpdate(ref this.handleScatter);
         }
 
         private IEnumerator CO_Scatter()

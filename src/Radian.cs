@@ -134,7 +134,7 @@ namespace Evnonex
 			public override object ReadJson(JsonReader reader, Type objectType, object existingValue,  JsonSerializer serializer)
 			{
         // A JSON null reads as a zero angle rather than failing.
-        if(reader.TokenType == JsonToken.Null) { return new Radian(0); } // it will be parsed as a float by JToken.
+        if(reader.TokenType == JsonToken.Null) { return new Radian(0f); } // it will be parsed as a float by JToken.
 				JToken jt = JToken.Load(reader);
 				return new Radian(jt.ToObject<float>());
 			}

@@ -41,7 +41,7 @@ namespace Evnonex
 
         public void DropAndOpen(Vector2 pos, float height = 3f) {
             this.transform.position = pos;
-            CO_DropAndOpen(height).StartSchedulerUpdate(out handleDrop);
+            CO_DropAndOpen(height).StartSchedulerUpdate(ref handleDrop);
         }
 
         private System.Collections.IEnumerator CO_DropAndOpen(float height) {

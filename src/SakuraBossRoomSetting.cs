@@ -1,6 +1,3 @@
-using Evnonex.Battle;
-using UnityCommonLab;
-using UnityCommonLab.BoundingObject;
 using UnityEngine;
 
 namespace Evnonex

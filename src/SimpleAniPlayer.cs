@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.Animations;
 using UnityEngine.Playables;
 using System.Collections;
-using GameClient;
 namespace Evnonex
 {
 	/// <summary>

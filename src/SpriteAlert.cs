@@ -24,7 +24,7 @@ namespace Evnonex
                 cachedRenderer.enabled = true;
                 // Calling this with true again while the pulse is running starts it over through
                 // the shared handle.
-                CO_Alert().StartSchedulerUpdate(out handleAlert);
+                CO_Alert().StartSchedulerUpdate(ref handleAlert);
             } else {
                 cachedRenderer.enabled = false;
                 handleAlert.Invalidate();

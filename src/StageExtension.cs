@@ -21,5 +21,21 @@ namespace Evnonex {
 
             return null;
         }
+
+        /// <summary>
+        /// The stage node of a layer; valid only while a Stage exists.
+        /// </summary>
+        public static Transform GetStageNode(this StageLayerTypes t) {
+            switch (t) {
+                case StageLayerTypes.FX_UNDER:
+                    return Stage.Shared.NodeFxUnder;
+                case StageLayerTypes.OBJECT:
+                    return Stage.Shared.NodeObject;
+                case StageLayerTypes.PROJECTILE:
+                    return Stage.Shared.NodeProjectile;
+                default:
+                    return Stage.Shared.NodeFxOver;
+            }
+        }
     }
 }

@@ -6,7 +6,6 @@ using TMPro;
 using EasyMobile;
 using UnityEngine.Purchasing;
 using Sirenix.OdinInspector;
-using GameClient;
 
 namespace Evnonex
 {

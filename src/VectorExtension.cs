@@ -163,6 +163,19 @@ namespace Evnonex
         }
 
         /// <summary>
+        /// baseDir rotated counter-clockwise by this many degrees.
+        /// </summary>
+        public static Vector2 ToDegreeVector(this float degree, Vector2 baseDir)
+        {
+            return baseDir.Rotate(degree);
+        }
+
+        public static Vector2 ToDegreeVectorBasisRight(this float degree)
+        {
+            return degree.ToDegreeVector(Vector2.right);
+        }
+
+        /// <summary>
         /// Casts straight down from pos and is true only when the first collider hit is the given
         /// one; with no hit the collider is null, so passing null also returns true.
         /// </summary>

@@ -1,11 +1,6 @@
 using System.Collections;
-using AssetHelper;
 using Evnonex.AiMon;
 using Evnonex.QueueWorker;
-using UnityCommonLab;
-using UnityCommonLab.Animating;
-using UnityCommonLab.Scheduling;
-using UnityCommonLab.Sensing;
 using UnityEngine;
 
 namespace Evnonex.AiBoss

@@ -1,10 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using AssetHelper;
 using Evnonex.QueueWorker;
-using UnityCommonLab;
-using UnityCommonLab.Animating;
-using UnityCommonLab.Scheduling;
 using UnityEngine;
 
 namespace Evnonex.AiBoss

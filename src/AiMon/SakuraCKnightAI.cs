@@ -1,11 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Evnonex.Battle;
 using Evnonex.QueueWorker;
-using UnityCommonLab;
-using UnityCommonLab.BoundingObject;
-using UnityCommonLab.Scheduling;
 using UnityEngine;
 
 namespace Evnonex.AiMon
@@ -33,7 +29,7 @@ namespace Evnonex.AiMon
 	/// Melee knight: keeps tracing its target and runs the highest priority action that is ready,
 	/// in range and affordable.
 	/// </summary>
-	public class SakuraCKnightAI : ActorAI, Evnonex.AiBoss.ISakuraBossServant, IWeaponActorAI
+	public class SakuraCKnightAI : ActorAI, Evnonex.AiMon.ISakuraBossServant, IWeaponActorAI
 	{
 		Dictionary<string, WartsActionContext> wartsContextMap;
 		List<WartsActionContext> wartsContexts;
@@ -193,11 +189,11 @@ namespace Evnonex.AiMon
 			handleMoving = StartJob(tracer.Run(this.Actor));
 		}
 
-		public void HandleRunCombination(Evnonex.AiBoss.SakuraBossCombinationTypes type)
+		public void HandleRunCombination(Evnonex.AiMon.SakuraBossCombinationTypes type)
 		{
 			switch(type)
 			{
-			case Evnonex.AiBoss.SakuraBossCombinationTypes.THRUST:
+			case Evnonex.AiMon.SakuraBossCombinationTypes.THRUST:
 				{
 					if (this.WActor.ArtsController.EnableExecuteAction)
 					{
@@ -208,7 +204,7 @@ namespace Evnonex.AiMon
 					}
 				}
 				break;
-			case Evnonex.AiBoss.SakuraBossCombinationTypes.THROW_SPEAR:
+			case Evnonex.AiMon.SakuraBossCombinationTypes.THROW_SPEAR:
 				{
 					if (this.WActor.ArtsController.EnableExecuteAction)
 					{

@@ -149,7 +149,7 @@ namespace Evnonex.BAction
                 // touches the shooter's copy.
                 var dshoot = new DelayShoot()
                 {
-                    hInfo = hInfo.Clone(),
+                    hInfo = (HitDelegateInfo)hInfo.Clone(),
                     hold = hold,
                     hit = hit,
                     velocity = dir * speed,

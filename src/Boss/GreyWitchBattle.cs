@@ -105,7 +105,7 @@ namespace Evnonex.Boss
 
 			// Needs both the hero entering the room and at least one hit on the witch before she
 			// transforms.
-			yield return WaitUntil(()=>{return this.isRoomTriggered && npc.TotalDamaged>0;});
+			yield return this.WaitUntil(()=>{return this.isRoomTriggered && npc.TotalDamaged>0;});
 
 			// 2. 倒すと変身
 			Destroy(npc.gameObject);
@@ -124,7 +124,7 @@ namespace Evnonex.Boss
 			RunCamOrthoSizeSmooth(this.roomSetting.bigCamSize,3.0f);
 
 			// 3.終わった演出をして変身ボスと戦闘開始へ
-			yield return WaitUntil(()=>{return morphani.IsFinished;});
+			yield return this.WaitUntil(()=>{return morphani.IsFinished;});
 			Destroy(morph.gameObject);
 			morph = null;
 
@@ -153,7 +153,7 @@ namespace Evnonex.Boss
 			var boss = runModel.pathBigBoss.NewNow<MonsterUnit>(BattleStage.Shared.NodeObject,this.bossInitialPos);
 			boss.Actor.Look(Vector2.left);
 			boss.Actor.View.LookLock();
-			yield return WaitUntil(()=>boss.Actor.IsInitialized);
+			yield return this.WaitUntil(()=>boss.Actor.IsInitialized);
 
 			// bossUiを生成する
 			var ui = BossHpUI.DestroyAndCreate();
@@ -174,7 +174,7 @@ namespace Evnonex.Boss
 			this.OnBattleBegan();
 
 			//　大ボスに勝つまで待機
-			yield return WaitUntil(()=>boss.Actor.IsDead);
+			yield return this.WaitUntil(()=>boss.Actor.IsDead);
 
 			// ui 撃破処理
 			ui.Unlink(boss);
@@ -207,7 +207,7 @@ namespace Evnonex.Boss
 			RunCamOrthoSizeSmooth(this.roomSetting.smallCamSize,3.0f);
 			this.SetCameraTargetGroup(1, morphani.transform,2.0f);
 
-			yield return WaitUntil(()=>{
+			yield return this.WaitUntil(()=>{
 				return morphani.IsFinished;
 			});
 			Destroy(morphani.gameObject);
@@ -236,7 +236,7 @@ namespace Evnonex.Boss
 			boss.Actor.Look( (BattleStage.Shared.LastHeroPosition - this.bossInitialPos).normalized);
 
 			// Waits for AiRunner too, because the cast and property setup below need it.
-			yield return WaitUntil(()=>{return boss.Actor.IsInitialized && boss.Actor.AiRunner != null;});
+			yield return this.WaitUntil(()=>{return boss.Actor.IsInitialized && boss.Actor.AiRunner != null;});
 
 			// 処理開始
 			ui.Link (boss);
@@ -253,7 +253,7 @@ namespace Evnonex.Boss
 			OnBattle2Began();
 
 			// 60% 以下でフェーズ2
-			yield return WaitUntil(()=>
+			yield return this.WaitUntil(()=>
 				boss.Hp.HpRatio <= 0.60f
 			);
 			ai.SetPhase2();
@@ -261,7 +261,7 @@ namespace Evnonex.Boss
 
 
 			//　小ボスに勝つまで待機
-			yield return WaitUntil(()=>boss.Actor.IsDead);
+			yield return this.WaitUntil(()=>boss.Actor.IsDead);
 
 			// 3. 倒すと小ボス終わりへ
 			BattleStage.Shared.World.ForEachAllMonster (a =>a.Hp.Damage(a.Hp.HpMax, true));
@@ -295,7 +295,7 @@ namespace Evnonex.Boss
 			var wboss = wbmodel.pathAsset.NewNow<MonsterUnit>(BattleStage.Shared.NodeObject,greyroom.posWhite.position);
 			var bboss = bbmodel.pathAsset.NewNow<MonsterUnit>(BattleStage.Shared.NodeObject,greyroom.posBlack.position);
 
-			yield return WaitUntil(()=>{
+			yield return this.WaitUntil(()=>{
 				return wboss.Actor.IsInitialized && wboss.Actor.AiRunner != null
 				&& bboss.Actor.IsInitialized && bboss.Actor.AiRunner != null;
 			});
@@ -320,7 +320,7 @@ namespace Evnonex.Boss
 
 
 			//　小ボスに勝つまで待機
-			yield return WaitUntil(()=>ui.HpCurrent<=0);
+			yield return this.WaitUntil(()=>ui.HpCurrent<=0);
 
 			// 3. 倒すと終了
 			if(wboss.Actor != null && !wboss.Actor.IsDead)

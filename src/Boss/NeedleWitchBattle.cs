@@ -3,10 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Cinemachine;
 using Newtonsoft.Json;
-using UnityCommonLab;
-using UnityCommonLab.BoundingObject;
-using UnityCommonLab.Scheduling;
-using AssetHelper;
 using Evnonex.Boss;
 using Evnonex.AiMon;
 using Evnonex.AiBoss;
@@ -47,7 +43,7 @@ namespace Evnonex.Boss
 		}
 
 		private RunModel runModel;
-		private Evnonex.Npc.NpcActor npc;
+		private NpcActor npc;
 		private MonsterUnit servantMon;
 
 		protected override void DoClose()
@@ -69,8 +65,8 @@ namespace Evnonex.Boss
 			yield return CO_ApearSmall();
 			yield return CO_SmallBoss();
 
-			if (Evnonex.Battle.BattleRunComposer.Shared)
-				Evnonex.Battle.BattleRunComposer.Shared.isBossDead = true;
+			if (Evnonex.BattleRunComposer.Shared)
+				Evnonex.BattleRunComposer.Shared.isBossDead = true;
 		}
 
 		protected override void Init()
@@ -81,7 +77,7 @@ namespace Evnonex.Boss
 
 		IEnumerator CO_AppearBig()
 		{
-			this.npc = runModel.pathReadyNpc.NewNow<Evnonex.Npc.NpcActor>(BattleStage.Shared.NodeObject, bossInitialPos, false);
+			this.npc = runModel.pathReadyNpc.NewNow<NpcActor>(BattleStage.Shared.NodeObject, bossInitialPos, false);
 			this.npc.Init(DummyActorLiveModel.Create());
 			this.npc.Look(Vector2.left, lockView: true);
 
@@ -226,7 +222,7 @@ namespace Evnonex.Boss
 			BattleStage.Shared.UnityTimeScale = 0.3f;
 			var dna = this.runModel.servantKey.GetKeyedModel<AiActorBaseModel>();
 			Vector2 spawnpos = boss.GetWorldPosition2D() + UnityEngine.Random.insideUnitCircle * 1.28f;
-			Evnonex.Effects.Fx.NewSpawningFx(dna.spawnFxSize, spawnpos);
+			Fx.NewSpawningFx(dna.spawnFxSize, spawnpos);
 			await UnityAsync.Await.Seconds(0.3f);
 			BattleStage.Shared.UnityTimeScale = 1;
 			this.servantMon = dna.pathAsset.NewNow<MonsterUnit>(BattleStage.Shared.NodeObject, spawnpos, false);
@@ -238,7 +234,7 @@ namespace Evnonex.Boss
 			this.servantMon.Hp.Died += Servant_Died;
 		}
 
-		void Servant_Died(Evnonex.AiMon.HpUnit obj)
+		void Servant_Died(Evnonex.HpUnit obj)
 		{
 			this.servantMon = null;
 		}

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Evnonex.Weapon;
 using Newtonsoft.Json;
 using UnityEngine;
 
@@ -74,7 +73,7 @@ namespace Evnonex.WeaponArts
             // clears every live hit, including the new one.
             if(toggle.HasFlag(HitToggleTimingFlags.ON)){
                 KyExtension.DLog("[Toggle.ON] whrirl");  
-                GetActionDirectionAndPoint(info,vars,out actPointInfo);
+                GetActionDirectionAndPoint(info,vars,ref actPointInfo);
                 RunWhirlHitOn();
             }
             if(toggle.HasFlag(HitToggleTimingFlags.OFF)){

@@ -1,6 +1,5 @@
 using System.Collections;
 using Evnonex.BAction;
-using Evnonex.Weapon;
 using Newtonsoft.Json;
 using UnityEngine;
 
@@ -56,7 +55,7 @@ namespace Evnonex.WeaponArts
         {
             // The burst runs as a scheduled coroutine so delays between shots can span frames; the
             // handle lets a stop cancel the remaining shots.
-            CO_Shoot().StartSchedulerUpdate(out handleShoot);
+            CO_Shoot().StartSchedulerUpdate(ref handleShoot);
         }
 
         IEnumerator CO_Shoot(){

@@ -1,5 +1,4 @@
 using Evnonex.BAction;
-using Evnonex.Weapon;
 using Newtonsoft.Json;
 
 namespace Evnonex.WeaponArts

@@ -34,10 +34,14 @@ namespace UnityEngine.UI
         }
     }
 
-    // Moving the horizontal scrollbar scrolls the view and reports the new normalized position.
+    // Moving the horizontal scrollbar scrolls the view and reports the new normalized position: the
+    // content (set in prefab data) slides left over the viewport (this object unless set), from its
+    // left edge at 0 to its right edge at 1.
     public class ScrollRect : Behaviour
     {
         [SerializeField] Scrollbar m_HorizontalScrollbar;
+        [SerializeField, HideInInspector] RectTransform m_Content;
+        [SerializeField, HideInInspector] RectTransform m_Viewport;
         [NonSerialized] Scrollbar hooked;
         [NonSerialized] UnityEvent<Vector2> m_OnValueChanged;
         [NonSerialized] Vector2 normalizedPosition;
@@ -64,6 +68,12 @@ namespace UnityEngine.UI
         void HorizontalScrolled(float x)
         {
             normalizedPosition.x = x;
+            if (m_Content != null)
+            {
+                var viewport = m_Viewport != null ? m_Viewport : transform as RectTransform;
+                float hidden = Mathf.Max(0f, m_Content.sizeDelta.x - (viewport != null ? viewport.sizeDelta.x : 0f));
+                m_Content.anchoredPosition = new Vector2(-x * hidden, m_Content.anchoredPosition.y);
+            }
             if (isActiveAndEnabled) { onValueChanged.Invoke(normalizedPosition); }
         }
     }

@@ -17,7 +17,7 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute { }
 
-    [AttributeUsage(AttributeTargets.Field)]
+    // As in Unity, it may mark any member (the game marks properties too); only fields matter here.
     public sealed class HideInInspector : Attribute { }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]

@@ -123,8 +123,10 @@ namespace UnityEngine.StandIn
                     return d;
             }
             Type t = v.GetType();
-            if (t.IsValueType || depth > 8 || !t.IsDefined(typeof(SerializableAttribute), false) || t.IsSubclassOf(typeof(Delegate))) { return v; }
-            object copy = FormatterServices.GetUninitializedObject(t);
+            // Serializable structs are copied field by field too, so the object references they
+            // hold are mapped into the copy, as Unity does.
+            if (t.IsPrimitive || t.IsEnum || depth > 8 || !t.IsDefined(typeof(SerializableAttribute), false) || t.IsSubclassOf(typeof(Delegate))) { return v; }
+            object copy = t.IsValueType ? Activator.CreateInstance(t) : FormatterServices.GetUninitializedObject(t);
             foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
             {
                 f.SetValue(copy, CopyValue(f.GetValue(v), map, depth + 1));
@@ -139,7 +141,7 @@ namespace UnityEngine.StandIn
 
         static bool IsArt(Type t)
         {
-            return t.Assembly == typeof(Object).Assembly && !t.IsAbstract && !typeof(Component).IsAssignableFrom(t)
+            return t.Assembly == typeof(Object).Assembly && typeof(Object).IsAssignableFrom(t) && !t.IsAbstract && !typeof(Component).IsAssignableFrom(t)
                 && t != typeof(GameObject) && !typeof(ScriptableObject).IsAssignableFrom(t);
         }
 
@@ -169,11 +171,14 @@ namespace UnityEngine.StandIn
             if (ft == typeof(string)) { return ""; }
             if (ft.IsArray) { return Array.CreateInstance(ft.GetElementType(), 0); }
             if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) { return Activator.CreateInstance(ft); }
-            if (ft == typeof(GameObject)) { return Child(owner, name, null); }
+            // A child the prefab already holds under the field's name stands for the reference.
+            Transform held = owner.transform.children.Find(t => t.name == name);
+            if (ft == typeof(GameObject)) { return held != null ? held.gameObject : Child(owner, name, null); }
             if (typeof(Component).IsAssignableFrom(ft))
             {
+                if (held != null && held.GetComponent(ft) != null) { return held.GetComponent(ft); }
                 if (ft.IsAbstract || ft.IsGenericTypeDefinition || ft.IsAssignableFrom(ownerType)) { return null; }
-                return Child(owner, name, ft);
+                return held != null ? held.gameObject.AddComponent(ft) : Child(owner, name, ft);
             }
             if (IsArt(ft))
             {
@@ -186,6 +191,13 @@ namespace UnityEngine.StandIn
 
         static object Child(Component owner, string name, Type componentType)
         {
+            // A child of that name that the prefab or scene already holds is the field's object.
+            foreach (Transform t in owner.transform.children)
+            {
+                if (t.gameObject.name != name) { continue; }
+                if (componentType == null) { return t.gameObject; }
+                return t.gameObject.GetComponent(componentType) ?? t.gameObject.AddComponent(componentType);
+            }
             var go = new GameObject(name);
             go.transform.SetParent(owner.transform, false);
             return componentType == null ? (object)go : go.AddComponent(componentType);

@@ -310,6 +310,20 @@ namespace UnityEngine.StandIn
             return op;
         }
 
+        /// Adds a component whose data fill sets first: placeholders then go only to the serialized
+        /// fields the data left null.
+        internal static Component AddComponentFilled(GameObject go, Type type, Action<Component> fill)
+        {
+            int before = placeholderDepth;
+            placeholderDepth = -1;
+            Component c;
+            try { c = go.AddComponent(type); }
+            finally { placeholderDepth = before; }
+            fill(c);
+            if (placeholderDepth >= 0) { Placeholders.Fill(c, ref placeholderDepth); }
+            return c;
+        }
+
         /// Creates objects as a scene or prefab holds them: serialized fields get placeholders.
         public static T WithPlaceholders<T>(Func<T> create)
         {

@@ -30,11 +30,11 @@ namespace UnityEngine
     {
         public static string Root { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
 
-        static string FindFile(string path, params string[] extensions)
+        static string FindFile(string root, string path, params string[] extensions)
         {
             foreach (string ext in extensions)
             {
-                string file = Path.Combine(Root, path + ext);
+                string file = Path.Combine(root, path + ext);
                 if (File.Exists(file)) { return file; }
             }
             return null;
@@ -44,23 +44,35 @@ namespace UnityEngine
 
         public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
 
-        public static Object Load(string path, Type type)
+        public static Object Load(string path, Type type) { return LoadFrom(Root, path, type); }
+
+        /// Loads from a folder laid out as Resources is (an asset bundle's folder too).
+        internal static Object LoadFrom(string root, string path, Type type)
         {
             if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
-                GameObject prefab = Prefabs.Load(path, FindFile(path, ".prefab.json"));
+                GameObject prefab = Prefabs.Load(Path.Combine(root, path), FindFile(root, path, ".prefab.json"));
                 return type == typeof(GameObject) ? (Object)prefab : prefab.GetComponent(type);
             }
             if (typeof(ScriptableObject).IsAssignableFrom(type))
             {
-                string file = FindFile(path, ".json", ".asset.json");
+                string file = FindFile(root, path, ".json", ".asset.json");
                 if (file == null) { return null; }
-                ScriptableObject so = ScriptableObject.CreateInstance(type);
+                string json = File.ReadAllText(file);
+                // An asset of a subclass of the requested type names it with "$type" (e.g. a
+                // timeline loaded as a PlayableAsset), as a Unity asset file knows its own class.
+                Type assetType = type;
+                if (Newtonsoft.Json.Linq.JObject.Parse(json)["$type"] is Newtonsoft.Json.Linq.JValue named)
+                {
+                    Type t = Type.GetType((string)named, false) ?? Prefabs.FindType(((string)named).Split(',')[0].Trim());
+                    if (t != null && type.IsAssignableFrom(t)) { assetType = t; }
+                }
+                ScriptableObject so = ScriptableObject.CreateInstance(assetType);
                 so.name = Path.GetFileName(path);
-                JsonConvert.PopulateObject(File.ReadAllText(file), so, Prefabs.JsonSettings);
+                JsonConvert.PopulateObject(json, so, Prefabs.JsonSettings);
                 return so;
             }
-            string text = FindFile(path, ".json", ".txt", ".bytes", ".csv", ".xml", "");
+            string text = FindFile(root, path, ".json", ".txt", ".bytes", ".csv", ".xml", "");
             if (text == null) { return null; }
             return new TextAsset(File.ReadAllBytes(text)) { name = Path.GetFileName(path) };
         }

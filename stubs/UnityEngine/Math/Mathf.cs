@@ -7,6 +7,7 @@ namespace UnityEngine
     {
         public const float Deg2Rad = (float)(Math.PI / 180.0);
         public const float Rad2Deg = (float)(180.0 / Math.PI);
+        public const float PI = (float)Math.PI;
 
         public static float Abs(float f) => Math.Abs(f);
         public static int Abs(int value) => Math.Abs(value);
@@ -15,10 +16,14 @@ namespace UnityEngine
         public static float Acos(float f) => (float)Math.Acos(f);
         public static float Atan(float f) => (float)Math.Atan(f);
         public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
+        public static float Exp(float power) => (float)Math.Exp(power);
+        /// 1 for zero and positive values, -1 for negative ones, as in Unity.
+        public static float Sign(float f) => f >= 0f ? 1f : -1f;
 
         public static float Min(float a, float b) => a < b ? a : b;
         public static int Min(int a, int b) => a < b ? a : b;
         public static float Max(float a, float b) => a > b ? a : b;
+        public static int Max(int a, int b) => a > b ? a : b;
 
         public static float Clamp(float value, float min, float max) =>
             value < min ? min : value > max ? max : value;

@@ -23,10 +23,28 @@ namespace UnityEngine
         /// When false, the body and its colliders leave the physics world: no contacts, no hits.
         public bool simulated { get { return m_Simulated; } set { m_Simulated = value; } }
 
+        bool m_IsKinematic;
+        float m_Drag;
+        float m_AngularDrag = 0.05f;
+        float m_GravityScale = 1f;
+
+        /// A kinematic body still moves by its velocity but takes no forces and no drag.
+        public bool isKinematic { get { return m_IsKinematic; } set { m_IsKinematic = value; } }
+
+        /// Linear drag, applied as Unity does: each step the velocity is scaled by 1 / (1 + dt * drag).
+        public float drag { get { return m_Drag; } set { m_Drag = value; } }
+
+        /// Kept only: shapes do not rotate here.
+        public float angularDrag { get { return m_AngularDrag; } set { m_AngularDrag = value; } }
+
+        /// Kept only: there is no gravity here.
+        public float gravityScale { get { return m_GravityScale; } set { m_GravityScale = value; } }
+
         public void AddForce(Vector2 force) { AddForce(force, ForceMode2D.Force); }
 
         public void AddForce(Vector2 force, ForceMode2D mode)
         {
+            if (isKinematic) { return; }
             if (mode == ForceMode2D.Impulse) { velocity += force / kMass; }
             else { pendingForce += force; }
         }
@@ -46,6 +64,7 @@ namespace UnityEngine
         {
             velocity += pendingForce / kMass * dt;
             pendingForce = Vector2.zero;
+            if (!isKinematic && drag > 0f) { velocity *= 1f / (1f + dt * drag); }
             Vector2 v = velocity;
             if (v.x != 0f || v.y != 0f)
             {

@@ -9,6 +9,8 @@ namespace UnityEngine.Playables
 
     public class PlayableAsset : ScriptableObject
     {
+        /// Seconds the asset plays; an asset that does not say lasts for ever, as in Unity.
+        public virtual double duration { get { return double.PositiveInfinity; } }
     }
 
     /// The state behind a Playable handle.

@@ -119,6 +119,18 @@ namespace UnityEngine
 
     public sealed class Mesh : Object
     {
+        Vector3[] m_Vertices = new Vector3[0];
+        int[] m_Triangles = new int[0];
+
+        /// Kept as given; nothing is drawn from them.
+        public Vector3[] vertices { get { return (Vector3[])m_Vertices.Clone(); } set { m_Vertices = value ?? new Vector3[0]; } }
+        public int[] triangles { get { return (int[])m_Triangles.Clone(); } set { m_Triangles = value ?? new int[0]; } }
+
+        public void Clear()
+        {
+            m_Vertices = new Vector3[0];
+            m_Triangles = new int[0];
+        }
     }
 
     public class MeshFilter : Component

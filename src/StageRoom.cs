@@ -1,0 +1,81 @@
+using Cinemachine;
+using UnityAsync;
+using UnityEngine;
+
+namespace Evnonex
+{
+    /// <summary>
+    /// The root of a room scene. On start it becomes the run's active room, moves the hero to
+    /// nodeEnter, gives the room's vcam the battle camera target and resets the stage for the new
+    /// room; its waves are the children of nodeWaves, each with the spawners under it.
+    /// </summary>
+    public class StageRoom : ClosableMonoBehaviour
+    {
+        public RoomTypes roomType;
+        public Transform nodeObject;
+        public Transform nodeEnter;
+        public Transform nodeWaves;
+        public GameObject goEnterGate;
+        public StageRoomGate exitGate;
+        public CinemachineVirtualCamera vcam;
+        public CinemachineVirtualCamera vcamSub;
+
+        public RoomWaveDefine[] Waves { get; protected set; }
+
+        protected override void Awake()
+        {
+            base.Awake();
+            goEnterGate.SetActive(false);
+            exitGate.gameObject.SetActive(false);
+        }
+
+        protected override void DoClose()
+        {
+            Waves = null;
+            nodeObject = nodeEnter = nodeWaves = null;
+            goEnterGate = null;
+            exitGate = null;
+            vcam = vcamSub = null;
+        }
+
+        private async void Start()
+        {
+            if (BattleRunComposer.Shared != null) {
+                BattleRunComposer.Shared.ActiveRoom = this;
+            }
+
+            await Await.Until(() => BattleStage.IsReady);
+
+            Waves = new RoomWaveDefine[nodeWaves.childCount];
+            for (int i = 0; i < Waves.Length; i++) {
+                var node = nodeWaves.GetChild(i);
+                Waves[i] = new RoomWaveDefine { node = node, spawners = node.GetComponentsInChildren<MonsterDelegateSpawner>(true) };
+            }
+
+            var stage = BattleStage.Shared;
+            if (stage.Hero != null) {
+                stage.Hero.WorldPosition2D = nodeEnter.position;
+            }
+
+            vcam.Follow = stage.BattleCamera.cameraTarget;
+            vcam.MoveToTopOfPrioritySubqueue();
+            stage.OnRoomReset();
+
+            IsInitialized = true;
+        }
+
+        /// <summary>
+        /// Closes the way back once the hero is inside.
+        /// </summary>
+        public void ActivateEnterGate()
+        {
+            goEnterGate.SetActive(true);
+        }
+
+        public StageRoomGate OpenGate()
+        {
+            exitGate.Open();
+            return exitGate;
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using Newtonsoft.Json;
+
+namespace Evnonex
+{
+	/// <summary>
+	/// A weapon the user owns, with its upgrade level.
+	/// </summary>
+	public class WeaponInstanceDbModel : InstanceDbModel
+	{
+		/// <summary>
+		/// 변경이 있을 때마다 1씩 늘린다.
+		/// </summary>
+		public const int kVERSION = 0;
+
+		public const int kMAX_LEVEL = 10;
+
+		public bool isLocked = false;
+		public int level = 1;
+
+		[JsonIgnore]
+		public bool IsMaxLevel => level >= kMAX_LEVEL;
+	}
+}

@@ -1,0 +1,125 @@
+using System;
+using System.Linq;
+using EvnonexHost;
+using UnityEngine;
+using Xunit;
+
+namespace Evnonex.Tests
+{
+	/// Actors in the battle stage: a hit of the hero's weapon takes the defence-adjusted damage off
+	/// a monster, poison ticks and wears off, and death takes the monster out of the World.
+	public class ActorTests
+	{
+		static WeaponActor StartHero()
+		{
+			TestGame.Start();
+			for (int i = 0; i < 600 && !(BattleStage.IsReady && BattleStage.Shared.Hero != null); i++)
+				GameHost.Frames(1);
+			Assert.True(BattleStage.IsReady && BattleStage.Shared.Hero != null, "no hero in the stage");
+			return BattleStage.Shared.Hero;
+		}
+
+		/// A normal monster of the table, spawned from its prefab far from the hero so that neither
+		/// wakes the other; it starts itself and enters the World on its first frame.
+		static MonsterUnit SpawnMonster(WeaponActor hero)
+		{
+			string key = VkDB.monsterTable.defineMap.Values.First(m => m.type == MonsterTypes.NORMAL).key;
+			var bmodel = LocalDBExtension.GetKeyedModel<AiActorBaseModel>(key);
+			var mon = bmodel.pathAsset.NewNow<MonsterUnit>(BattleStage.Shared.NodeObject, hero.WorldPosition2D + Vector2.right * 20f);
+			mon.modelKey = key;
+			GameHost.Frames(2);
+			Assert.True(mon.Actor.IsInitialized);
+			// No regeneration, so every change of hp below is damage.
+			mon.Hp.HpRegen = 0f;
+			return mon;
+		}
+
+		static Damage HeroWeaponDamage(WeaponActor hero)
+		{
+			var damage = Damage.Claim();
+			damage.Attacker = hero;
+			damage.type = DamageTypes.PHYSICAL;
+			damage.amount = hero.LiveModel.AttackPower + hero.WeaponLiveModel.AttackPower;
+			return damage;
+		}
+
+		[Fact]
+		public void HeroWeaponHitTakesTheDefenceAdjustedDamage()
+		{
+			var hero = StartHero();
+			var mon = SpawnMonster(hero);
+			float before = mon.Hp.HpCurrent;
+
+			var damage = HeroWeaponDamage(hero);
+			var defense = mon.LiveModel.Defense;
+			float expected = Math.Max(0f, (damage.amount - defense.reductions[DamageTypes.PHYSICAL])
+				* defense.resist.damages[DamageTypes.PHYSICAL].ToDamageScaler());
+			Assert.True(expected > 0f);
+
+			// As a melee hit lands: applied at the contact, resolved at the end of the frame.
+			damage.Apply(mon.Hp, mon.Actor.BodyCenterPosition);
+			Assert.Equal(before, mon.Hp.HpCurrent);
+			GameHost.Frames(1);
+
+			Assert.Equal(before - expected, mon.Hp.HpCurrent, 3);
+		}
+
+		[Fact]
+		public void PoisonTicksDamageOverTimeAndWearsOff()
+		{
+			var hero = StartHero();
+			var mon = SpawnMonster(hero);
+			var defense = mon.Actor.CachedDefenseUnit;
+			float tick = mon.Hp.HpMax * 0.01f;
+
+			var damage = HeroWeaponDamage(hero);
+			damage.amount = 0f;
+			damage.conditionDamages.Add(new ConditionDamageData { type = ConditionTypes.POISON, amount = 1000f });
+			damage.Apply(mon.Hp, mon.Actor.BodyCenterPosition);
+			GameHost.Frames(2);
+
+			// The tick was fixed from the hp the poison found; a sturdier monster outlives it.
+			float sturdy = mon.Hp.HpMax * 20f;
+			mon.Hp.HpMax = sturdy;
+			mon.Hp.HpCurrent = sturdy;
+
+			GameHost.Wait(1f);
+			float lost = sturdy - mon.Hp.HpCurrent;
+			Assert.True(lost >= tick);
+			Assert.Equal(Math.Round(lost / tick) * tick, lost, 2);
+			// No build-up is taken while the poison runs.
+			Assert.Equal(0f, defense.ApplyConditionDamage(ConditionTypes.POISON, 1f));
+
+			for (int s = 0; s < 400 && defense.ApplyConditionDamage(ConditionTypes.POISON, 1f) == 0f; s++)
+				GameHost.Wait(1f);
+
+			float ended = mon.Hp.HpCurrent;
+			GameHost.Wait(1f);
+			Assert.Equal(ended, mon.Hp.HpCurrent);
+			Assert.True(ended > 0f && ended < sturdy - lost);
+		}
+
+		[Fact]
+		public void DeathTakesTheMonsterOutOfTheWorld()
+		{
+			var hero = StartHero();
+			var mon = SpawnMonster(hero);
+			var actor = mon.Actor;
+			var hp = mon.Hp;
+			var world = BattleStage.Shared.World;
+			int count = world.MonsterCount;
+			Assert.Contains(actor, world.cachedMonsterUnits);
+
+			hp.Damage(hp.HpMax, true);
+			GameHost.Frames(1);
+
+			Assert.True(hp.IsDead);
+			Assert.Null(actor.worldNode);
+			Assert.DoesNotContain(actor, world.cachedMonsterUnits);
+			Assert.Equal(count - 1, world.MonsterCount);
+
+			GameHost.Frames(3);
+			Assert.True(actor.IsDead);
+		}
+	}
+}

@@ -1,0 +1,103 @@
+using System.Collections.Generic;
+using System.Linq;
+using Evnonex.AiMon;
+using EvnonexHost;
+using UnityEngine;
+using Xunit;
+
+namespace Evnonex.Tests
+{
+	/// Monster AI in the battle stage: a sleeping monster wakes when it is hit, and an active one
+	/// attacks the hero in range and moves toward it out of range, by its pattern's factors.
+	public class AiTests
+	{
+		static WeaponActor StartHero()
+		{
+			TestGame.Start();
+			for (int i = 0; i < 600 && !(BattleStage.IsReady && BattleStage.Shared.Hero != null); i++)
+				GameHost.Frames(1);
+			Assert.True(BattleStage.IsReady && BattleStage.Shared.Hero != null, "no hero in the stage");
+			return BattleStage.Shared.Hero;
+		}
+
+		/// A normal monster of the table, far enough from the hero that it sleeps on.
+		static MonsterUnit SpawnMonster(WeaponActor hero)
+		{
+			string key = VkDB.monsterTable.defineMap.Values.First(m => m.type == MonsterTypes.NORMAL).key;
+			var bmodel = LocalDBExtension.GetKeyedModel<AiActorBaseModel>(key);
+			var mon = bmodel.pathAsset.NewNow<MonsterUnit>(BattleStage.Shared.NodeObject, hero.WorldPosition2D + Vector2.right * 20f);
+			mon.modelKey = key;
+			GameHost.Frames(2);
+			Assert.True(mon.Actor.IsInitialized);
+			return mon;
+		}
+
+		static float Distance(BattleActor a, BattleActor b)
+		{
+			return (a.WorldPosition2D - b.WorldPosition2D).magnitude;
+		}
+
+		static void HitByHero(WeaponActor hero, MonsterUnit mon)
+		{
+			var damage = Damage.Claim();
+			damage.Attacker = hero;
+			damage.type = DamageTypes.PHYSICAL;
+			damage.amount = 1f;
+			damage.Apply(mon.Hp, mon.Actor.BodyCenterPosition);
+			GameHost.Frames(1);
+		}
+
+		[Fact]
+		public void BasicSleepWakesOnAHit()
+		{
+			var hero = StartHero();
+			var mon = SpawnMonster(hero);
+			var actor = mon.Actor;
+
+			GameHost.Wait(1f);
+			Assert.IsType<BasicSleep>(actor.AiRunner);
+			Assert.Equal(BattleActor.AiStates.SLEEP, actor.AiState.Value);
+
+			HitByHero(hero, mon);
+
+			Assert.Equal(BattleActor.AiStates.ACTIVE, actor.AiState.Value);
+			Assert.IsType<MonsterActive>(actor.AiRunner);
+			Assert.Same(hero.Hp, actor.AiBoard.Target);
+		}
+
+		[Fact]
+		public void MonsterActiveAttacksInRangeAndMovesOutOfRange()
+		{
+			var hero = StartHero();
+			var mon = SpawnMonster(hero);
+			var actor = mon.Actor;
+
+			// The monster's pattern maps its starting factors to an attack and to a trace.
+			var pattern = mon.LiveModel.Pattern;
+			var attack = new ActionFactorSelector(pattern.hatePatterns).GetFactorAction(mon.LiveModel.HateInit);
+			var move = new ActionFactorSelector(pattern.survivalPatterns).GetFactorAction(mon.LiveModel.SurvivalInit);
+			Assert.Contains(attack, new[] { AiActionTypes.ATK_AP, AiActionTypes.ATK_KEEP, AiActionTypes.ATK_WFUA });
+			Assert.Equal(AiActionTypes.MOVE_TRACE, move);
+
+			var executed = new List<IMotionActionRunner>();
+			actor.CachedActionController.State.Changed += (c, o, n) => {
+				if (n == MotionActionController.States.RUNNING) executed.Add(c.RunningAction);
+			};
+
+			// Out of range: woken by a hit, it closes in on the hero without attacking.
+			HitByHero(hero, mon);
+			float far = Distance(actor, hero);
+			GameHost.Wait(2f);
+			Assert.True(Distance(actor, hero) < far - 0.5f, "the monster did not move toward the hero");
+			Assert.Empty(executed);
+
+			// In range: it stops and attacks with an action whose sensor sees the hero.
+			actor.WorldPosition2D = hero.WorldPosition2D + Vector2.right * 0.5f;
+			GameHost.Wait(2f);
+			Assert.NotEmpty(executed);
+			var runner = Assert.IsAssignableFrom<ActorMotionActionRunner>(executed[0]);
+			Assert.NotNull(runner.Model.sensorName);
+			Assert.Contains(runner.Model, mon.LiveModel.Actions.actionMap.Values);
+		}
+	}
+}
