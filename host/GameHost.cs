@@ -58,6 +58,8 @@ namespace EvnonexHost
 
         public static void Frames(int n)
         {
+            // The game's awaits resume on the frame loop's context, on whichever thread runs it.
+            Engine.InstallSynchronizationContext();
             for (int i = 0; i < n && !Engine.QuitRequested; i++) { Engine.RunFrame(); }
         }
 

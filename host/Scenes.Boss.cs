@@ -16,6 +16,12 @@ namespace EvnonexHost
     {
         public static void BossRoom(string sceneName)
         {
+            BossRoom(sceneName, CurrentBossKey());
+        }
+
+        /// The boss room as the scene of the boss bossKey (a BossModel key).
+        public static void BossRoom(string sceneName, string bossKey)
+        {
             var root = new GameObject("StageRoom");
             root.SetActive(false);
             var room = root.AddComponent<StageRoom>();
@@ -39,7 +45,8 @@ namespace EvnonexHost
 
             new GameObject("CamTargetGroup", typeof(CinemachineTargetGroup)).transform.SetParent(root.transform, false);
 
-            Type type = CurrentBossRoomSettingType();
+            string runner = bossKey.GetKeyedModel<BossModel>().runner.classType.ClassType.Name;
+            Type type = typeof(BossRoomSetting).Assembly.GetType("Evnonex." + runner.Replace("WitchBattle", "BossRoomSetting"), true);
             var go = new GameObject(type.Name);
             go.transform.SetParent(root.transform, false);
             go.SetActive(false);
@@ -81,17 +88,16 @@ namespace EvnonexHost
             root.SetActive(true);
         }
 
-        /// The room setting of the boss at the run's stage: every boss fights in its theme's boss
-        /// room, and the boss AIs take the setting by their own type. BattleRunComposer keeps its
-        /// bosses to itself, so they are read as the scene asset would have been chosen.
-        static Type CurrentBossRoomSettingType()
+        /// The boss of the run's stage: every boss fights in its theme's boss room, and the boss
+        /// AIs take the room's setting by their own type, so the room holds the setting of the
+        /// boss it is loaded for. BattleRunComposer keeps its bosses to itself.
+        static string CurrentBossKey()
         {
             var brc = BattleRunComposer.Shared;
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
             var bosses = (List<BossModel>)typeof(BattleRunComposer).GetField("bossModels", flags).GetValue(brc);
             int stage = (int)typeof(BattleRunComposer).GetField("stageIndex", flags).GetValue(brc);
-            string runner = bosses[stage].runner.classType.ClassType.Name;
-            return typeof(BossRoomSetting).Assembly.GetType("Evnonex." + runner.Replace("WitchBattle", "BossRoomSetting"), true);
+            return bosses[stage].GetDbKey();
         }
 
         static void TriggerBox(GameObject go, Vector2 size)

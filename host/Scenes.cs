@@ -9,6 +9,13 @@ namespace EvnonexHost
         public static void Register()
         {
             Engine.SceneBuilders["home"] = Home;
+            Engine.SceneBuilders["battle-root"] = BattleRoot;
+            Engine.SceneBuilders["clear"] = Clear;
+            foreach (string name in kROOM_SCENES)
+            {
+                string scene = name;
+                Engine.SceneBuilders[scene] = () => Room(scene);
+            }
         }
     }
 }

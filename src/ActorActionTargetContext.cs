@@ -1,24 +1,16 @@
 using System;
 using System.Collections.Generic;
-using Evnonex.AiBoss;
 
 namespace Evnonex
 {
     /// <summary>
-    /// The runners of an actor's actions, by action name, each with the sensor that must see a
-    /// target for it. Entries are kept in priority order, highest first.
+    /// The runners of an actor's actions, by action name; each runner holds the sensor that must
+    /// see a target for its action. The runners are also kept in priority order, highest first.
     /// </summary>
     public class ActorActionTargetContext : IDisposable
     {
-        private struct Entry
-        {
-            public BattleActorActionModel model;
-            public ActorMotionActionRunner runner;
-            public ActorActionSensor sensor;
-        }
-
         private Dictionary<string, ActorMotionActionRunner> runnerMap = new Dictionary<string, ActorMotionActionRunner>(StringComparer.Ordinal);
-        private List<Entry> entries = new List<Entry>();
+        private List<ActorMotionActionRunner> runners = new List<ActorMotionActionRunner>();
 
         /// <summary>
         /// One runner for every action of the actor's live model; each sensor detects what the
@@ -31,13 +23,12 @@ namespace Evnonex
             {
                 var runner = elem.Value.runner.New();
                 runner.Init(actor, elem.Value);
-                var sensor = ActorMotionActionRunner.GetSensor(actor, elem.Value);
-                if (sensor) sensor.detectMask = actor.DamageableEntityMask;
+                if (runner.Sensor) runner.Sensor.detectMask = actor.DamageableEntityMask;
 
                 context.runnerMap.Add(elem.Key, runner);
-                context.entries.Add(new Entry() { model = elem.Value, runner = runner, sensor = sensor });
+                context.runners.Add(runner);
             }
-            context.entries.Sort((a, b) => b.model.priority.CompareTo(a.model.priority));
+            context.runners.Sort((a, b) => b.Model.priority.CompareTo(a.Model.priority));
             return context;
         }
 
@@ -48,9 +39,9 @@ namespace Evnonex
         /// </summary>
         public BattleEntity GetAnyTarget()
         {
-            for (int i = 0, imax = entries.Count; i < imax; ++i)
+            for (int i = 0, imax = runners.Count; i < imax; ++i)
             {
-                var sensor = entries[i].sensor;
+                var sensor = runners[i].Sensor;
                 if (sensor && sensor.HasTarget) return sensor.AnyTarget;
             }
             return null;
@@ -62,21 +53,21 @@ namespace Evnonex
         /// </summary>
         public ActorMotionActionRunner GetTargetedAction(float time)
         {
-            for (int i = 0, imax = entries.Count; i < imax; ++i)
+            for (int i = 0, imax = runners.Count; i < imax; ++i)
             {
-                var entry = entries[i];
-                if (entry.sensor && entry.sensor.HasTarget && entry.runner.ExecutableTime <= time)
-                    return entry.runner;
+                var runner = runners[i];
+                if (runner.Sensor && runner.Sensor.HasTarget && runner.ExecutableTime <= time)
+                    return runner;
             }
             return null;
         }
 
         public void Dispose()
         {
-            foreach (var runner in runnerMap.Values)
+            foreach (var runner in runners)
                 runner.Close();
             runnerMap.Clear();
-            entries.Clear();
+            runners.Clear();
         }
     }
 }

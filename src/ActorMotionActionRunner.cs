@@ -46,8 +46,10 @@ namespace Evnonex
 
         protected override void DoClose()
         {
+            // A runner closed mid-action stops its controller's motion too, so no timing event of
+            // that motion reaches it closed.
             if (IsRunning)
-                OnStopExecution(false);
+                Actor.CachedActionController.Stop();
 
             target = null;
             Sensor = null;

@@ -52,8 +52,8 @@ public class BossHpUI : MonoBehaviourSingleton<BossHpUI>
 	{
 		HpMax = hp + hp2;
 		HpCurrent = 0f;
-		hpBar.SetImmediately(0f);
 		gameObject.SetActive(true);
+		hpBar.SetImmediately(0f);
 	}
 
 	public void Link(MonsterUnit boss)

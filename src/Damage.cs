@@ -235,7 +235,7 @@ namespace Evnonex
 
             direction = src.direction;
             // Effects are retained here too, so each copy owns its own reference.
-            multiHitDelays = src.multiHitDelays.Clone();
+            multiHitDelays = src.multiHitDelays?.Clone();
             multiHitCount = src.multiHitCount;
             type = src.type;
             amount = src.amount;

@@ -5,9 +5,9 @@ using UnityEngine;
 namespace Evnonex
 {
     /// <summary>
-    /// The root of a room scene. On start it becomes the run's active room, moves the hero to
-    /// nodeEnter, gives the room's vcam the battle camera target and resets the stage for the new
-    /// room; its waves are the children of nodeWaves, each with the spawners under it.
+    /// The root of a room scene. On start it becomes the run's active room, gives the room's vcam
+    /// the battle camera target, resets the stage for the new room and spawns the hero anew at
+    /// nodeEnter; its waves are the children of nodeWaves, each with the spawners under it.
     /// </summary>
     public class StageRoom : ClosableMonoBehaviour
     {
@@ -53,13 +53,19 @@ namespace Evnonex
             }
 
             var stage = BattleStage.Shared;
-            if (stage.Hero != null) {
-                stage.Hero.WorldPosition2D = nodeEnter.position;
-            }
-
             vcam.Follow = stage.BattleCamera.cameraTarget;
             vcam.MoveToTopOfPrioritySubqueue();
+
+            // The hero comes into the room anew at nodeEnter, with the touch input of the room:
+            // its state goes over in the battle hero context, and its servants come along.
+            stage.SnapshotHeroAndDestroy();
+            await Await.Until(() => AiHero.PlayerHeroAi.Shared == null);
             stage.OnRoomReset();
+            var ud = VKGameSystem.Shared.userData;
+            await stage.SpawnHero(nodeEnter.position, ud.RaidActiveHeroInstanceKey);
+            foreach (var im in ud.GetBattleActiveInstancedServantModels()) {
+                stage.SpawnServant(nodeEnter.position, im);
+            }
 
             IsInitialized = true;
         }

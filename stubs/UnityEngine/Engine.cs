@@ -196,8 +196,9 @@ namespace UnityEngine.StandIn
             {
                 case GameObject go:
                     bool wasActive = go.activeInHierarchy;
-                    foreach (Transform child in go.transform.children.ToArray()) { DestroyNow(child.gameObject); }
+                    // As in Unity, an object's own components get OnDestroy before its children's.
                     foreach (Component c in go.components.ToArray()) { DestroyComponent(c, wasActive); }
+                    foreach (Transform child in go.transform.children.ToArray()) { DestroyNow(child.gameObject); }
                     go.destroyed = true;
                     go.transform.parentTransform?.children.Remove(go.transform);
                     gameObjects.Remove(go);

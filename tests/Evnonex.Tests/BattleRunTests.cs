@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using EvnonexHost;
+using Keiwando.BigInteger;
+using UnityEngine;
+using Xunit;
+
+namespace Evnonex.Tests
+{
+	/// The battle run: from raid ready at home into battle-root and its rooms, a room cleared, and
+	/// the hero's death through the result screen back home with the run's takings saved.
+	public class BattleRunTests
+	{
+		static void FramesUntil(Func<bool> done, int max, string what)
+		{
+			for (int i = 0; i < max && !done(); i++)
+				GameHost.Frames(1);
+			Assert.True(done(), what);
+		}
+
+		/// Home, raid ready (hero, then depth), start: the first room of the run is in.
+		static BattleRunComposer StartRun()
+		{
+			TestGame.Start();
+			// The game's awaits resume on frames of this test's thread.
+			UnityEngine.StandIn.Engine.InstallSynchronizationContext();
+			FramesUntil(() => HomeUI.Shared != null && BattleStage.IsReady && BattleStage.Shared.Hero != null, 600, "no hero at home");
+			Assert.True(GameHost.Click("btnRaid"));
+			FramesUntil(() => UnityEngine.Object.FindObjectOfType<HomeRaidHeroSelectUI>() != null, 120, "no hero select");
+			GameHost.Frames(30);
+			Assert.True(GameHost.Click("btnNext"));
+			FramesUntil(() => UnityEngine.Object.FindObjectOfType<HomeRaidReadyOverUI>() != null, 120, "no raid ready");
+			Assert.True(GameHost.Click("btnNext"));
+			FramesUntil(() => BattleRunComposer.Shared != null && BattleRunComposer.Shared.ActiveRoom != null
+				&& BattleRunComposer.Shared.ActiveRoom.IsInitialized && BattleStage.Shared.Hero != null, 1200, "no room in battle");
+			return BattleRunComposer.Shared;
+		}
+
+		static BattleRunResultUI KillHero()
+		{
+			var hp = BattleStage.Shared.Hero.Hp;
+			hp.Damage(hp.HpMax, true);
+			FramesUntil(() => BattleRunResultUI.Shared != null, 600, "no result screen");
+			return BattleRunResultUI.Shared;
+		}
+
+		/// Taps through the tally, then Continue once it is enabled: home again.
+		static void ContinueHome(BattleRunResultUI result)
+		{
+			GameHost.Frames(2);
+			result.OnPointerClick(null);
+			FramesUntil(() => result.btnContinue.enabled, 600, "continue stays disabled");
+			Assert.True(GameHost.Click("btnContinue"));
+			FramesUntil(() => BattleRunComposer.Shared == null && HomeUI.Shared != null, 600, "not home again");
+		}
+
+		[Fact]
+		public void ARunHasSixStagesWithTheGreyWitchLast()
+		{
+			var run = StartRun();
+			var bosses = (List<BossModel>)typeof(BattleRunComposer).GetField("bossModels", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(run);
+
+			Assert.Equal(6, bosses.Count);
+			Assert.Equal("GREY@BOSS", bosses.Last().GetDbKey());
+			Assert.Equal(6, bosses.Select(b => b.GetDbKey()).Distinct().Count());
+			// The first stage: four normal rooms and its boss room, from the first.
+			Assert.Equal(5, run.StageRoomCount);
+			Assert.Equal(0, run.CurrentStageRoomIndex);
+			Assert.Equal(RoomTypes.NORMAL, run.ActiveRoom.roomType);
+
+			ContinueHome(KillHero());
+		}
+
+		[Fact]
+		public void ARoomIsClearedWhenItsMonstersDieAndItsChestIsCaught()
+		{
+			var run = StartRun();
+			var user = VKGameSystem.Shared.userData;
+			BigInteger before = user.souls;
+			var room = run.ActiveRoom;
+
+			// Each wave spawns, then dies to the last monster.
+			var world = BattleStage.Shared.World;
+			foreach (var wave in room.Waves) {
+				FramesUntil(() => world.MonsterCount == wave.spawners.Length, 600, "the wave did not spawn");
+				foreach (var mon in world.cachedMonsterUnits.ToArray())
+					mon.Hp.Damage(mon.Hp.HpMax, true);
+				FramesUntil(() => world.MonsterCount == 0, 60, "monsters alive");
+			}
+
+			// The chest drops, opens and its souls fly to the hero; then the room is cleared.
+			FramesUntil(() => room.exitGate.gameObject.activeSelf, 1800, "the gate stays shut");
+			int souls = RaidRunContext.Shared.CollectedSouls;
+			Assert.True(souls >= 10);
+			Assert.Equal(before + souls, user.souls);
+			Assert.Equal(before + souls, UserGameData.LoadOrCreate().souls);
+
+			ContinueHome(KillHero());
+		}
+
+		[Fact]
+		public void TheHerosDeathShowsTheTakingsAndContinueGoesHomeWithThemSaved()
+		{
+			StartRun();
+			var user = VKGameSystem.Shared.userData;
+			BigInteger before = user.souls;
+			int cores = user.cores;
+			FramesUntil(() => BattleStage.Shared.World.MonsterCount > 0, 600, "the room did not start");
+			// What the hero has caught so far in this room.
+			for (int i = 0; i < 3; i++)
+				DropObjectSpawner.DropSoulsShuffle(10, BattleStage.Shared.Hero.WorldPosition2D);
+			DropObjectSpawner.DropCore(BattleStage.Shared.Hero.WorldPosition2D);
+			FramesUntil(() => RaidRunContext.Shared.CollectedSouls == 30 && RaidRunContext.Shared.CollectedCores == 1, 600, "drops not caught");
+
+			var result = KillHero();
+			GameHost.Frames(2);
+			result.OnPointerClick(null);
+			GameHost.Frames(2);
+			Assert.Equal("30", result.tSoulAmount.text);
+			Assert.Equal("1", result.tCoreAmount.text);
+
+			ContinueHome(result);
+			Assert.Null(RaidRunContext.Shared);
+			var saved = UserGameData.LoadOrCreate();
+			Assert.Equal(before + 30, saved.souls);
+			Assert.Equal(cores + 1, saved.cores);
+		}
+	}
+}

@@ -1,0 +1,173 @@
+using System;
+using System.Linq;
+using EvnonexHost;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Evnonex.Tests
+{
+	/// The witch battles of the boss rooms: the small boss morphs in when the big boss dies, it
+	/// goes to phase 2 (its servant joins) at 60 % HP, and a run counts its killed boss once.
+	public class BossTests
+	{
+		static void FramesUntil(Func<bool> done, int max, string what)
+		{
+			for (int i = 0; i < max && !done(); i++)
+				GameHost.Frames(1);
+			Assert.True(done(), what);
+		}
+
+		static MonsterUnit FindMonster(Func<MonsterUnit, bool> match)
+		{
+			return BattleStage.Shared.World.cachedMonsterUnits
+				.Select(a => a.GetComponent<MonsterUnit>())
+				.FirstOrDefault(m => m != null && m.LiveModel != null && !m.Actor.IsDead && match(m));
+		}
+
+		static MonsterUnit FindBoss(MonsterUnit except = null)
+		{
+			return FindMonster(m => m.LiveModel.Type == MonsterTypes.BOSS && m != except);
+		}
+
+		/// The hero steps on the room's trigger and hits the witch: she morphs into the big boss,
+		/// whose fight begins once its HP bar has charged.
+		static MonsterUnit EnterAndWakeTheWitch()
+		{
+			FramesUntil(() => Object.FindObjectOfType<NpcActor>() != null, 600, "no witch in the room");
+			var trigger = Object.FindObjectOfType<BossRoomTrigger>();
+			BattleStage.Shared.Hero.WorldPosition2D = trigger.transform.position;
+			FramesUntil(() => trigger == null, 60, "the trigger did not see the hero");
+			Object.FindObjectOfType<NpcActor>().Hp.Damage(1f);
+
+			FramesUntil(() => FindBoss() != null, 600, "no big boss");
+			FramesUntil(() => BossHpUI.Shared.HpCurrent == BossHpUI.Shared.HpMax && BattleStage.Shared.UnityTimeScale == 1f,
+				600, "the big boss's fight did not begin");
+			return FindBoss();
+		}
+
+		static MonsterUnit WaitTheSmallBoss(MonsterUnit big)
+		{
+			FramesUntil(() => FindBoss(big)?.Actor.AiRunner != null, 900, "no small boss");
+			GameHost.Frames(2);
+			return FindBoss(big);
+		}
+
+		/// The boss's room as its scene in the stage, and its battle as the run's composer runs it.
+		static Scheduler.UpdateHandle StartBattle(string key, out BossModel boss)
+		{
+			TestGame.Start();
+			FramesUntil(() => BattleStage.IsReady && BattleStage.Shared.Hero != null, 600, "no hero in the stage");
+			Scenes.BossRoom("scene-cforest-boss", key);
+			GameHost.Frames(2);
+			boss = key.GetKeyedModel<BossModel>();
+			return boss.runner.New().Run(boss, 0).StartSchedulerUpdate();
+		}
+
+		static void EndBattle(Scheduler.UpdateHandle battle)
+		{
+			battle.Dispose();
+			BossHpUI.Destroy();
+			Object.DestroyImmediate(Object.FindObjectOfType<StageRoom>().gameObject);
+			foreach (var a in BattleStage.Shared.World.cachedMonsterUnits.ToArray())
+				a.Hp.Kill();
+			BattleStage.Shared.UnityTimeScale = 1f;
+			GameHost.Frames(2);
+		}
+
+		[Fact]
+		public void TheSmallBossMorphsInWhenTheBigBossDies()
+		{
+			var battle = StartBattle(BattleRunComposer.kSAKURA_BOSS_KEY, out var boss);
+			try {
+				var big = EnterAndWakeTheWitch();
+				Assert.Equal(boss.bigBossKey, big.modelKey);
+				GameHost.Wait(1f);
+				Assert.Null(FindBoss(big));
+
+				big.Hp.Kill();
+				var small = WaitTheSmallBoss(big);
+
+				Assert.True(big.Actor.IsDead);
+				Assert.Equal(boss.smallBossKey, small.modelKey);
+				Assert.IsType<AiBoss.SakuraSmallBossAI>(small.Actor.AiRunner);
+				// The bar goes on from the small boss's full HP.
+				Assert.Equal(small.Hp.HpMax, BossHpUI.Shared.HpCurrent);
+			} finally {
+				EndBattle(battle);
+			}
+		}
+
+		[Fact]
+		public void TheSmallBossGoesToPhase2At60PercentHp()
+		{
+			var battle = StartBattle(BattleRunComposer.kNEEDLE_BOSS_KEY, out var boss);
+			try {
+				var big = EnterAndWakeTheWitch();
+				big.Hp.Kill();
+				var small = WaitTheSmallBoss(big);
+				string servant = boss.runner.GetSharedModel<Boss.NeedleWitchBattle.RunModel>().servantKey;
+
+				small.Hp.HpCurrent = small.Hp.HpMax * 0.61f;
+				GameHost.Wait(1f);
+				Assert.Null(FindMonster(m => m.modelKey == servant));
+
+				// Phase 2: its servant joins it.
+				small.Hp.HpCurrent = small.Hp.HpMax * 0.59f;
+				FramesUntil(() => FindMonster(m => m.modelKey == servant) != null, 300, "phase 2 did not begin");
+			} finally {
+				EndBattle(battle);
+			}
+		}
+
+		[Fact]
+		public void TheRunCountsItsKilledBossOnce()
+		{
+			// From home into a run, through the first stage's normal rooms to its boss room.
+			TestGame.Start();
+			FramesUntil(() => HomeUI.Shared != null && BattleStage.IsReady && BattleStage.Shared.Hero != null, 600, "no hero at home");
+			Assert.True(GameHost.Click("btnRaid"));
+			FramesUntil(() => Object.FindObjectOfType<HomeRaidHeroSelectUI>() != null, 120, "no hero select");
+			GameHost.Frames(30);
+			Assert.True(GameHost.Click("btnNext"));
+			FramesUntil(() => Object.FindObjectOfType<HomeRaidReadyOverUI>() != null, 120, "no raid ready");
+			Assert.True(GameHost.Click("btnNext"));
+			FramesUntil(() => BattleRunComposer.Shared != null, 600, "no battle");
+			var run = BattleRunComposer.Shared;
+			while (true) {
+				FramesUntil(() => run.ActiveRoom != null && run.ActiveRoom.IsInitialized, 1200, "no room");
+				var room = run.ActiveRoom;
+				if (room.roomType == RoomTypes.BOSS)
+					break;
+				FramesUntil(() => {
+					foreach (var a in BattleStage.Shared.World.cachedMonsterUnits.ToArray())
+						a.Hp.Kill();
+					return room.exitGate.gameObject.activeSelf;
+				}, 3600, "the gate stays shut");
+				BattleStage.Shared.Hero.WorldPosition2D = room.exitGate.transform.position;
+				FramesUntil(() => run.ActiveRoom != room, 600, "the gate does not lead on");
+			}
+			Assert.Equal(0, RaidRunContext.Shared.BossKillCouint);
+
+			var big = EnterAndWakeTheWitch();
+			big.Hp.Kill();
+			WaitTheSmallBoss(big).Hp.Kill();
+			FramesUntil(() => RaidRunContext.Shared.BossKillCouint > 0, 1200, "the boss's death was not reported");
+			// The chest drops and the run waits for the hero at the gate: still one boss.
+			GameHost.Wait(5f);
+			Assert.Equal(1, RaidRunContext.Shared.BossKillCouint);
+			Assert.False(run.isBossDead);
+
+			// The hero falls and the run goes home.
+			var hp = BattleStage.Shared.Hero.Hp;
+			hp.Damage(hp.HpMax, true);
+			FramesUntil(() => BattleRunResultUI.Shared != null, 600, "no result screen");
+			var result = BattleRunResultUI.Shared;
+			GameHost.Frames(2);
+			result.OnPointerClick(null);
+			FramesUntil(() => result.btnContinue.enabled, 600, "continue stays disabled");
+			Assert.True(GameHost.Click("btnContinue"));
+			FramesUntil(() => BattleRunComposer.Shared == null && HomeUI.Shared != null, 600, "not home again");
+		}
+	}
+}
