@@ -1,5 +1,5 @@
 // The boss rooms (`scene-<theme>-boss`): a StageRoom of type BOSS with the boss's room setting (the
-// area and corners the bosses roam, the door, the floor the small boss breaks), the trigger that
+// area and corners the bosses roam, the door, the terrain the small boss breaks), the trigger that
 // starts the battle, the boss's place and the camera group of the battle.
 // Layout, in world units: the hero enters at the bottom (0, -7), the trigger line is at y -4, the
 // boss stands at (0, 3), the exit is at the top (0, 8).
@@ -102,7 +102,7 @@ namespace EvnonexHost
 
         static void TriggerBox(GameObject go, Vector2 size)
         {
-            var box = go.GetComponent<BoxCollider2D>() ?? go.AddComponent<BoxCollider2D>();
+            var box = go.AddComponent<BoxCollider2D>();
             box.isTrigger = true;
             box.size = size;
         }

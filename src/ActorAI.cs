@@ -24,6 +24,7 @@ namespace Evnonex
         public bool IsRunning => running && !paused;
 
         private QueueWorker<Job> jobs;
+        private int runFrame;
 
         protected override void Awake()
         {
@@ -41,9 +42,13 @@ namespace Evnonex
             Actor = null;
         }
 
+        /// <summary>
+        /// Ticking starts on the next frame, once whoever started the actor has set it up.
+        /// </summary>
         public void Run(BattleActor actor)
         {
             Actor = actor;
+            runFrame = Time.frameCount;
             OnRun();
         }
 
@@ -119,7 +124,7 @@ namespace Evnonex
 
         private void Update()
         {
-            if (!IsRunning) return;
+            if (!IsRunning || Time.frameCount <= runFrame) return;
             OnTick(Actor.ActorDeltaTime);
             // The tick may have closed or paused the AI.
             if (IsRunning) jobs.ExecuteAll(DispatchJob);

@@ -108,10 +108,8 @@ namespace Evnonex
             roomtrigger = null;
             handleCamSize.Invalidate();
 
-            if (bundleName != null)
-            {
-                AssetManager.Shared.UnloadBundle(bundleName);
-            }
+            // The boss's assets came from the big boss's bundle.
+            AssetManager.Shared.UnloadBundle(bundleName);
             bundleName = null;
 
             Model = null;

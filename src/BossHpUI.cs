@@ -5,8 +5,8 @@ using TMPro;
 using UnityEngine;
 
 /// <summary>
-/// The HP bar of a boss fight: one bar over all the forms of the boss, hidden until Init; each
-/// linked boss's damage is taken off HpCurrent.
+/// The HP bar of a boss fight: one bar over all the forms of the boss, hidden until Init; the HP
+/// each linked boss loses is taken off HpCurrent.
 /// </summary>
 public class BossHpUI : MonoBehaviourSingleton<BossHpUI>
 {
@@ -18,7 +18,7 @@ public class BossHpUI : MonoBehaviourSingleton<BossHpUI>
 	public float HpMax { get; protected set; }
 	public float HpCurrent { get; set; }
 
-	private readonly List<HpUnit> linkedHps = new List<HpUnit>();
+	private readonly Dictionary<MonsterUnit, HpUnit> linkedHps = new Dictionary<MonsterUnit, HpUnit>();
 
 	public static BossHpUI DestroyAndCreate()
 	{
@@ -34,13 +34,11 @@ public class BossHpUI : MonoBehaviourSingleton<BossHpUI>
 
 	protected override void DoClose()
 	{
-		foreach (var hp in linkedHps)
+		foreach (var hp in linkedHps.Values)
 		{
-			hp.Damaged -= Boss_Damaged;
+			hp.HpCurrentChanged -= Boss_HpCurrentChanged;
 		}
 		linkedHps.Clear();
-		hpBar = null;
-		tHp = null;
 		base.DoClose();
 	}
 
@@ -58,25 +56,30 @@ public class BossHpUI : MonoBehaviourSingleton<BossHpUI>
 
 	public void Link(MonsterUnit boss)
 	{
-		boss.Hp.Damaged -= Boss_Damaged;
-		boss.Hp.Damaged += Boss_Damaged;
-		linkedHps.Add(boss.Hp);
+		boss.Hp.HpCurrentChanged -= Boss_HpCurrentChanged;
+		boss.Hp.HpCurrentChanged += Boss_HpCurrentChanged;
+		linkedHps[boss] = boss.Hp;
 	}
 
 	/// <summary>
-	/// Stops following the boss at once; the returned routine waits until the bar has caught up
-	/// with HpCurrent.
+	/// Stops following the boss at once, even one already gone with its hp; the returned routine
+	/// waits until the bar has caught up with HpCurrent.
 	/// </summary>
 	public IEnumerator Unlink(MonsterUnit boss)
 	{
-		boss.Hp.Damaged -= Boss_Damaged;
-		linkedHps.Remove(boss.Hp);
+		if (linkedHps.Remove(boss, out var hp))
+		{
+			hp.HpCurrentChanged -= Boss_HpCurrentChanged;
+		}
 		return this.WaitUntil(() => hpBar.CachedImage.fillAmount == hpBar.targetValue);
 	}
 
-	void Boss_Damaged(HpUnit hp, float amount)
+	void Boss_HpCurrentChanged(HpUnit hp, float oldvalue, float newvalue)
 	{
-		HpCurrent = Mathf.Max(0f, HpCurrent - amount);
+		if (newvalue < oldvalue)
+		{
+			HpCurrent = Mathf.Max(0f, HpCurrent - (oldvalue - newvalue));
+		}
 	}
 
 	void Update()

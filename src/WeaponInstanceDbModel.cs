@@ -15,7 +15,7 @@ namespace Evnonex
 		public const int kMAX_LEVEL = 10;
 
 		public bool isLocked = false;
-		public int level = 1;
+		public int level = 0;
 
 		[JsonIgnore]
 		public bool IsMaxLevel => level >= kMAX_LEVEL;

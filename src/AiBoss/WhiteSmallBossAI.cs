@@ -27,7 +27,7 @@ namespace Evnonex.AiBoss
 		private ActorMotionActionRunner runnerBolt;
 		private ActorMotionActionRunner runnerSword2;
 
-		enum Patterns
+		protected enum Patterns
 		{
 			IDLE,
 			LASER2,
@@ -72,10 +72,12 @@ namespace Evnonex.AiBoss
 			Actor.LookAiTarget(tg != null);
 		}
 
+		// Fixed rotation with no phase change: LASER2, BOLT, SWORD2, then back to LASER2.
+		protected virtual Patterns[] Rotation => new[] { Patterns.LASER2, Patterns.BOLT, Patterns.SWORD2 };
+
 		IEnumerator CO_Think()
 		{
-			// Fixed rotation with no phase change: LASER2, BOLT, SWORD2, then back to LASER2.
-			Patterns[] phase = new[] { Patterns.LASER2, Patterns.BOLT, Patterns.SWORD2 };
+			Patterns[] phase = Rotation;
 
 			int phaseIndex = 0;
 			while (true)

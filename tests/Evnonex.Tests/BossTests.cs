@@ -2,6 +2,8 @@ using System;
 using System.Linq;
 using EvnonexHost;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -11,6 +13,8 @@ namespace Evnonex.Tests
 	/// goes to phase 2 (its servant joins) at 60 % HP, and a run counts its killed boss once.
 	public class BossTests
 	{
+		const string kROOM = "boss-room";
+
 		static void FramesUntil(Func<bool> done, int max, string what)
 		{
 			for (int i = 0; i < max && !done(); i++)
@@ -41,7 +45,8 @@ namespace Evnonex.Tests
 			Object.FindObjectOfType<NpcActor>().Hp.Damage(1f);
 
 			FramesUntil(() => FindBoss() != null, 600, "no big boss");
-			FramesUntil(() => BossHpUI.Shared.HpCurrent == BossHpUI.Shared.HpMax && BattleStage.Shared.UnityTimeScale == 1f,
+			FramesUntil(() => BossHpUI.Shared.HpMax > 0f && BossHpUI.Shared.HpCurrent == BossHpUI.Shared.HpMax
+				&& BattleStage.Shared.UnityTimeScale == 1f,
 				600, "the big boss's fight did not begin");
 			return FindBoss();
 		}
@@ -53,13 +58,15 @@ namespace Evnonex.Tests
 			return FindBoss(big);
 		}
 
-		/// The boss's room as its scene in the stage, and its battle as the run's composer runs it.
+		/// The boss's room loaded as a scene into the stage, and its battle as the run's composer
+		/// runs it.
 		static Scheduler.UpdateHandle StartBattle(string key, out BossModel boss)
 		{
 			TestGame.Start();
 			FramesUntil(() => BattleStage.IsReady && BattleStage.Shared.Hero != null, 600, "no hero in the stage");
-			Scenes.BossRoom("scene-cforest-boss", key);
-			GameHost.Frames(2);
+			Engine.SceneBuilders[kROOM] = () => Scenes.BossRoom(kROOM, key);
+			SceneManager.LoadScene(kROOM, LoadSceneMode.Additive);
+			FramesUntil(() => Object.FindObjectOfType<StageRoom>()?.IsInitialized == true, 60, "no boss room");
 			boss = key.GetKeyedModel<BossModel>();
 			return boss.runner.New().Run(boss, 0).StartSchedulerUpdate();
 		}
@@ -68,7 +75,7 @@ namespace Evnonex.Tests
 		{
 			battle.Dispose();
 			BossHpUI.Destroy();
-			Object.DestroyImmediate(Object.FindObjectOfType<StageRoom>().gameObject);
+			SceneManager.UnloadSceneAsync(kROOM);
 			foreach (var a in BattleStage.Shared.World.cachedMonsterUnits.ToArray())
 				a.Hp.Kill();
 			BattleStage.Shared.UnityTimeScale = 1f;
@@ -88,7 +95,7 @@ namespace Evnonex.Tests
 				big.Hp.Kill();
 				var small = WaitTheSmallBoss(big);
 
-				Assert.True(big.Actor.IsDead);
+				Assert.True(big == null, "the big boss is still there");
 				Assert.Equal(boss.smallBossKey, small.modelKey);
 				Assert.IsType<AiBoss.SakuraSmallBossAI>(small.Actor.AiRunner);
 				// The bar goes on from the small boss's full HP.
@@ -150,8 +157,14 @@ namespace Evnonex.Tests
 			Assert.Equal(0, RaidRunContext.Shared.BossKillCouint);
 
 			var big = EnterAndWakeTheWitch();
+			// Out of the bosses' sight, the hero lives through the fight.
+			BattleStage.Shared.Hero.WorldPosition2D = new Vector2(40f, -40f);
 			big.Hp.Kill();
-			WaitTheSmallBoss(big).Hp.Kill();
+			var small = WaitTheSmallBoss(big);
+			// Past phase 2, whose servant joins it in slow motion, the small boss falls.
+			small.Hp.HpCurrent = small.Hp.HpMax * 0.5f;
+			GameHost.Wait(6f);
+			small.Hp.Kill();
 			FramesUntil(() => RaidRunContext.Shared.BossKillCouint > 0, 1200, "the boss's death was not reported");
 			// The chest drops and the run waits for the hero at the gate: still one boss.
 			GameHost.Wait(5f);
