@@ -28,26 +28,7 @@ namespace EvnonexHost
 
         public static void BattleRoot()
         {
-            var stage = new GameObject("BattleStage", typeof(BattleStage));
-            new GameObject("CM vcam", typeof(CinemachineVirtualCamera)).transform.SetParent(stage.transform, false);
-            var keeper = new GameObject("Timekeeper", typeof(Chronos.Timekeeper));
-            keeper.transform.SetParent(stage.transform, false);
-            Clock(keeper, "Stage", "");
-            Clock(keeper, "World", "Stage");
-            Clock(keeper, "Hero", "Stage");
-
-            var cam = new GameObject("Main Camera") { tag = "MainCamera" };
-            cam.transform.position = new Vector3(0f, 0f, -10f);
-            cam.AddComponent<Camera>();
-            cam.AddComponent<CinemachineBrain>();
-            cam.AddComponent<CameraTouchHelper>();
-
-            var input = new GameObject("StageInput", typeof(StageInput), typeof(CameraFollow));
-            var bound = new GameObject("BackgroundBound") { layer = CommonConsts.kLAYER_UI_CUSTOM };
-            bound.transform.SetParent(input.transform, false);
-            bound.AddComponent<BoxCollider2D>().size = new Vector2(100f, 60f);
-
-            new GameObject("UiCamera", typeof(Camera), typeof(UiCamera));
+            StageObjects();
 
             // VirtualPad looks the "UI" canvas up by name.
             var ui = new GameObject("UI", typeof(Canvas));
