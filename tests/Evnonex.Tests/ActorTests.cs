@@ -10,25 +10,9 @@ namespace Evnonex.Tests
 	/// a monster, poison ticks and wears off, and death takes the monster out of the World.
 	public class ActorTests
 	{
-		static WeaponActor StartHero()
-		{
-			TestGame.Start();
-			for (int i = 0; i < 600 && !(BattleStage.IsReady && BattleStage.Shared.Hero != null); i++)
-				GameHost.Frames(1);
-			Assert.True(BattleStage.IsReady && BattleStage.Shared.Hero != null, "no hero in the stage");
-			return BattleStage.Shared.Hero;
-		}
-
-		/// A normal monster of the table, spawned from its prefab far from the hero so that neither
-		/// wakes the other; it starts itself and enters the World on its first frame.
 		static MonsterUnit SpawnMonster(WeaponActor hero)
 		{
-			string key = VkDB.monsterTable.defineMap.Values.First(m => m.type == MonsterTypes.NORMAL).key;
-			var bmodel = LocalDBExtension.GetKeyedModel<AiActorBaseModel>(key);
-			var mon = bmodel.pathAsset.NewNow<MonsterUnit>(BattleStage.Shared.NodeObject, hero.WorldPosition2D + Vector2.right * 20f);
-			mon.modelKey = key;
-			GameHost.Frames(2);
-			Assert.True(mon.Actor.IsInitialized);
+			var mon = TestGame.SpawnMonster(hero);
 			// No regeneration, so every change of hp below is damage.
 			mon.Hp.HpRegen = 0f;
 			return mon;
@@ -46,7 +30,7 @@ namespace Evnonex.Tests
 		[Fact]
 		public void HeroWeaponHitTakesTheDefenceAdjustedDamage()
 		{
-			var hero = StartHero();
+			var hero = TestGame.StartHero();
 			var mon = SpawnMonster(hero);
 			float before = mon.Hp.HpCurrent;
 
@@ -67,7 +51,7 @@ namespace Evnonex.Tests
 		[Fact]
 		public void PoisonTicksDamageOverTimeAndWearsOff()
 		{
-			var hero = StartHero();
+			var hero = TestGame.StartHero();
 			var mon = SpawnMonster(hero);
 			var defense = mon.Actor.CachedDefenseUnit;
 			float tick = mon.Hp.HpMax * 0.01f;
@@ -102,7 +86,7 @@ namespace Evnonex.Tests
 		[Fact]
 		public void DeathTakesTheMonsterOutOfTheWorld()
 		{
-			var hero = StartHero();
+			var hero = TestGame.StartHero();
 			var mon = SpawnMonster(hero);
 			var actor = mon.Actor;
 			var hp = mon.Hp;

@@ -11,27 +11,6 @@ namespace Evnonex.Tests
 	/// attacks the hero in range and moves toward it out of range, by its pattern's factors.
 	public class AiTests
 	{
-		static WeaponActor StartHero()
-		{
-			TestGame.Start();
-			for (int i = 0; i < 600 && !(BattleStage.IsReady && BattleStage.Shared.Hero != null); i++)
-				GameHost.Frames(1);
-			Assert.True(BattleStage.IsReady && BattleStage.Shared.Hero != null, "no hero in the stage");
-			return BattleStage.Shared.Hero;
-		}
-
-		/// A normal monster of the table, far enough from the hero that it sleeps on.
-		static MonsterUnit SpawnMonster(WeaponActor hero)
-		{
-			string key = VkDB.monsterTable.defineMap.Values.First(m => m.type == MonsterTypes.NORMAL).key;
-			var bmodel = LocalDBExtension.GetKeyedModel<AiActorBaseModel>(key);
-			var mon = bmodel.pathAsset.NewNow<MonsterUnit>(BattleStage.Shared.NodeObject, hero.WorldPosition2D + Vector2.right * 20f);
-			mon.modelKey = key;
-			GameHost.Frames(2);
-			Assert.True(mon.Actor.IsInitialized);
-			return mon;
-		}
-
 		static float Distance(BattleActor a, BattleActor b)
 		{
 			return (a.WorldPosition2D - b.WorldPosition2D).magnitude;
@@ -50,8 +29,8 @@ namespace Evnonex.Tests
 		[Fact]
 		public void BasicSleepWakesOnAHit()
 		{
-			var hero = StartHero();
-			var mon = SpawnMonster(hero);
+			var hero = TestGame.StartHero();
+			var mon = TestGame.SpawnMonster(hero);
 			var actor = mon.Actor;
 
 			GameHost.Wait(1f);
@@ -68,8 +47,8 @@ namespace Evnonex.Tests
 		[Fact]
 		public void MonsterActiveAttacksInRangeAndMovesOutOfRange()
 		{
-			var hero = StartHero();
-			var mon = SpawnMonster(hero);
+			var hero = TestGame.StartHero();
+			var mon = TestGame.SpawnMonster(hero);
 			var actor = mon.Actor;
 
 			// The monster's pattern maps its starting factors to an attack and to a trace.

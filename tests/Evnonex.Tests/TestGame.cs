@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using EvnonexHost;
+using UnityEngine;
 using Xunit;
 
 // The engine stand-in is one process-wide world, as Unity's is: tests run one at a time.
@@ -16,6 +18,29 @@ namespace Evnonex.Tests
 		public static void Start()
 		{
 			GameHost.Start(DataPath);
+		}
+
+		/// The game started, with the hero spawned in the stage.
+		public static WeaponActor StartHero()
+		{
+			Start();
+			for (int i = 0; i < 600 && !(BattleStage.IsReady && BattleStage.Shared.Hero != null); i++)
+				GameHost.Frames(1);
+			Assert.True(BattleStage.IsReady && BattleStage.Shared.Hero != null, "no hero in the stage");
+			return BattleStage.Shared.Hero;
+		}
+
+		/// A normal monster of the table, spawned from its prefab far from the hero so that neither
+		/// wakes the other; it starts itself and enters the World on its first frame.
+		public static MonsterUnit SpawnMonster(WeaponActor hero)
+		{
+			string key = VkDB.monsterTable.defineMap.Values.First(m => m.type == MonsterTypes.NORMAL).key;
+			var bmodel = LocalDBExtension.GetKeyedModel<AiActorBaseModel>(key);
+			var mon = bmodel.pathAsset.NewNow<MonsterUnit>(BattleStage.Shared.NodeObject, hero.WorldPosition2D + Vector2.right * 20f);
+			mon.modelKey = key;
+			GameHost.Frames(2);
+			Assert.True(mon.Actor.IsInitialized);
+			return mon;
 		}
 	}
 }
