@@ -36,7 +36,7 @@ namespace UnityEngine.UI
 
     // Moving the horizontal scrollbar scrolls the view and reports the new normalized position: the
     // content (set in prefab data) slides left over the viewport (this object unless set), from its
-    // left edge at 0 to its right edge at 1.
+    // left edge on the viewport's left edge at 0 to its right edge on the viewport's right edge at 1.
     public class ScrollRect : Behaviour
     {
         [SerializeField] Scrollbar m_HorizontalScrollbar;
@@ -70,9 +70,15 @@ namespace UnityEngine.UI
             normalizedPosition.x = x;
             if (m_Content != null)
             {
-                var viewport = m_Viewport != null ? m_Viewport : transform as RectTransform;
-                float hidden = Mathf.Max(0f, m_Content.sizeDelta.x - (viewport != null ? viewport.sizeDelta.x : 0f));
-                m_Content.anchoredPosition = new Vector2(-x * hidden, m_Content.anchoredPosition.y);
+                // As Unity's SetNormalizedPosition: the content's left edge, in the viewport's space (its
+                // local position plus its rect, i.e. from its anchors and pivot), goes to the viewport's
+                // left edge less x times the hidden width.
+                var view = (m_Viewport != null ? m_Viewport : transform as RectTransform).rect;
+                var content = m_Content.rect;
+                float hidden = Mathf.Max(0f, content.width - view.width);
+                float contentMin = m_Content.localPosition.x + content.xMin;
+                float targetMin = view.xMin - x * hidden;
+                m_Content.anchoredPosition = new Vector2(m_Content.anchoredPosition.x + targetMin - contentMin, m_Content.anchoredPosition.y);
             }
             if (isActiveAndEnabled) { onValueChanged.Invoke(normalizedPosition); }
         }

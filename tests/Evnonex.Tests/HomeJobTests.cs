@@ -167,11 +167,11 @@ namespace Evnonex.Tests
 			long cost = hunter.GetBaseModel<HeroBaseModel>().summonCost;
 			var ui = OpenHeroManager();
 
-			// No host command drags the carousel; the picker's own scroll brings the hero to the centre.
-			ui.selectUi.ScrollToMatchInstance(hunter.GetDbKey());
+			// A tap on the neighbour item scrolls it to the centre.
+			string item = "HERO-" + (string)hunter.GetBaseModel<HeroBaseModel>().nameKey;
+			Assert.True(GameHost.Click(item));
 			FramesUntil(() => ui.CurrentSelectedHero.liveModel.instanceModel == hunter, 120, "the locked hero is not centred");
 			Assert.False(ui.btnTabLevelup.interactable);
-			string item = "HERO-" + (string)hunter.GetBaseModel<HeroBaseModel>().nameKey;
 
 			User.souls = (BigInteger)(cost - 1);
 			Assert.True(GameHost.Click(item));
@@ -197,9 +197,10 @@ namespace Evnonex.Tests
 			Assert.True(GameHost.Click(item));
 			Assert.Equal(hunter.GetDbKey(), User.RaidActiveHeroInstanceKey);
 			Assert.Equal(hunter.GetDbKey(), UserGameData.LoadOrCreate().RaidActiveHeroInstanceKey);
-			ui.selectUi.ScrollToMatchInstance(knight.GetDbKey());
+			string first = "HERO-" + (string)knight.GetBaseModel<HeroBaseModel>().nameKey;
+			Assert.True(GameHost.Click(first));
 			FramesUntil(() => ui.CurrentSelectedHero.liveModel.instanceModel == knight, 120, "the first hero is not centred");
-			Assert.True(GameHost.Click("HERO-" + (string)knight.GetBaseModel<HeroBaseModel>().nameKey));
+			Assert.True(GameHost.Click(first));
 			Assert.Equal(knight.GetDbKey(), User.RaidActiveHeroInstanceKey);
 			HomeIdle();
 		}
