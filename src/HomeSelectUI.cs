@@ -147,6 +147,8 @@ namespace Evnonex
                 ReleaseItem(d);
             }
 
+            // The rebuilt entries are selected anew as their items come under the hit collider.
+            selectedIndex = -1;
             InitSourceDatas();
             BuildDataBound();
         }
@@ -315,9 +317,9 @@ namespace Evnonex
                 return;
             }
 
-            // The normalized scrollbar target is index / (count - 1); index 3 of 7 gives 0.5. With
-            // a single item this divides by zero.
-            var tx = (float)data.index / (float)(datas.Count - 1);
+            // The normalized scrollbar target is index / (count - 1); index 3 of 7 gives 0.5. A
+            // single item sits at 0.
+            var tx = datas.Count > 1 ? (float)data.index / (float)(datas.Count - 1) : 0f;
             
             // handleScroll keeps the running move so DoClose can stop it.
             CO_ScrollMove(tx).StartSchedulerUpdate(ref handleScroll);

@@ -225,8 +225,6 @@ public class HomeServantSummonUI : SerializedMonoBehaviour
                 li.Add(kv.Key);
             }
 
-            // When every kind is already owned, this list is empty. Likewise, the owned list is
-            // empty when the player owns nothing.
             mbdKey = li.GetRandom();
         }
         else
@@ -242,6 +240,8 @@ public class HomeServantSummonUI : SerializedMonoBehaviour
             var list = hh.ToList();
             mbdKey = list.GetRandom();
         }
+        // A roll whose list is empty (every kind owned, or none) picks from every kind.
+        mbdKey = mbdKey ?? VkDB.servantTable.defineMap.Keys.GetRandom();
 
         // The new instance is made from the chosen key. It is passed true, whose effect is decided
         // inside CreateServantInstance.

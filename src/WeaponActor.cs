@@ -175,6 +175,25 @@ namespace Evnonex {
         }
         #endregion
 
+        #region -- Action trigger --
+        /// <summary>
+        /// The body (the one collider on this rigidbody; the sensors have their own) entering a
+        /// station's trigger makes it the hero's active action trigger; leaving clears it if still active.
+        /// </summary>
+        void OnTriggerEnter2D(Collider2D c) {
+            var trigger = c.GetComponent<IActionTrigger>();
+            if (trigger != null && HeroAi != null) {
+                HeroAi.ActiveActionTrigger = trigger;
+            }
+        }
+
+        void OnTriggerExit2D(Collider2D c) {
+            if (HeroAi != null && HeroAi.ActiveActionTrigger == c.GetComponent<IActionTrigger>()) {
+                HeroAi.ActiveActionTrigger = null;
+            }
+        }
+        #endregion
+
         /// <summary>
         /// Begins at the body centre. Flag 2 strikes straight ahead and flag 5 along the aim of the
         /// weapon view; the others strike toward the target (the hero's targeting target, else the

@@ -12,7 +12,10 @@ namespace Evnonex
 		/// </summary>
 		public const int kVERSION = 0;
 
-		public const int kMAX_LEVEL = 10;
+		/// <summary>
+		/// Screens show the stored level plus one, so the top stored level 9 shows as LV 10 / 10.
+		/// </summary>
+		public const int kMAX_LEVEL = 9;
 
 		public bool isLocked = false;
 		public int level = 0;

@@ -47,6 +47,11 @@ namespace Evnonex.Tests
 		static T Open<T>(string button) where T : Component
 		{
 			Assert.True(GameHost.Click(button), button);
+			return Opened<T>();
+		}
+
+		static T Opened<T>() where T : Component
+		{
 			FramesUntil(() => Top<T>() != null && (!(Top<T>() is IInitializable init) || init.IsInitialized), 300, typeof(T).Name + " did not open");
 			GameHost.Frames(10);
 			return Top<T>();
@@ -75,6 +80,12 @@ namespace Evnonex.Tests
 			Assert.Equal(string.Format("{0:#,##0}", souls), HomeTopSoulUI.Shared.txtSouls.text);
 		}
 
+		static HomeWeaponUpgradeCellUI WeaponCell(HomeWeaponUpgradeScrollUI ui, string key)
+		{
+			string name = (string)key.GetKeyedModel<WeaponModel>().nameKey;
+			return ui.GetComponentsInChildren<HomeWeaponUpgradeCellUI>().First(c => c.gameObject.activeInHierarchy && c.tName.text == name);
+		}
+
 		static HomeHeroManageUI OpenHeroManager()
 		{
 			var ui = Open<HomeHeroManageUI>("btnHero");
@@ -93,6 +104,26 @@ namespace Evnonex.Tests
 		{
 			foreach (var s in User.GetInstancedServantModels())
 				UserGameData.DeleteServantInstance(s);
+		}
+
+		// J6
+		[Fact]
+		public void OnTheSmithsBoxATapOpensItsScreenAndOffItThePromptGoes()
+		{
+			HomeIdle();
+			var hero = BattleStage.Shared.Hero;
+			var smith = UnityEngine.Object.FindObjectOfType<WeaponSmithTrigger>();
+			hero.transform.position = smith.transform.position;
+			GameHost.Frames(2);
+			Assert.True(smith.goMessage.activeSelf);
+			GameHost.Touch(TouchPhase.Began, 900, 300);
+			GameHost.Touch(TouchPhase.Ended, 900, 300);
+			Opened<HomeWeaponUpgradeScrollUI>();
+			HomeIdle();
+			hero.transform.position = Vector3.zero;
+			GameHost.Frames(2);
+			Assert.False(smith.goMessage.activeSelf);
+			Assert.Null(hero.HeroAi.ActiveActionTrigger);
 		}
 
 		// J7
@@ -286,8 +317,7 @@ namespace Evnonex.Tests
 			Assert.DoesNotContain(User.GetInstancedWeaponModels(), w => w.BaseModelKey == "SWORD-02");
 			var table = VkDB.weaponTable["SWORD-02"];
 			var ui = Open<HomeWeaponUpgradeScrollUI>("btnWeapon");
-			string name = (string)"SWORD-02".GetKeyedModel<WeaponModel>().nameKey;
-			var cell = ui.GetComponentsInChildren<HomeWeaponUpgradeCellUI>().First(c => c.gameObject.activeInHierarchy && c.tName.text == name);
+			var cell = WeaponCell(ui, "SWORD-02");
 			Assert.True(cell.nodeBuild.gameObject.activeSelf);
 			Assert.Equal(string.Format("{0:#,##0}", table.buildCost), cell.tBuildSoulCost.text);
 
@@ -318,8 +348,7 @@ namespace Evnonex.Tests
 			int level = weapon.level;
 			BigInteger cost = VkDB.levelupCostTable[LevelupCostTypes.WEAPON, level].CostScaled;
 			var ui = Open<HomeWeaponUpgradeScrollUI>("btnWeapon");
-			string name = (string)"SWORD-01".GetKeyedModel<WeaponModel>().nameKey;
-			var cell = ui.GetComponentsInChildren<HomeWeaponUpgradeCellUI>().First(c => c.gameObject.activeInHierarchy && c.tName.text == name);
+			var cell = WeaponCell(ui, "SWORD-01");
 			Assert.Equal($"LV {level + 1} / 10", cell.tLevelStatus.text);
 			Assert.Equal(string.Format("{0:#,##0}", cost), cell.tLevelupCost.text);
 
@@ -336,6 +365,27 @@ namespace Evnonex.Tests
 			Assert.Equal($"LV {level + 2} / 10", cell.tLevelStatus.text);
 			Assert.Equal(string.Format("{0:#,##0}", VkDB.levelupCostTable[LevelupCostTypes.WEAPON, level + 1].CostScaled), cell.tLevelupCost.text);
 			HomeIdle();
+		}
+
+		// J13, the last level
+		[Fact]
+		public void TheTenthWeaponLevelIsTheLastAndShowsMastered()
+		{
+			HomeIdle();
+			var weapon = User.GetInstancedWeaponModels().First(w => w.BaseModelKey == "SWORD-01");
+			int level = weapon.level;
+			weapon.level = 8;
+			User.souls = VkDB.levelupCostTable[LevelupCostTypes.WEAPON, 8].CostScaled;
+			var ui = Open<HomeWeaponUpgradeScrollUI>("btnWeapon");
+			var cell = WeaponCell(ui, "SWORD-01");
+			Assert.Equal("LV 9 / 10", cell.tLevelStatus.text);
+			Tap(cell.btnLevelup);
+			Assert.Equal("LV 10 / 10", cell.tLevelStatus.text);
+			Assert.False(cell.btnLevelup.gameObject.activeSelf);
+			Assert.True(cell.goMastered.activeSelf);
+			HomeIdle();
+			weapon.level = level;
+			VkDB.SaveInstanceDB(weapon);
 		}
 
 		// J14
@@ -395,6 +445,34 @@ namespace Evnonex.Tests
 			HomeIdle();
 		}
 
+		// J15, with two servants
+		[Fact]
+		public void AfterAConversionTheShownServantIsSelectedAndTheLastOnesConvertToo()
+		{
+			HomeIdle();
+			OwnOnlyServant("FAIRY");
+			string wisp = UserGameData.CreateServantInstance("WISP", true).GetDbKey();
+			var ui = Open<HomeServantManageUI>("btnServant");
+			FramesUntil(() => ui.CurrentSelectedServant != null, 120, "no servant selected");
+			Assert.True(GameHost.Click("btnConversionSoul"));
+			Assert.True(GameHost.Click("btnConfirm"));
+			GameHost.Frames(30);
+			Assert.Equal(wisp, ui.CurrentSelectedServant.liveModel.instanceModel.GetDbKey());
+			Assert.Equal(0f, ui.selectUi.nodeViewport.GetComponent<UnityEngine.UI.ScrollRect>().horizontalScrollbar.value);
+
+			User.souls = VkDB.levelupCostTable[LevelupCostTypes.SERVANT, 1].CostScaled;
+			Assert.True(GameHost.Click("btnLevelupButton"));
+			Assert.Equal(2, wisp.LoadInstanceDB<ServantInstanceModel>().level);
+			Assert.Equal("LV 2/10", ui.statUi.tLevelStatus.text);
+
+			Assert.True(GameHost.Click("btnConversionSoul"));
+			Assert.True(GameHost.Click("btnConfirm"));
+			GameHost.Frames(5);
+			Assert.Empty(User.servantInstanceKeys);
+			Assert.True(ui.goNoData.activeSelf);
+			HomeIdle();
+		}
+
 		// J16
 		[Fact]
 		public void ASummonTakesThreeCoresAndGivesANewServantOrOpensTheStore()
@@ -424,6 +502,29 @@ namespace Evnonex.Tests
 			Assert.Equal((string)got.GetBaseModel<ServantBaseModel>().nameKey, ui.tServantName.text);
 			Assert.True(GameHost.Click("btnOk"));
 			Assert.Equal(0, Ui.Count);
+			HomeIdle();
+			DropServants();
+		}
+
+		// J16, every kind owned
+		[Fact]
+		public void ASummonByAUserOwningEveryKindStillEndsWithAServant()
+		{
+			HomeIdle();
+			DropServants();
+			foreach (var key in VkDB.servantTable.defineMap.Keys)
+				UserGameData.CreateServantInstance(key, true);
+			// The roll is random; three summons all but surely take the one that wants an unowned kind.
+			for (int i = 0; i < 3; i++) {
+				User.cores = 3;
+				var ui = Open<HomeServantSummonUI>("btnServantSummon");
+				Assert.True(GameHost.Click("btnSummon"));
+				Assert.True(GameHost.Click(ui.gameObject.name));
+				FramesUntil(() => ui.btnOk.gameObject.activeSelf, 300, "no summon result");
+				Assert.True(HomeTopSoulUI.Shared.btnBack.enabled);
+				Assert.True(GameHost.Click("btnOk"));
+			}
+			Assert.Equal(VkDB.servantTable.defineMap.Count + 3, User.servantInstanceKeys.Count);
 			HomeIdle();
 			DropServants();
 		}
