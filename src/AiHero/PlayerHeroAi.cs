@@ -11,7 +11,7 @@ namespace Evnonex.AiHero
     /// any tick, since most members dereference WActor, LiveModel and weaponEnduranceManager set
     /// there.
     /// </summary>
-    public class PlayerHeroAi : ActorAI, IWeaponActorAI
+    public class PlayerHeroAi : ActorAI, IWeaponActorAI, IDamageFilter, IEvasionable
     {
         public enum ShootingModes
         {
@@ -80,6 +80,10 @@ namespace Evnonex.AiHero
             // Only clear Shared if it still points here; a newer hero may already have replaced
             // this one in its Awake.
             if (shared == this) shared = null;
+
+            // A closed AI no longer guards or dodges for the hit point unit Init handed it to.
+            if (WActor != null && WActor.Hp != null) WActor.Hp.DamageFilter = null;
+            if (WActor != null && WActor.Hp != null) WActor.Hp.CachedEvasionable = null;
 
             // Outside a raid run the carried-over battle state is dropped with the hero; inside
             // one it is kept for the next battle.
@@ -159,6 +163,10 @@ namespace Evnonex.AiHero
 
             WActor.Hp.DamagedWithHit -= HpOnDamaged;
             WActor.Hp.DamagedWithHit += HpOnDamaged;
+
+            // The AI is added after HpUnit's Awake looked these up, so it hands itself over here.
+            WActor.Hp.DamageFilter = this;
+            WActor.Hp.CachedEvasionable = this;
 
             InitSpHandler();
 

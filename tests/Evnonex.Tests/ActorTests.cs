@@ -105,5 +105,34 @@ namespace Evnonex.Tests
 			GameHost.Frames(3);
 			Assert.True(actor.IsDead);
 		}
+
+		[Fact]
+		public void AHeldGuardCostsStaminaAndCutsTheDamageByTheWeaponsPercent()
+		{
+			var hero = TestGame.StartHero();
+			// A finger resting on the screen holds the guard.
+			GameHost.Touch(TouchPhase.Began, 640f, 360f);
+			GameHost.Wait(0.5f);
+			float hp = hero.Hp.HpCurrent, stamina = hero.Stamina.current;
+			hero.Hp.Damage(50f);
+
+			// The short sword cuts 40%.
+			Assert.Equal(hp - 30f, hero.Hp.HpCurrent, 3);
+			Assert.True(hero.Stamina.current < stamina);
+			GameHost.Touch(TouchPhase.Ended, 640f, 360f);
+		}
+
+		[Fact]
+		public void AHitDuringADodgeIsEvaded()
+		{
+			var hero = TestGame.StartHero();
+			// A flick dodges.
+			GameHost.Touch(TouchPhase.Began, 640f, 360f);
+			GameHost.Touch(TouchPhase.Moved, 800f, 360f);
+			GameHost.Touch(TouchPhase.Ended, 800f, 360f);
+
+			// Every hit sensor drops a hit its target evades.
+			Assert.True(hero.Hp.TestEvasion(HeroWeaponDamage(hero)));
+		}
 	}
 }

@@ -21,7 +21,7 @@ namespace Evnonex.Tests
 		}
 
 		/// Home, raid ready (hero, then depth), start: the first room of the run is in.
-		static BattleRunComposer StartRun()
+		static BattleRunComposer StartRun(Action atReady = null)
 		{
 			TestGame.Start();
 			// The game's awaits resume on frames of this test's thread.
@@ -32,6 +32,7 @@ namespace Evnonex.Tests
 			GameHost.Frames(30);
 			Assert.True(GameHost.Click("btnNext"));
 			FramesUntil(() => UnityEngine.Object.FindObjectOfType<HomeRaidReadyOverUI>() != null, 120, "no raid ready");
+			atReady?.Invoke();
 			Assert.True(GameHost.Click("btnNext"));
 			FramesUntil(() => BattleRunComposer.Shared != null && BattleRunComposer.Shared.ActiveRoom != null
 				&& BattleRunComposer.Shared.ActiveRoom.IsInitialized && BattleStage.Shared.Hero != null, 1200, "no room in battle");
@@ -126,6 +127,48 @@ namespace Evnonex.Tests
 			var saved = UserGameData.LoadOrCreate();
 			Assert.Equal(before + 30, saved.souls);
 			Assert.Equal(cores + 1, saved.cores);
+		}
+
+		[Fact]
+		public void TheDepthPanelRefusesWhenShortAndScalesTheRunsMonstersHp()
+		{
+			var user = VKGameSystem.Shared.userData;
+			StartRun(() => {
+				var depth = UnityEngine.Object.FindObjectOfType<HomeRaidDepthUI>();
+				user.souls = 500;
+				// The first step costs 300 souls; the second needs 600 in all.
+				Assert.True(GameHost.Click("btnSoulScaleUp"));
+				Assert.Equal("x1.5", depth.tCurrentSoulScale.text);
+				Assert.True(GameHost.Click("btnSoulScaleUp"));
+				Assert.Equal("x1.5", depth.tCurrentSoulScale.text);
+				Assert.False(depth.btnSoulScaleUp.interactable);
+			});
+			Assert.Equal((BigInteger)200, user.souls);
+			FramesUntil(() => BattleStage.Shared.World.MonsterCount > 0, 600, "the room did not start");
+			var mon = UnityEngine.Object.FindObjectOfType<MonsterUnit>();
+			Assert.Equal(VkDB.monsterTable[mon.modelKey].hp * 1.5f, mon.Hp.HpMax, 3);
+			ContinueHome(KillHero());
+		}
+
+		[Fact]
+		public void TheSkillGaugeRunsTheSkillOnlyWhenFull()
+		{
+			StartRun();
+			var ai = Evnonex.AiHero.PlayerHeroAi.Shared;
+			FramesUntil(() => BattleStage.Shared.World.MonsterCount > 0, 600, "the room did not start");
+			// A monster in front of the hero, where the skill's wave goes.
+			var mon = BattleStage.Shared.World.cachedMonsterUnits.First.Value;
+			mon.WorldPosition2D = ai.WActor.WorldPosition2D + ai.WActor.LookDirection * 2f;
+
+			ai.LiveModel.SkillCurrent = 50f;
+			Assert.True(GameHost.Click("skillGauge"));
+			Assert.False(ai.IsSkillCooltime);
+			ai.LiveModel.SkillCurrent = ai.LiveModel.SkillMax;
+			Assert.True(GameHost.Click("skillGauge"));
+			Assert.Equal(0f, ai.LiveModel.SkillCurrent);
+			GameHost.Wait(1f);
+			Assert.True(mon.IsDead);
+			ContinueHome(KillHero());
 		}
 	}
 }
