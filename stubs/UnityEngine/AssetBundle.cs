@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.AssetBundle and AssetBundleManifest (Unity engine): a bundle is a folder
 // StreamingAssets/AB/<bundle>/ holding its assets in the forms Resources holds them, keyed by asset
-// name (a bundle with no folder is empty, as a prefab with no file is blank); the scene of a bundle
+// name (a bundle with no folder is empty: its assets load as null); the scene of a bundle
 // is the scene built under the bundle's name. Async loads complete on a later frame. The manifest
 // lists the bundle folders beside the manifest bundle; a bundle names the bundles it depends on in
 // an optional deps.json (a JSON array of bundle names).

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.Resources and TextAsset (Unity engine): Unity's Assets/Resources is the
 // Resources folder next to the program. "DB/x" reads DB/x.json (or .txt/.bytes) as a TextAsset; a
 // ScriptableObject is a .json file whose fields fill it; a GameObject is a prefab file
-// (<path>.prefab.json), and a prefab with no file loads as a blank object.
+// (<path>.prefab.json), and a prefab with no file loads as null.
 using System;
 using System.IO;
 using System.Text;
@@ -52,7 +52,7 @@ namespace UnityEngine
             if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
                 GameObject prefab = Prefabs.Load(Path.Combine(root, path), FindFile(root, path, ".prefab.json"));
-                return type == typeof(GameObject) ? (Object)prefab : prefab.GetComponent(type);
+                return type == typeof(GameObject) || prefab == null ? (Object)prefab : prefab.GetComponent(type);
             }
             if (typeof(ScriptableObject).IsAssignableFrom(type))
             {
