@@ -8,7 +8,8 @@ using Xunit;
 namespace Evnonex.Tests
 {
 	/// Monster AI in the battle stage: a sleeping monster wakes when it is hit, and an active one
-	/// attacks the hero in range and moves toward it out of range, by its pattern's factors.
+	/// attacks the hero in range and moves toward it out of range, by its pattern's factors; a worm
+	/// stopped by its near sensor bites the hero.
 	public class AiTests
 	{
 		static float Distance(BattleActor a, BattleActor b)
@@ -42,6 +43,22 @@ namespace Evnonex.Tests
 			Assert.Equal(BattleActor.AiStates.ACTIVE, actor.AiState.Value);
 			Assert.IsType<MonsterActive>(actor.AiRunner);
 			Assert.Same(hero.Hp, actor.AiBoard.Target);
+		}
+
+		[Fact]
+		public void AWormComesToTheStillHeroAndBitesIt()
+		{
+			var hero = TestGame.StartHero();
+			var mon = TestGame.SpawnMonster(hero);
+			Assert.Equal("WORM@MON", mon.modelKey);
+			int bites = 0;
+			hero.Hp.Damaged += (hp, amount) => bites++;
+
+			// Woken two steps away, it closes in until its near sensor sees the hero, and bites.
+			mon.Actor.WorldPosition2D = hero.WorldPosition2D + Vector2.right * 2f;
+			HitByHero(hero, mon);
+			GameHost.Wait(5f);
+			Assert.True(bites > 0, "the worm's bite hit the air");
 		}
 
 		[Fact]
