@@ -7,7 +7,8 @@ using Xunit;
 namespace Evnonex.Tests
 {
 	/// Actors in the battle stage: a hit of the hero's weapon takes the defence-adjusted damage off
-	/// a monster, poison ticks and wears off, and death takes the monster out of the World.
+	/// a monster, poison ticks and wears off, each condition starts from a hit of its source, and death
+	/// takes the monster out of the World.
 	public class ActorTests
 	{
 		static MonsterUnit SpawnMonster(WeaponActor hero)
@@ -81,6 +82,32 @@ namespace Evnonex.Tests
 			GameHost.Wait(1f);
 			Assert.Equal(ended, mon.Hp.HpCurrent);
 			Assert.True(ended > 0f && ended < sturdy - lost);
+		}
+
+		[Fact]
+		public void EachConditionStartsFromAHitOfItsSource()
+		{
+			var hero = TestGame.StartHero();
+			var mon = SpawnMonster(hero);
+			var defense = mon.Actor.CachedDefenseUnit;
+			mon.Hp.HpMax = mon.Hp.HpCurrent = 10000f;
+
+			// Venom, fire, a bolt and a claw, as the monsters' actions deal them.
+			foreach (var (act, name, type) in new[] { ("SNAKE-BIG@ACT", "tail-shot", ConditionTypes.POISON),
+				("SNAKE-BIG@ACT", "breath", ConditionTypes.BURN), ("GREY-BIG@ACT", "bolt", ConditionTypes.PARALYSIS),
+				("GREY-BIG@ACT", "claw", ConditionTypes.BLEED) })
+			{
+				var model = act.GetKeyedModel<BattleActorActionListModel>().actionMap[name].timings[0].damage;
+				model.BuildDamage(hero).Apply(mon.Hp, mon.Actor.BodyCenterPosition);
+				GameHost.Frames(2);
+				// A running condition takes no build-up.
+				Assert.Equal(0f, defense.ApplyConditionDamage(type, 1f));
+			}
+
+			// Poison and burn drain hp over time.
+			float hp = mon.Hp.HpCurrent;
+			GameHost.Wait(1f);
+			Assert.True(mon.Hp.HpCurrent < hp);
 		}
 
 		[Fact]
