@@ -99,6 +99,7 @@ namespace Evnonex
         }
 
         protected override void DoClose() {
+            Scheduler.RemoveScheduleWithOwner(this);
             StopMoving();
             EnableMove?.Close();
             EnableMove = null;

@@ -126,9 +126,10 @@ namespace Evnonex {
         /// <summary>
         /// Turns toward dir at the model's rotate speed (degrees per second) while running; a
         /// forced look, an actor not running or one without rotate speed turns at once. lockView
-        /// also locks the view's facing.
+        /// also locks the view's facing; isResetIdleState puts the actor back in its idle motion
+        /// state, stopping any motion it plays.
         /// </summary>
-        public void Look(Vector2 dir, bool force_look = false, bool lockView = false) {
+        public void Look(Vector2 dir, bool force_look = false, bool lockView = false, bool isResetIdleState = false) {
             if (dir.sqrMagnitude <= 0f) return;
             lookTarget = dir.normalized;
             if (force_look || lockView || !IsRunning || RotateSpeed <= 0f) {
@@ -136,6 +137,9 @@ namespace Evnonex {
             }
             if (lockView && View != null) {
                 View.LookLock();
+            }
+            if (isResetIdleState) {
+                ActionMotion?.Stop();
             }
         }
 

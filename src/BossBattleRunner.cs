@@ -1,6 +1,7 @@
 using System.Collections;
 using Cinemachine;
 using DarkTonic.MasterAudio;
+using UnityAsync;
 using UnityEngine;
 
 namespace Evnonex
@@ -87,10 +88,21 @@ namespace Evnonex
             }
 
             isRoomTriggered = false;
-            roomtrigger = room.GetComponentInChildren<BossRoomTrigger>();
+            roomtrigger = room.GetComponentInChildren<BossRoomTrigger>(true);
             roomtrigger.DidEnterHero += RoomtriggerOnDidEnterHero;
+            EnableRoomTrigger(roomtrigger);
 
             BossHpUI.DestroyAndCreate();
+        }
+
+        /// <summary>
+        /// The room holds its trigger off until the battle listens to it; it goes on once the
+        /// witch's NPC stands in the room, so however early the hero walks in, she is there.
+        /// </summary>
+        static async void EnableRoomTrigger(BossRoomTrigger trigger)
+        {
+            await Await.Until(() => FindObjectOfType<NpcActor>() != null);
+            trigger.gameObject.SetActive(true);
         }
 
         protected virtual void RoomtriggerOnDidEnterHero()

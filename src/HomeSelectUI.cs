@@ -363,10 +363,6 @@ namespace Evnonex
 
         public void OnSelected(ISelectUiItem<LIVE_MODEL> item)
         {
-            // An item released from the list (data cleared, then hidden) still reports leaving
-            // the hit collider on the next physics step; it selects nothing.
-            if (item.Data == null) return;
-
             tScrollInfo.text = string.Format("{0}/{1}", item.Data.index + 1, datas.Count);
 
             // DidItemSelected fires only when the index changes; the position counter is updated

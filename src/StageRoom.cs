@@ -27,6 +27,8 @@ namespace Evnonex
             base.Awake();
             goEnterGate.SetActive(false);
             exitGate.gameObject.SetActive(false);
+            // A boss room's trigger stays off until its battle runner listens and the witch is in.
+            GetComponentInChildren<BossRoomTrigger>()?.gameObject.SetActive(false);
         }
 
         protected override void DoClose()

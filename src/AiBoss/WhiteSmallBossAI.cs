@@ -27,7 +27,7 @@ namespace Evnonex.AiBoss
 		private ActorMotionActionRunner runnerBolt;
 		private ActorMotionActionRunner runnerSword2;
 
-		protected enum Patterns
+		enum Patterns
 		{
 			IDLE,
 			LASER2,
@@ -72,12 +72,10 @@ namespace Evnonex.AiBoss
 			Actor.LookAiTarget(tg != null);
 		}
 
-		// Fixed rotation with no phase change: LASER2, BOLT, SWORD2, then back to LASER2.
-		protected virtual Patterns[] Rotation => new[] { Patterns.LASER2, Patterns.BOLT, Patterns.SWORD2 };
-
 		IEnumerator CO_Think()
 		{
-			Patterns[] phase = Rotation;
+			// Fixed rotation with no phase change: LASER2, BOLT, SWORD2, then back to LASER2.
+			Patterns[] phase = new[] { Patterns.LASER2, Patterns.BOLT, Patterns.SWORD2 };
 
 			int phaseIndex = 0;
 			while (true)

@@ -47,7 +47,7 @@ namespace Evnonex.Boss
 		{
 			this.npc = this.runModel.pathReadyNpc.NewNow<NpcActor>( BattleStage.Shared.NodeObject, bossInitialPos );
 			this.npc.Init( DummyActorLiveModel.Create() );
-			this.npc.Look( Vector2.left, true );
+			this.npc.Look( Vector2.left, isResetIdleState: true );
 			
 			// Needs both the hero entering the room and at least one hit on the dormant NPC before
 			// the morph starts.

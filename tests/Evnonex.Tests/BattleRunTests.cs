@@ -101,6 +101,24 @@ namespace Evnonex.Tests
 		}
 
 		[Fact]
+		public void ADodgeIntoTheOpenGateLeadsToTheNextRoom()
+		{
+			var run = StartRun();
+			var room = run.ActiveRoom;
+			FramesUntil(() => {
+				foreach (var a in BattleStage.Shared.World.cachedMonsterUnits.ToArray())
+					a.Hp.Kill();
+				return room.exitGate.gameObject.activeSelf;
+			}, 3600, "the gate stays shut");
+			BattleStage.Shared.Hero.WorldPosition2D = (Vector2)room.exitGate.transform.position + Vector2.down;
+			Assert.True(AiHero.PlayerHeroAi.Shared.TryEvasionAction(Vector2.up));
+			FramesUntil(() => run.ActiveRoom != room && run.ActiveRoom?.IsInitialized == true, 1200, "no next room");
+			GameHost.Wait(1f);
+
+			ContinueHome(KillHero());
+		}
+
+		[Fact]
 		public void TheHerosDeathShowsTheTakingsAndContinueGoesHomeWithThemSaved()
 		{
 			StartRun();

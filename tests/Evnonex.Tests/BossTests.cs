@@ -60,13 +60,18 @@ namespace Evnonex.Tests
 
 		/// The boss's room loaded as a scene into the stage, and its battle as the run's composer
 		/// runs it.
-		static Scheduler.UpdateHandle StartBattle(string key, out BossModel boss)
+		static Scheduler.UpdateHandle StartBattle(string key, out BossModel boss, bool heroOnTrigger = false)
 		{
 			TestGame.Start();
 			FramesUntil(() => BattleStage.IsReady && BattleStage.Shared.Hero != null, 600, "no hero in the stage");
 			Engine.SceneBuilders[kROOM] = () => Scenes.BossRoom(kROOM, key);
 			SceneManager.LoadScene(kROOM, LoadSceneMode.Additive);
 			FramesUntil(() => Object.FindObjectOfType<StageRoom>()?.IsInitialized == true, 60, "no boss room");
+			if (heroOnTrigger) {
+				// The hero walks in before the battle's runner has started.
+				BattleStage.Shared.Hero.WorldPosition2D = Object.FindObjectOfType<StageRoom>().GetComponentInChildren<BossRoomTrigger>(true).transform.position;
+				GameHost.Frames(2);
+			}
 			boss = key.GetKeyedModel<BossModel>();
 			return boss.runner.New().Run(boss, 0).StartSchedulerUpdate();
 		}
@@ -100,6 +105,20 @@ namespace Evnonex.Tests
 				Assert.IsType<AiBoss.SakuraSmallBossAI>(small.Actor.AiRunner);
 				// The bar goes on from the small boss's full HP.
 				Assert.Equal(small.Hp.HpMax, BossHpUI.Shared.HpCurrent);
+			} finally {
+				EndBattle(battle);
+			}
+		}
+
+		[Fact]
+		public void TheHeroInTheTriggerBeforeTheRunnerStillStartsTheBattle()
+		{
+			var battle = StartBattle(BattleRunComposer.kSAKURA_BOSS_KEY, out _, true);
+			try {
+				FramesUntil(() => Object.FindObjectOfType<NpcActor>() != null, 600, "no witch in the room");
+				GameHost.Frames(2);
+				Object.FindObjectOfType<NpcActor>().Hp.Damage(1f);
+				FramesUntil(() => FindBoss() != null, 600, "no big boss");
 			} finally {
 				EndBattle(battle);
 			}

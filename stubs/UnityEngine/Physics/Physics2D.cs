@@ -328,8 +328,10 @@ namespace UnityEngine
             if (rb != null && rb.gameObject != self.gameObject) { SendToObject(rb.gameObject, message, arg); }
         }
 
+        /// An inactive object's scripts get no messages, as in Unity.
         static void SendToObject(GameObject go, string message, object arg)
         {
+            if (!go.activeInHierarchy) { return; }
             foreach (Component comp in go.components.ToArray())
             {
                 if (comp is MonoBehaviour && !comp.destroyed) { Engine.SendMessageTo(comp, message, arg); }
