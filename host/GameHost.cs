@@ -36,10 +36,6 @@ namespace EvnonexHost
         static void RunInitializers(RuntimeInitializeLoadType when)
         {
             Assembly game = Assembly.Load("Evnonex");
-            if (game.GetType("Evnonex.Boot") == null && when == RuntimeInitializeLoadType.BeforeSceneLoad)
-            {
-                Console.WriteLine("[HOST] Boot is not in the build yet (see the left-out list in src/Evnonex.csproj)");
-            }
             foreach (Type type in game.GetTypes())
             {
                 foreach (MethodInfo m in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))

@@ -1,16 +1,9 @@
 // Stand-in for EasyMobile.StoreReview (Easy Mobile plug-in). The store's rating dialog is a service
-// that is not rebuilt here: requests are only counted against the yearly limit.
-using System;
-
+// that is not rebuilt here: a request shows nothing.
 namespace EasyMobile
 {
     public static class StoreReview
     {
-        const int kAnnualRequestCap = 3;
-
-        static int requestYear;
-        static int requestsThisYear;
-
         public static bool IsRatingRequestDisabled()
         {
             // The dialog is never shown, so the user can never choose not to be asked again.
@@ -19,27 +12,13 @@ namespace EasyMobile
 
         public static int GetThisYearRemainingRequests()
         {
-            RollYear();
-            return Math.Max(0, kAnnualRequestCap - requestsThisYear);
+            // No dialog is shown, so none of this year's requests is used up.
+            return int.MaxValue;
         }
 
         public static void RequestRating()
         {
-            if (IsRatingRequestDisabled() || GetThisYearRemainingRequests() <= 0)
-            {
-                return;
-            }
-            requestsThisYear++;
-        }
-
-        static void RollYear()
-        {
-            int year = DateTime.Now.Year;
-            if (year != requestYear)
-            {
-                requestYear = year;
-                requestsThisYear = 0;
-            }
+            // There is no store to show the rating dialog.
         }
     }
 }
