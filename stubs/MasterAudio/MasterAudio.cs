@@ -38,8 +38,13 @@ namespace DarkTonic.MasterAudio
         public static bool PlaySoundAndForget(string sType, float volumePercentage = 1f)
         {
             MasterAudio ma = Instance;
-            return ma != null && !string.IsNullOrEmpty(sType) && volumePercentage > 0f && !PersistentAudioSettings.MixerMuted;
+            bool heard = ma != null && !string.IsNullOrEmpty(sType) && volumePercentage > 0f && !PersistentAudioSettings.MixerMuted;
+            if (heard) { SoundsHeardForTest++; }
+            return heard;
         }
+
+        /// Test-only: how many one-shot sounds would have been heard, as a player's ears would tell.
+        public static int SoundsHeardForTest { get; private set; }
 
         public static void StartPlaylist(string playlistName)
         {

@@ -6,6 +6,7 @@ using EvnonexHost;
 using Keiwando.BigInteger;
 using UnityEngine;
 using Xunit;
+using static Evnonex.Tests.TestGame;
 
 namespace Evnonex.Tests
 {
@@ -13,15 +14,8 @@ namespace Evnonex.Tests
 	/// the hero's death through the result screen back home with the run's takings saved.
 	public class BattleRunTests
 	{
-		static void FramesUntil(Func<bool> done, int max, string what)
-		{
-			for (int i = 0; i < max && !done(); i++)
-				GameHost.Frames(1);
-			Assert.True(done(), what);
-		}
-
 		/// Home, raid ready (hero, then depth), start: the first room of the run is in.
-		static BattleRunComposer StartRun()
+		internal static BattleRunComposer StartRun()
 		{
 			TestGame.Start();
 			// The game's awaits resume on frames of this test's thread.
@@ -38,7 +32,7 @@ namespace Evnonex.Tests
 			return BattleRunComposer.Shared;
 		}
 
-		static BattleRunResultUI KillHero()
+		internal static BattleRunResultUI KillHero()
 		{
 			var hp = BattleStage.Shared.Hero.Hp;
 			hp.Damage(hp.HpMax, true);
@@ -47,7 +41,7 @@ namespace Evnonex.Tests
 		}
 
 		/// Taps through the tally, then Continue once it is enabled: home again.
-		static void ContinueHome(BattleRunResultUI result)
+		internal static void ContinueHome(BattleRunResultUI result)
 		{
 			GameHost.Frames(2);
 			result.OnPointerClick(null);

@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using Xunit;
+using static Evnonex.Tests.TestGame;
 using Object = UnityEngine.Object;
 
 namespace Evnonex.Tests
@@ -14,13 +15,6 @@ namespace Evnonex.Tests
 	public class BossTests
 	{
 		const string kROOM = "boss-room";
-
-		static void FramesUntil(Func<bool> done, int max, string what)
-		{
-			for (int i = 0; i < max && !done(); i++)
-				GameHost.Frames(1);
-			Assert.True(done(), what);
-		}
 
 		static MonsterUnit FindMonster(Func<MonsterUnit, bool> match)
 		{
@@ -62,8 +56,7 @@ namespace Evnonex.Tests
 		/// runs it.
 		static Scheduler.UpdateHandle StartBattle(string key, out BossModel boss)
 		{
-			TestGame.Start();
-			FramesUntil(() => BattleStage.IsReady && BattleStage.Shared.Hero != null, 600, "no hero in the stage");
+			StartHero();
 			Engine.SceneBuilders[kROOM] = () => Scenes.BossRoom(kROOM, key);
 			SceneManager.LoadScene(kROOM, LoadSceneMode.Additive);
 			FramesUntil(() => Object.FindObjectOfType<StageRoom>()?.IsInitialized == true, 60, "no boss room");
@@ -131,16 +124,7 @@ namespace Evnonex.Tests
 		public void TheRunCountsItsKilledBossOnce()
 		{
 			// From home into a run, through the first stage's normal rooms to its boss room.
-			TestGame.Start();
-			FramesUntil(() => HomeUI.Shared != null && BattleStage.IsReady && BattleStage.Shared.Hero != null, 600, "no hero at home");
-			Assert.True(GameHost.Click("btnRaid"));
-			FramesUntil(() => Object.FindObjectOfType<HomeRaidHeroSelectUI>() != null, 120, "no hero select");
-			GameHost.Frames(30);
-			Assert.True(GameHost.Click("btnNext"));
-			FramesUntil(() => Object.FindObjectOfType<HomeRaidReadyOverUI>() != null, 120, "no raid ready");
-			Assert.True(GameHost.Click("btnNext"));
-			FramesUntil(() => BattleRunComposer.Shared != null, 600, "no battle");
-			var run = BattleRunComposer.Shared;
+			var run = BattleRunTests.StartRun();
 			while (true) {
 				FramesUntil(() => run.ActiveRoom != null && run.ActiveRoom.IsInitialized, 1200, "no room");
 				var room = run.ActiveRoom;
@@ -171,16 +155,7 @@ namespace Evnonex.Tests
 			Assert.Equal(1, RaidRunContext.Shared.BossKillCouint);
 			Assert.False(run.isBossDead);
 
-			// The hero falls and the run goes home.
-			var hp = BattleStage.Shared.Hero.Hp;
-			hp.Damage(hp.HpMax, true);
-			FramesUntil(() => BattleRunResultUI.Shared != null, 600, "no result screen");
-			var result = BattleRunResultUI.Shared;
-			GameHost.Frames(2);
-			result.OnPointerClick(null);
-			FramesUntil(() => result.btnContinue.enabled, 600, "continue stays disabled");
-			Assert.True(GameHost.Click("btnContinue"));
-			FramesUntil(() => BattleRunComposer.Shared == null && HomeUI.Shared != null, 600, "not home again");
+			BattleRunTests.ContinueHome(BattleRunTests.KillHero());
 		}
 	}
 }

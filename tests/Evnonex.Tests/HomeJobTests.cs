@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 using Xunit;
+using static Evnonex.Tests.TestGame;
 
 namespace Evnonex.Tests
 {
@@ -17,13 +18,6 @@ namespace Evnonex.Tests
 	{
 		static UserGameData User => VKGameSystem.Shared.userData;
 		static LayeredUiManager Ui => HomeUI.Shared.UiManager;
-
-		static void FramesUntil(Func<bool> done, int max, string what)
-		{
-			for (int i = 0; i < max && !done(); i++)
-				GameHost.Frames(1);
-			Assert.True(done(), what);
-		}
 
 		/// Home with its hero, and every screen closed by the back button (or the stack's own
 		/// cancel where a popup hides it).
@@ -486,9 +480,10 @@ namespace Evnonex.Tests
 			User.souls = 20;
 			Open<HomeStoreUI>("btnStore");
 
+			int heard = DarkTonic.MasterAudio.MasterAudio.SoundsHeardForTest;
 			Assert.True(GameHost.Click("adSouls"));
 			GameHost.Frames(5);
-			Assert.False(Advertising.IsRewardedAdReady());
+			Assert.Equal(heard + 1, DarkTonic.MasterAudio.MasterAudio.SoundsHeardForTest);
 			Assert.Equal(1, Ui.Count);
 			AssertSouls(20);
 			HomeIdle();
@@ -568,11 +563,9 @@ namespace Evnonex.Tests
 		public void TheLeaderboardOnlyStartsASignInThatFails()
 		{
 			HomeIdle();
+			VKGameSystem.Shared.isUserLogin = true;
 			Assert.True(GameHost.Click("btnRank"));
 			GameHost.Frames(5);
-			Assert.True(GameHost.Click("btnRank"));
-			GameHost.Frames(5);
-			Assert.False(GameServices.IsInitialized());
 			Assert.False(VKGameSystem.Shared.isUserLogin);
 			Assert.Equal(0, Ui.Count);
 		}

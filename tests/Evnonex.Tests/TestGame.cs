@@ -20,13 +20,19 @@ namespace Evnonex.Tests
 			GameHost.Start(DataPath);
 		}
 
+		/// Runs frames until done, at most max, and fails with what when it is still not done.
+		public static void FramesUntil(Func<bool> done, int max, string what)
+		{
+			for (int i = 0; i < max && !done(); i++)
+				GameHost.Frames(1);
+			Assert.True(done(), what);
+		}
+
 		/// The game started, with the hero spawned in the stage.
 		public static WeaponActor StartHero()
 		{
 			Start();
-			for (int i = 0; i < 600 && !(BattleStage.IsReady && BattleStage.Shared.Hero != null); i++)
-				GameHost.Frames(1);
-			Assert.True(BattleStage.IsReady && BattleStage.Shared.Hero != null, "no hero in the stage");
+			FramesUntil(() => BattleStage.IsReady && BattleStage.Shared.Hero != null, 600, "no hero in the stage");
 			return BattleStage.Shared.Hero;
 		}
 
