@@ -1,5 +1,5 @@
 // Stand-in for EasyMobile.RuntimeManager (Easy Mobile plug-in). Ads, store and sign-in are services
-// that are not rebuilt here; Init only starts the local in-app purchasing catalogue.
+// that are not rebuilt here; Init only starts the in-app purchasing stand-in.
 using UnityEngine;
 
 namespace EasyMobile

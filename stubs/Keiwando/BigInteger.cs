@@ -17,31 +17,16 @@ namespace Keiwando.BigInteger
 
         public static implicit operator BigInteger(int v) => new BigInteger(v);
         public static explicit operator BigInteger(long v) => new BigInteger(v);
-        public static explicit operator long(BigInteger v) => (long)v.value;
-        public static explicit operator int(BigInteger v) => (int)v.value;
 
         public static BigInteger operator +(BigInteger a, BigInteger b) => new BigInteger(a.value + b.value);
         public static BigInteger operator -(BigInteger a, BigInteger b) => new BigInteger(a.value - b.value);
-        public static BigInteger operator *(BigInteger a, BigInteger b) => new BigInteger(a.value * b.value);
-        public static BigInteger operator /(BigInteger a, BigInteger b) => new BigInteger(a.value / b.value);
-        public static BigInteger operator %(BigInteger a, BigInteger b) => new BigInteger(a.value % b.value);
-        public static BigInteger operator -(BigInteger a) => new BigInteger(-a.value);
 
         public static bool operator <(BigInteger a, BigInteger b) => a.value < b.value;
         public static bool operator >(BigInteger a, BigInteger b) => a.value > b.value;
         public static bool operator <=(BigInteger a, BigInteger b) => a.value <= b.value;
         public static bool operator >=(BigInteger a, BigInteger b) => a.value >= b.value;
-        public static bool operator ==(BigInteger a, BigInteger b) => a.value == b.value;
-        public static bool operator !=(BigInteger a, BigInteger b) => a.value != b.value;
 
         public static BigInteger Parse(string s) => new BigInteger(Num.Parse(s, CultureInfo.InvariantCulture));
-
-        public static bool TryParse(string s, out BigInteger result)
-        {
-            bool ok = Num.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out Num n);
-            result = new BigInteger(n);
-            return ok;
-        }
 
         public int CompareTo(BigInteger other) => value.CompareTo(other.value);
         public int CompareTo(object obj) => obj is BigInteger b ? CompareTo(b) : 1;
@@ -50,7 +35,6 @@ namespace Keiwando.BigInteger
         public override int GetHashCode() => value.GetHashCode();
 
         public override string ToString() => value.ToString(CultureInfo.InvariantCulture);
-        public string ToString(string format) => value.ToString(format, CultureInfo.InvariantCulture);
         public string ToString(string format, IFormatProvider provider) => value.ToString(format, provider);
     }
 }

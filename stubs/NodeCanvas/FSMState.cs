@@ -1,7 +1,7 @@
-// Stand-in for NodeCanvas.StateMachines.FSMState, ActionState, the FSM's transitions and
+// Stand-in for NodeCanvas.StateMachines.FSMState, the FSM's transitions and
 // TransitionEvaluationMode (NodeCanvas plug-in). In an FSM's data a state is
 // {"$type": "<type>, <assembly>", "name": ..., "transitions": [{"to": "<state name>",
-// "condition": {"$type": ..., fields...}}]}; an ActionState adds "actions": [{"$type": ..., fields...}].
+// "condition": {"$type": ..., fields...}}]}.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -67,10 +67,7 @@ namespace NodeCanvas.StateMachines
             {
                 if (t.condition != null) { yield return t.condition; }
             }
-            foreach (Task action in Actions()) { yield return action; }
         }
-
-        internal virtual IEnumerable<ActionTask> Actions() { yield break; }
 
         internal virtual void Enter() { finished = true; }
 
@@ -79,51 +76,5 @@ namespace NodeCanvas.StateMachines
         internal virtual void Exit() { }
 
         public override string ToString() { return name; }
-    }
-
-    /// A state that runs its actions one after another; it has finished when the last has ended.
-    public class ActionState : FSMState
-    {
-        [JsonProperty(ItemTypeNameHandling = TypeNameHandling.Auto)]
-        List<ActionTask> actions = new List<ActionTask>();
-
-        [NonSerialized] int current;
-
-        internal override IEnumerable<ActionTask> Actions() { return actions; }
-
-        internal override void Enter()
-        {
-            finished = false;
-            current = -1;
-            Advance();
-        }
-
-        internal override void Tick()
-        {
-            if (finished || current < 0 || current >= actions.Count) { return; }
-            actions[current].UpdateRunning();
-            if (fsm.currentState == this && !actions[current].isRunning) { Advance(); }
-        }
-
-        internal override void Exit()
-        {
-            foreach (ActionTask a in actions) { a.Interrupt(); }
-        }
-
-        /// Starts the next action, and the ones after it while each ends at once.
-        void Advance()
-        {
-            while (fsm.currentState == this)
-            {
-                current++;
-                if (current >= actions.Count)
-                {
-                    finished = true;
-                    return;
-                }
-                actions[current].Execute();
-                if (actions[current].isRunning) { return; }
-            }
-        }
     }
 }

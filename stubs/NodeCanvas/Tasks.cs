@@ -64,14 +64,7 @@ namespace NodeCanvas.Framework
 
     public abstract class ActionTask : Task
     {
-        [NonSerialized] bool running;
-        [NonSerialized] bool lastSucceeded;
-
         public Component agent { get { return ResolveAgent(); } }
-
-        internal bool isRunning { get { return running; } }
-
-        internal bool succeeded { get { return lastSucceeded; } }
 
         protected virtual void OnExecute() { }
 
@@ -80,28 +73,7 @@ namespace NodeCanvas.Framework
         /// Ends the action with success or failure.
         protected void EndAction(bool success)
         {
-            if (!running) { return; }
-            running = false;
-            lastSucceeded = success;
-        }
-
-        /// Starts the action; it runs until it calls EndAction.
-        internal void Execute()
-        {
-            running = true;
-            lastSucceeded = false;
-            OnExecute();
-        }
-
-        internal void UpdateRunning()
-        {
-            if (running) { OnUpdate(); }
-        }
-
-        /// Stops the action without a result, as when its state is left.
-        internal void Interrupt()
-        {
-            running = false;
+            // No state of the game's FSMs holds actions, so none is running here to end.
         }
     }
 

@@ -1,5 +1,4 @@
-// Stand-in for Rewired.ReInput (Rewired input plug-in): the players and, in place of devices, the
-// values the host feeds for each action.
+// Stand-in for Rewired.ReInput (Rewired input plug-in): the players, with no controller bound.
 using System.Collections.Generic;
 
 namespace Rewired
@@ -24,12 +23,5 @@ namespace Rewired
         }
 
         public static PlayerHelper players { get; } = new PlayerHelper();
-
-        /// Sets the value of an action of player 0, as its bound device would (axes -1..1, buttons
-        /// 0 released / 1 pressed). The value holds until set again and is seen from the next frame on.
-        public static void SetActionForHost(int actionId, float value)
-        {
-            players.GetPlayer(0).SetActionValue(actionId, value);
-        }
     }
 }

@@ -2,7 +2,7 @@
 // the settings the game makes; nothing is drawn.
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera }
 
     public class Canvas : Behaviour
     {

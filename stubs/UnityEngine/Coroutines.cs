@@ -9,12 +9,6 @@ namespace UnityEngine
 {
     public class YieldInstruction { }
 
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float seconds;
-        public WaitForSeconds(float seconds) { this.seconds = seconds; }
-    }
-
     public sealed class WaitForEndOfFrame : YieldInstruction { }
 
     public sealed class WaitForFixedUpdate : YieldInstruction { }
@@ -27,34 +21,10 @@ namespace UnityEngine
         public virtual void Reset() { }
     }
 
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float until;
-        public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting { get { return Time.realtimeSinceStartup < until; } }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting { get { return !predicate(); } }
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting { get { return predicate(); } }
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         bool done;
         public bool isDone { get { return done; } }
-        public float progress { get { return done ? 1f : 0f; } }
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
         public event Action<AsyncOperation> completed;
 
         internal void Complete()
@@ -68,18 +38,14 @@ namespace UnityEngine
     {
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal readonly MonoBehaviour owner;
-        internal readonly IEnumerator Root;
-        internal readonly bool IsInvoke;
         Func<bool> ready;
         Coroutines.Phase phase;
         int stepFrame;
         internal bool done;
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine, bool isInvoke)
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             this.owner = owner;
-            Root = routine;
-            IsInvoke = isInvoke;
             stack.Push(routine);
         }
 
@@ -114,10 +80,6 @@ namespace UnityEngine
                 {
                     case null:
                         break;
-                    case WaitForSeconds w:
-                        float until = Time.time + w.seconds;
-                        ready = () => Time.time >= until - 1e-5f;
-                        break;
                     case WaitForEndOfFrame _:
                         phase = Coroutines.Phase.EndOfFrame;
                         break;
@@ -148,9 +110,9 @@ namespace UnityEngine
 
         static readonly List<Coroutine> running = new List<Coroutine>();
 
-        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine, bool isInvoke = false)
+        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
-            var c = new Coroutine(owner, routine, isInvoke);
+            var c = new Coroutine(owner, routine);
             owner?.coroutines.Add(c);
             running.Add(c);
             c.Step();

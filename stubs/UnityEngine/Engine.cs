@@ -29,8 +29,6 @@ namespace UnityEngine.StandIn
         public static string ActiveSceneName { get; set; } = "";
         internal static string CreationSceneName;
         static int placeholderDepth = -1;
-
-        public static int FrameCount { get { return Time.frameCount; } }
         public static bool QuitRequested { get; internal set; }
 
         internal static void Register(GameObject go) { gameObjects.Add(go); }

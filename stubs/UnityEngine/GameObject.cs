@@ -5,8 +5,6 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-
     public sealed class GameObject : Object
     {
         [NonSerialized] internal readonly List<Component> components = new List<Component>();
@@ -108,14 +106,6 @@ namespace UnityEngine
             return null;
         }
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
-        public T[] GetComponents<T>() { var l = new List<T>(); GetComponents(l); return l.ToArray(); }
-
         public void GetComponents<T>(List<T> results)
         {
             results.Clear();
@@ -175,35 +165,6 @@ namespace UnityEngine
                 if (found != null) { return found; }
             }
             return default(T);
-        }
-
-        public T[] GetComponentsInParent<T>()
-        {
-            var l = new List<T>();
-            for (Transform t = transform; t != null; t = t.parent) { l.AddRange(t.gameObject.GetComponents<T>()); }
-            return l.ToArray();
-        }
-
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-
-        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-
-        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
-        {
-            bool any = false;
-            foreach (Component c in components.ToArray())
-            {
-                if (c is MonoBehaviour && !c.destroyed)
-                {
-                    any |= value == null ? Engine.SendMessageTo(c, methodName) || Engine.SendMessageTo(c, methodName, (object)null) : Engine.SendMessageTo(c, methodName, value);
-                }
-            }
-            if (!any && options == SendMessageOptions.RequireReceiver)
-            {
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
-            }
         }
     }
 }

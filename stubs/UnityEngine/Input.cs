@@ -21,19 +21,10 @@ namespace UnityEngine
         static int keyFrame = -1;
         static Touch touch;
         static bool touching;
-
-        public static bool GetKeyDown(KeyCode k) { return key == k && keyFrame == Time.frameCount; }
-        public static bool GetKey(KeyCode k) { return GetKeyDown(k); }
         public static bool GetKeyUp(KeyCode k) { return key == k && keyFrame + 1 == Time.frameCount; }
 
         public static int touchCount { get { return touching ? 1 : 0; } }
         public static Touch GetTouch(int index) { return touch; }
-        public static Touch[] touches { get { return touching ? new[] { touch } : new Touch[0]; } }
-
-        public static Vector3 mousePosition { get { return touch.position; } }
-        public static bool GetMouseButtonDown(int button) { return button == 0 && touching && touch.phase == TouchPhase.Began; }
-        public static bool GetMouseButton(int button) { return button == 0 && touching; }
-        public static bool GetMouseButtonUp(int button) { return button == 0 && touching && touch.phase == TouchPhase.Ended; }
 
         /// The host's `key NAME`: the key is down for the next frame and up the frame after.
         public static void PressKey(KeyCode k)

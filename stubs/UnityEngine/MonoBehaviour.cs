@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.MonoBehaviour (Unity engine): coroutines and Invoke. It declares no
+// Stand-in for UnityEngine.MonoBehaviour (Unity engine): coroutines. It declares no
 // Unity messages: the engine loop finds them on the game's classes by name.
 using System;
 using System.Collections;
@@ -12,8 +12,6 @@ namespace UnityEngine
         [NonSerialized] internal bool started;
         [NonSerialized] internal readonly List<Coroutine> coroutines = new List<Coroutine>();
 
-        public bool useGUILayout { get; set; } = true;
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null) { throw new NullReferenceException("routine is null"); }
@@ -24,8 +22,6 @@ namespace UnityEngine
             }
             return Coroutines.Start(this, routine);
         }
-
-        public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
 
         public Coroutine StartCoroutine(string methodName, object value)
         {
@@ -38,48 +34,10 @@ namespace UnityEngine
             if (routine != null) { routine.Stop(); }
         }
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine c in coroutines.ToArray())
-            {
-                if (c.Root == routine) { c.Stop(); }
-            }
-        }
-
         public void StopAllCoroutines()
         {
             foreach (Coroutine c in coroutines.ToArray()) { c.Stop(); }
         }
-
-        public void Invoke(string methodName, float time)
-        {
-            Coroutines.Start(this, InvokeLater(methodName, time, -1f), true);
-        }
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            Coroutines.Start(this, InvokeLater(methodName, time, repeatRate), true);
-        }
-
-        IEnumerator InvokeLater(string methodName, float time, float repeatRate)
-        {
-            yield return new WaitForSeconds(time);
-            do
-            {
-                if (isActiveAndEnabled) { Engine.InvokeMethod(this, methodName); }
-                if (repeatRate >= 0f) { yield return new WaitForSeconds(repeatRate); }
-            } while (repeatRate >= 0f);
-        }
-
-        public void CancelInvoke()
-        {
-            foreach (Coroutine c in coroutines.ToArray())
-            {
-                if (c.IsInvoke) { c.Stop(); }
-            }
-        }
-
-        public bool IsInvoking() { return coroutines.Exists(c => c.IsInvoke); }
     }
 
     public class ScriptableObject : Object

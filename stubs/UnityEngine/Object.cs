@@ -82,11 +82,6 @@ namespace UnityEngine
             return (T)Cloner.Clone(original, parent, worldPositionStays, null, null);
         }
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            return (T)Cloner.Clone(original, null, false, position, rotation);
-        }
-
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
         {
             return (T)Cloner.Clone(original, parent, false, position, rotation);

@@ -33,16 +33,8 @@ namespace UnityEngine
         public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue) { return Values.TryGetValue(key, out object v) ? v as string ?? defaultValue : defaultValue; }
         public static void SetString(string key, string value) { Values[key] = value; }
-
-        public static int GetInt(string key) { return GetInt(key, 0); }
         public static int GetInt(string key, int defaultValue) { return Values.TryGetValue(key, out object v) && (v is long || v is int) ? System.Convert.ToInt32(v) : defaultValue; }
         public static void SetInt(string key, int value) { Values[key] = (long)value; }
-
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
-        public static float GetFloat(string key, float defaultValue) { return Values.TryGetValue(key, out object v) && (v is double || v is float) ? System.Convert.ToSingle(v) : defaultValue; }
-        public static void SetFloat(string key, float value) { Values[key] = (double)value; }
-
-        public static void DeleteKey(string key) { Values.Remove(key); }
 
         public static void DeleteAll()
         {
@@ -54,12 +46,6 @@ namespace UnityEngine
         {
             Directory.CreateDirectory(Application.persistentDataPath);
             File.WriteAllText(FilePath, JsonConvert.SerializeObject(Values, Formatting.Indented));
-        }
-
-        /// Unity writes the preferences out when the player quits.
-        internal static void SaveIfLoaded()
-        {
-            if (values != null) { Save(); }
         }
     }
 }

@@ -6,27 +6,14 @@ namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single, Additive }
 
-    public struct Scene
-    {
-        public string name { get; internal set; }
-        public bool isLoaded { get { return Engine.LoadedScenes.Contains(name); } }
-        public bool IsValid() { return name != null; }
-    }
-
     public static class SceneManager
     {
         public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
 
         public static void LoadScene(string sceneName, LoadSceneMode mode) { Engine.QueueSceneLoad(sceneName, mode == LoadSceneMode.Additive); }
 
-        public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
-
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return Engine.QueueSceneLoad(sceneName, mode == LoadSceneMode.Additive); }
 
         public static AsyncOperation UnloadSceneAsync(string sceneName) { return Engine.UnloadScene(sceneName); }
-
-        public static Scene GetActiveScene() { return new Scene { name = Engine.ActiveSceneName }; }
-
-        public static Scene GetSceneByName(string name) { return new Scene { name = Engine.LoadedScenes.Contains(name) ? name : null }; }
     }
 }

@@ -7,10 +7,6 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float realtimeSinceStartup { get { return unscaledTime; } }
-        public static float timeSinceLevelLoad { get { return time; } }
-        public static float fixedDeltaTime { get; set; } = StandIn.Engine.FixedDeltaTime;
-        public static float fixedTime { get { return time; } }
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
 

@@ -10,11 +10,9 @@ namespace UnityEngine
         public const float PI = (float)Math.PI;
 
         public static float Abs(float f) => Math.Abs(f);
-        public static int Abs(int value) => Math.Abs(value);
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Cos(float f) => (float)Math.Cos(f);
         public static float Acos(float f) => (float)Math.Acos(f);
-        public static float Atan(float f) => (float)Math.Atan(f);
         public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
         public static float Exp(float power) => (float)Math.Exp(power);
         /// 1 for zero and positive values, -1 for negative ones, as in Unity.

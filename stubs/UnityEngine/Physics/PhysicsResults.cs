@@ -48,9 +48,7 @@ namespace UnityEngine
         /// The collider that was hit.
         public Collider2D collider { get; }
 
-        public GameObject gameObject { get { return collider.gameObject; } }
         public Vector2 relativeVelocity { get; }
         public ContactPoint2D[] contacts { get; }
-        public int contactCount { get { return contacts.Length; } }
     }
 }

@@ -40,8 +40,6 @@ namespace UnityEngine
         /// Kept only: there is no gravity here.
         public float gravityScale { get { return m_GravityScale; } set { m_GravityScale = value; } }
 
-        public void AddForce(Vector2 force) { AddForce(force, ForceMode2D.Force); }
-
         public void AddForce(Vector2 force, ForceMode2D mode)
         {
             if (isKinematic) { return; }

@@ -36,19 +36,11 @@ namespace UnityEngine
         public int fullPathHash { get; }
         public float normalizedTime { get; }
         public float length { get; }
-
-        public bool IsName(string name)
-        {
-            int h = Animator.StringToHash(name);
-            return h == shortNameHash || h == fullPathHash;
-        }
     }
 
     public sealed class AnimationEvent
     {
         public int intParameter { get; set; }
-        public float floatParameter { get; set; }
-        public string stringParameter { get; set; }
         public AnimatorStateInfo animatorStateInfo { get; set; }
     }
 
@@ -91,46 +83,10 @@ namespace UnityEngine
             }
             return (int)~crc;
         }
-
-        public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
         public void SetTrigger(int id) { parameters[id] = true; }
-        public void ResetTrigger(string name) { ResetTrigger(StringToHash(name)); }
-        public void ResetTrigger(int id) { parameters[id] = false; }
-
-        public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
-        public void SetBool(int id, bool value) { parameters[id] = value; }
-        public bool GetBool(string name) { return GetBool(StringToHash(name)); }
-        public bool GetBool(int id) { return parameters.TryGetValue(id, out object v) && v is bool b && b; }
-
-        public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
         public void SetFloat(int id, float value) { parameters[id] = value; }
-        public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
-        public float GetFloat(int id) { return parameters.TryGetValue(id, out object v) && v is float f ? f : 0f; }
-
-        public void SetInteger(string name, int value) { SetInteger(StringToHash(name), value); }
-        public void SetInteger(int id, int value) { parameters[id] = value; }
-        public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
-        public int GetInteger(int id) { return parameters.TryGetValue(id, out object v) && v is int i ? i : 0; }
-
-        public void Play(string stateName) { Play(stateName, -1, 0f); }
-
-        public void Play(string stateName, int layer) { Play(stateName, layer, 0f); }
-
-        public void Play(string stateName, int layer, float normalizedTime)
-        {
-            Enter(StringToHash(stateName), StringToHash("Base Layer." + stateName), normalizedTime);
-        }
-
-        public void Play(int stateNameHash) { Play(stateNameHash, -1, 0f); }
-
-        public void Play(int stateNameHash, int layer) { Play(stateNameHash, layer, 0f); }
 
         public void Play(int stateNameHash, int layer, float normalizedTime) { Enter(stateNameHash, stateNameHash, normalizedTime); }
-
-        /// No blending is shown, so a cross-fade enters the state at once.
-        public void CrossFade(string stateName, float normalizedTransitionDuration) { Play(stateName); }
-
-        public void CrossFade(int stateHashName, float normalizedTransitionDuration) { Play(stateHashName); }
 
         /// Advances the playing state by deltaTime seconds at the current speed.
         public void Update(float deltaTime)

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Camera and Ray (Unity engine): an orthographic camera looking along +z,
-// converting between the 1280x720 screen and the world; nothing is drawn.
+// converting points of the 1280x720 screen to the world; nothing is drawn.
 using System;
 using System.Collections.Generic;
 
@@ -52,17 +52,6 @@ namespace UnityEngine
                 cam.x + (position.x / Screen.width * 2f - 1f) * halfW,
                 cam.y + (position.y / Screen.height * 2f - 1f) * halfH,
                 cam.z + position.z);
-        }
-
-        /// A world point to screen pixels, with z the distance in front of the camera.
-        public Vector3 WorldToScreenPoint(Vector3 position)
-        {
-            Vector3 cam = transform.position;
-            float halfH = orthographicSize, halfW = orthographicSize * aspect;
-            return new Vector3(
-                ((position.x - cam.x) / halfW + 1f) * 0.5f * Screen.width,
-                ((position.y - cam.y) / halfH + 1f) * 0.5f * Screen.height,
-                position.z - cam.z);
         }
 
         /// Starts on the near plane under the screen point and points along the view (+z).

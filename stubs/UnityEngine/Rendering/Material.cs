@@ -53,10 +53,6 @@ namespace UnityEngine
         public void SetFloat(int nameID, float value) { values[nameID] = value; }
         public void SetTexture(int nameID, Texture value) { values[nameID] = value; }
 
-        public Color GetColor(int nameID) { return values.TryGetValue(nameID, out object v) && v is Color c ? c : default(Color); }
-        public float GetFloat(int nameID) { return values.TryGetValue(nameID, out object v) && v is float f ? f : 0f; }
-        public Texture GetTexture(int nameID) { return values.TryGetValue(nameID, out object v) ? v as Texture : null; }
-
         internal void Clear() { values.Clear(); }
 
         internal void CopyFrom(MaterialPropertyBlock other)

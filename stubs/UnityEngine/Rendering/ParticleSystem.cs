@@ -10,8 +10,6 @@ namespace UnityEngine
         float m_StartSize = 1f;
         float m_RateOverTime = 10f;
 
-        public bool isPlaying { get { return playing; } }
-
         public MainModule main { get { return new MainModule(this); } }
         public EmissionModule emission { get { return new EmissionModule(this); } }
 

@@ -23,9 +23,6 @@ namespace UnityEngine
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
         public int sortingOrder { get { return m_SortingOrder; } set { m_SortingOrder = value; } }
 
-        /// Whether a camera saw it in the last frame.
-        public bool isVisible { get { return visible; } }
-
         public Material sharedMaterial
         {
             get { return m_Material; }

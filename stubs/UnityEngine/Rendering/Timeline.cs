@@ -28,8 +28,6 @@ namespace UnityEngine.Timeline
         internal MarkerTrack(List<IMarker> markers) { this.markers = markers; }
 
         public IEnumerable<IMarker> GetMarkers() { return markers; }
-        public int GetMarkerCount() { return markers.Count; }
-        public IMarker GetMarker(int idx) { return markers[idx]; }
     }
 
     public class TimelineAsset : PlayableAsset
