@@ -32,9 +32,8 @@ namespace Evnonex
                 d.Apply(actor.Hp, actor.BodyCenterPosition);
                 Damage.Release(ref d);
                 yield return ScheduleExtension.WaitScaledSec(1f);
-                // The drain is multiplied by a single frame's deltaTime after a one-second wait,
-                // so life falls by one frame's worth per tick.
-                life -= ReductionPerSec(Model.resist.conditions[ConditionTypes.BURN]) * Time.deltaTime;
+                // Life drains by the one scaled second each tick waits.
+                life -= ReductionPerSec(Model.resist.conditions[ConditionTypes.BURN]) * 1f;
             }
 
             OnFinished();

@@ -25,9 +25,8 @@ namespace Evnonex
             }
             
             while(!actor.IsDead && life > 0f) {
-                // Life drains by only one frame's deltaTime per tick while ticks come every 0.3
-                // scaled seconds, so poison lasts much longer than the table suggests.
-                life -= ReductionPerSec(Model.resist.conditions[ConditionTypes.POISON]) * Time.deltaTime;
+                // Life drains by the 0.3 scaled seconds each tick waits.
+                life -= ReductionPerSec(Model.resist.conditions[ConditionTypes.POISON]) * 0.3f;
                 Damage d = Damage.Claim();
                 d.Attacker = actor;
                 d.type = DamageTypes.PURE;

@@ -108,6 +108,11 @@ namespace Evnonex.Tests
 			float hp = mon.Hp.HpCurrent;
 			GameHost.Wait(1f);
 			Assert.True(mon.Hp.HpCurrent < hp);
+
+			// and end within the table's time (4 s, 15 s at the best resist): they take build-up again.
+			GameHost.Wait(15f);
+			Assert.NotEqual(0f, defense.ApplyConditionDamage(ConditionTypes.POISON, 1f));
+			Assert.NotEqual(0f, defense.ApplyConditionDamage(ConditionTypes.BURN, 1f));
 		}
 
 		[Fact]
