@@ -82,8 +82,11 @@ namespace Evnonex.AiHero
             if (shared == this) shared = null;
 
             // A closed AI no longer guards or dodges for the hit point unit Init handed it to.
-            if (WActor != null && WActor.Hp != null) WActor.Hp.DamageFilter = null;
-            if (WActor != null && WActor.Hp != null) WActor.Hp.CachedEvasionable = null;
+            if (WActor != null && WActor.Hp != null)
+            {
+                WActor.Hp.DamageFilter = null;
+                WActor.Hp.CachedEvasionable = null;
+            }
 
             // Outside a raid run the carried-over battle state is dropped with the hero; inside
             // one it is kept for the next battle.
