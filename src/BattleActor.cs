@@ -273,8 +273,12 @@ namespace Evnonex {
             if (BodyCollider != null) BodyCollider.enabled = true;
         }
 
+        /// <summary>
+        /// An actor out of the world takes no more hits, and its running conditions end with it.
+        /// </summary>
         public virtual void OnWorldExit() {
             if (BodyCollider != null) BodyCollider.enabled = false;
+            CachedDefenseUnit?.ClearAllConditions();
         }
         #endregion
 

@@ -180,7 +180,7 @@ namespace Evnonex
             return final;
         }
 
-        private void ClearAllConditions() {
+        public void ClearAllConditions() {
             foreach(var kv in conditions) {
                 ConditionInfo info = kv.Value;
                 if(!info.IsRunning) {

@@ -105,9 +105,19 @@ namespace Evnonex.Tests
 					a.Hp.Kill();
 				return room.exitGate.gameObject.activeSelf;
 			}, 3600, "the gate stays shut");
-			BattleStage.Shared.Hero.WorldPosition2D = (Vector2)room.exitGate.transform.position + Vector2.down;
+			var hero = BattleStage.Shared.Hero;
+			hero.WorldPosition2D = (Vector2)room.exitGate.transform.position + Vector2.down;
+			// Poisoned into the gate: the poison stops as the hero leaves the world for the next room
+			// (it takes build-up again), so no tick reaches the old hero in its last frame.
+			var poison = Damage.Claim();
+			poison.conditionDamages.Add(new ConditionDamageData { type = ConditionTypes.POISON, amount = 1000f });
+			poison.Apply(hero.Hp, hero.BodyCenterPosition);
+			GameHost.Frames(1);
+			float buildUpAtExit = 0f;
+			BattleStage.Shared.World.AiUnitExitWorld += a => { if (a == hero) buildUpAtExit = hero.CachedDefenseUnit.ApplyConditionDamage(ConditionTypes.POISON, 1f); };
 			Assert.True(AiHero.PlayerHeroAi.Shared.TryEvasionAction(Vector2.up));
 			FramesUntil(() => run.ActiveRoom != room && run.ActiveRoom?.IsInitialized == true, 1200, "no next room");
+			Assert.NotEqual(0f, buildUpAtExit);
 			GameHost.Wait(1f);
 
 			ContinueHome(KillHero());
