@@ -1,8 +1,8 @@
 // The boss rooms (`scene-<theme>-boss`): a StageRoom of type BOSS with the boss's room setting (the
 // area and corners the bosses roam, the door, the terrain the small boss breaks), the trigger that
 // starts the battle, the boss's place and the camera group of the battle.
-// Layout, in world units: the hero enters at the bottom (0, -7), the trigger line is at y -4, the
-// boss stands at (0, 3), the exit is at the top (0, 8).
+// Layout, in world units: the hero enters at the bottom (0, -7), the trigger covers the floor from
+// its line at y -4.5 up, the boss stands at (0, 3), the exit is at the top (0, 8).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -34,8 +34,8 @@ namespace EvnonexHost
 
             var trigger = new GameObject("BossRoomTrigger");
             trigger.transform.SetParent(root.transform, false);
-            trigger.transform.position = new Vector3(0f, -4f, 0f);
-            TriggerBox(trigger, new Vector2(12f, 1f));
+            trigger.transform.position = new Vector3(0f, 1.5f, 0f);
+            TriggerBox(trigger, new Vector2(12f, 12f));
             trigger.AddComponent<BossRoomTrigger>();
 
             var pos = new GameObject("BOSS-POSITION");

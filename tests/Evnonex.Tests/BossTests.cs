@@ -54,15 +54,15 @@ namespace Evnonex.Tests
 
 		/// The boss's room loaded as a scene into the stage, and its battle as the run's composer
 		/// runs it.
-		static Scheduler.UpdateHandle StartBattle(string key, out BossModel boss, bool heroOnTrigger = false)
+		static Scheduler.UpdateHandle StartBattle(string key, out BossModel boss, bool heroInRoom = false)
 		{
 			StartHero();
 			Engine.SceneBuilders[kROOM] = () => Scenes.BossRoom(kROOM, key);
 			SceneManager.LoadScene(kROOM, LoadSceneMode.Additive);
 			FramesUntil(() => Object.FindObjectOfType<StageRoom>()?.IsInitialized == true, 60, "no boss room");
-			if (heroOnTrigger) {
-				// The hero walks in before the battle's runner has started.
-				BattleStage.Shared.Hero.WorldPosition2D = Object.FindObjectOfType<StageRoom>().GetComponentInChildren<BossRoomTrigger>(true).transform.position;
+			if (heroInRoom) {
+				// The hero walks in past the trigger's line before the battle's runner has started.
+				BattleStage.Shared.Hero.WorldPosition2D = Object.FindObjectOfType<StageRoom>().nodeEnter.position + Vector3.up * 7f;
 				GameHost.Frames(2);
 			}
 			boss = key.GetKeyedModel<BossModel>();
@@ -104,7 +104,7 @@ namespace Evnonex.Tests
 		}
 
 		[Fact]
-		public void TheHeroInTheTriggerBeforeTheRunnerStillStartsTheBattle()
+		public void TheHeroPastTheTriggersLineBeforeItComesOnStillStartsTheBattle()
 		{
 			var battle = StartBattle(BattleRunComposer.kSAKURA_BOSS_KEY, out _, true);
 			try {
