@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Evnonex.AiMon;
@@ -9,7 +10,7 @@ namespace Evnonex.Tests
 {
 	/// Monster AI in the battle stage: a sleeping monster wakes when it is hit, and an active one
 	/// attacks the hero in range and moves toward it out of range, by its pattern's factors; a worm
-	/// stopped by its near sensor bites the hero.
+	/// stopped by its near sensor bites the hero, and a needle bear beside it claws it to bleeding.
 	public class AiTests
 	{
 		static float Distance(BattleActor a, BattleActor b)
@@ -59,6 +60,25 @@ namespace Evnonex.Tests
 			HitByHero(hero, mon);
 			GameHost.Wait(5f);
 			Assert.True(bites > 0, "the worm's bite hit the air");
+		}
+
+		[Fact]
+		public void ANeedleBearBesideTheHeroClawsItToBleeding()
+		{
+			var hero = TestGame.StartHero();
+			// Alone with the hero: no other monster's hit leaves the hero immune to the claw.
+			foreach (var a in BattleStage.Shared.World.cachedMonsterUnits.ToArray())
+				a.Hp.Kill();
+			var mon = TestGame.SpawnMonster(hero, "NEEDLE-BEAR@MON");
+			int hits = 0;
+			hero.Hp.DamagedWithHit += (hp, hit) => { if (hit.attacker == mon.Actor) hits++; };
+
+			// Side by side on the same line, their bodies touching: its claw comes first and bleeds.
+			float d = mon.Actor.BodyRadius + hero.BodyRadius, dy = mon.Actor.CenterOffset.y - hero.CenterOffset.y;
+			mon.Actor.WorldPosition2D = hero.WorldPosition2D + Vector2.right * MathF.Sqrt(d * d - dy * dy);
+			HitByHero(hero, mon);
+			TestGame.FramesUntil(() => hits > 0, 300, "the bear did not attack");
+			Assert.Equal(0f, hero.CachedDefenseUnit.ApplyConditionDamage(ConditionTypes.BLEED, 1f));
 		}
 
 		[Fact]

@@ -36,11 +36,12 @@ namespace Evnonex.Tests
 			return BattleStage.Shared.Hero;
 		}
 
-		/// A normal monster of the table, spawned from its prefab far from the hero so that neither
-		/// wakes the other; it starts itself and enters the World on its first frame.
-		public static MonsterUnit SpawnMonster(WeaponActor hero)
+		/// A monster of the table (by default its first normal one), spawned from its prefab far from
+		/// the hero so that neither wakes the other; it starts itself and enters the World on its
+		/// first frame.
+		public static MonsterUnit SpawnMonster(WeaponActor hero, string key = null)
 		{
-			string key = VkDB.monsterTable.defineMap.Values.First(m => m.type == MonsterTypes.NORMAL).key;
+			key ??= VkDB.monsterTable.defineMap.Values.First(m => m.type == MonsterTypes.NORMAL).key;
 			var bmodel = LocalDBExtension.GetKeyedModel<AiActorBaseModel>(key);
 			var mon = bmodel.pathAsset.NewNow<MonsterUnit>(BattleStage.Shared.NodeObject, hero.WorldPosition2D + Vector2.right * 20f);
 			mon.modelKey = key;
