@@ -309,6 +309,8 @@ namespace Evnonex {
             var moving = CachedMovingUnit;
             if (moving != null) {
                 moving.MoveSpeed.Base = LiveModel.MovingSpeed;
+                // The body brakes by the model's power, so a push with nothing steering dies away.
+                moving.Drag = moving.BrakePower;
             }
             IsInitialized = true;
         }

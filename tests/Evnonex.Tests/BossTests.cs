@@ -104,6 +104,30 @@ namespace Evnonex.Tests
 		}
 
 		[Fact]
+		public void AHitsPushLeavesTheBigBossWhereItStoodAndARolledMonsterComesToRest()
+		{
+			var battle = StartBattle(BattleRunComposer.kSAKURA_BOSS_KEY, out _);
+			try {
+				var big = EnterAndWakeTheWitch();
+				var mon = SpawnMonster(BattleStage.Shared.Hero);
+				Vector2 bigAt = big.Actor.WorldPosition2D, monAt = mon.Actor.WorldPosition2D;
+				var push = Damage.Claim();
+				push.AddEffect(PhysicDamageEffect.Claim(0f, Vector2.right * 8f, 0f));
+				push.Apply(big.Hp, big.Actor.BodyCenterPosition);
+				// A dodge into a monster rolls it away; nothing steers the sleeping monster.
+				Assert.True(mon.TryRolling(Vector2.right * 8f, false));
+				GameHost.Wait(4f);
+
+				Assert.Equal(bigAt, big.Actor.WorldPosition2D);
+				// The monster's body brakes by its grade (B, 0.8): about 8 / 0.8 = 10 units, then rest.
+				Assert.InRange(mon.Actor.WorldPosition2D.x - monAt.x, 8f, 10f);
+				Assert.True(mon.Actor.CachedMovingUnit.Velocity.magnitude < 0.5f);
+			} finally {
+				EndBattle(battle);
+			}
+		}
+
+		[Fact]
 		public void TheHeroPastTheTriggersLineBeforeItComesOnStillStartsTheBattle()
 		{
 			var battle = StartBattle(BattleRunComposer.kSAKURA_BOSS_KEY, out _, true);
