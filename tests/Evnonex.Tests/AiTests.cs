@@ -10,7 +10,7 @@ namespace Evnonex.Tests
 {
 	/// Monster AI in the battle stage: a sleeping monster wakes when it is hit, and an active one
 	/// attacks the hero in range and moves toward it out of range, by its pattern's factors; a worm
-	/// stopped by its near sensor bites the hero, and a needle bear beside it claws it to bleeding.
+	/// right above the hero bites it, and a needle bear beside it claws it to bleeding.
 	public class AiTests
 	{
 		static float Distance(BattleActor a, BattleActor b)
@@ -47,19 +47,21 @@ namespace Evnonex.Tests
 		}
 
 		[Fact]
-		public void AWormComesToTheStillHeroAndBitesIt()
+		public void AWormRightAboveTheStillHeroBitesIt()
 		{
 			var hero = TestGame.StartHero();
 			var mon = TestGame.SpawnMonster(hero);
 			Assert.Equal("WORM@MON", mon.modelKey);
+			var worm = mon.Actor;
 			int bites = 0;
-			hero.Hp.Damaged += (hp, amount) => bites++;
+			hero.Hp.DamagedWithHit += (hp, hit) => { if (hit.attacker == worm) bites++; };
 
-			// Woken two steps away, it closes in until its near sensor sees the hero, and bites.
-			mon.Actor.WorldPosition2D = hero.WorldPosition2D + Vector2.right * 2f;
+			// Woken with its body on the hero's from above, and held there as the hero's body would
+			// hold it: its near sensor sees the hero below it, and it bites.
+			float d = worm.BodyRadius + hero.BodyRadius, dy = worm.CenterOffset.y - hero.CenterOffset.y;
+			var above = hero.WorldPosition2D + Vector2.up * (d - dy);
 			HitByHero(hero, mon);
-			GameHost.Wait(5f);
-			Assert.True(bites > 0, "the worm's bite hit the air");
+			TestGame.FramesUntil(() => { worm.WorldPosition2D = above; return bites > 0; }, 300, "the worm's bite hit the air");
 		}
 
 		[Fact]

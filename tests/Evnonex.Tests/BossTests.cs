@@ -142,6 +142,29 @@ namespace Evnonex.Tests
 		}
 
 		[Fact]
+		public void SakurasTailDownHurtsTheHeroJustBelowHer()
+		{
+			var battle = StartBattle(BattleRunComposer.kSAKURA_BOSS_KEY, out _);
+			try {
+				var big = EnterAndWakeTheWitch();
+				var hero = BattleStage.Shared.Hero;
+				var actor = big.Actor;
+				var tailDown = big.LiveModel.Actions.actionMap["tail-down"];
+				int hurt = 0;
+				hero.Hp.DamagedWithHit += (hp, hit) => {
+					if (hit.attacker == actor && (actor.CachedActionController.RunningAction as ActorMotionActionRunner)?.Model == tailDown) hurt++;
+				};
+				// Held 1.3 below her feet, where her AI picks the downward tail.
+				FramesUntil(() => {
+					hero.WorldPosition2D = big.Actor.WorldPosition2D + Vector2.down * 1.3f;
+					return hurt > 0;
+				}, 1800, "the tail-down did not reach the hero");
+			} finally {
+				EndBattle(battle);
+			}
+		}
+
+		[Fact]
 		public void TheSmallBossGoesToPhase2At60PercentHp()
 		{
 			var battle = StartBattle(BattleRunComposer.kNEEDLE_BOSS_KEY, out var boss);
