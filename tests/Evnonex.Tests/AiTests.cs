@@ -11,8 +11,13 @@ namespace Evnonex.Tests
 	/// Monster AI in the battle stage: a sleeping monster wakes when it is hit, and an active one
 	/// attacks the hero in range and moves toward it out of range, by its pattern's factors; a worm
 	/// right above the hero bites it, and a needle bear beside it claws it to bleeding.
-	public class AiTests
+	public class AiTests : IDisposable
 	{
+		public void Dispose()
+		{
+			TestGame.KillMonsters();
+		}
+
 		static float Distance(BattleActor a, BattleActor b)
 		{
 			return (a.WorldPosition2D - b.WorldPosition2D).magnitude;

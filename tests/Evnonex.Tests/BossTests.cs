@@ -74,9 +74,8 @@ namespace Evnonex.Tests
 			battle.Dispose();
 			BossHpUI.Destroy();
 			SceneManager.UnloadSceneAsync(kROOM);
-			foreach (var a in BattleStage.Shared.World.cachedMonsterUnits.ToArray())
-				a.Hp.Kill();
 			BattleStage.Shared.UnityTimeScale = 1f;
+			KillMonsters();
 			GameHost.Frames(2);
 		}
 

@@ -36,6 +36,16 @@ namespace Evnonex.Tests
 			return BattleStage.Shared.Hero;
 		}
 
+		/// Kills the stage's monsters and waits until their drops have reached the hero, so that no
+		/// drop still flies to a hero that the next test takes away.
+		public static void KillMonsters()
+		{
+			foreach (var a in BattleStage.Shared.World.cachedMonsterUnits.ToArray())
+				a.Hp.Kill();
+			FramesUntil(() => !UnityEngine.StandIn.Engine.AllGameObjects().Any(g => g.GetComponent<DropObject>() is DropObject d && !d.IsDead),
+				600, "a drop is still flying");
+		}
+
 		/// A monster of the table (by default its first normal one), spawned from its prefab far from
 		/// the hero so that neither wakes the other; it starts itself and enters the World on its
 		/// first frame.
