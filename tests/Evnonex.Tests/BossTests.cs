@@ -155,7 +155,7 @@ namespace Evnonex.Tests
 				};
 				// Held 1.3 below her feet, where her AI picks the downward tail.
 				FramesUntil(() => {
-					hero.WorldPosition2D = big.Actor.WorldPosition2D + Vector2.down * 1.3f;
+					hero.WorldPosition2D = actor.WorldPosition2D + Vector2.down * 1.3f;
 					return hurt > 0;
 				}, 1800, "the tail-down did not reach the hero");
 			} finally {
