@@ -74,7 +74,7 @@ namespace Evnonex {
         /// outside a room fight are dropped.
         /// </summary>
         public static void AddRoomMortal(IMortal m) {
-            if (shared == null || m == null) {
+            if (shared == null || m == null || shared.RoomMortals == null) {
                 return;
             }
             shared.RoomMortals.Add(m);

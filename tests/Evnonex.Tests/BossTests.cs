@@ -185,10 +185,10 @@ namespace Evnonex.Tests
 			}
 		}
 
-		[Fact]
-		public void TheRunCountsItsKilledBossOnce()
+		/// From home into a run, through the first stage's normal rooms to its boss room, whose
+		/// witch falls in both forms.
+		static BattleRunComposer RunToTheKilledBoss()
 		{
-			// From home into a run, through the first stage's normal rooms to its boss room.
 			var run = BattleRunTests.StartRun();
 			while (true) {
 				FramesUntil(() => run.ActiveRoom != null && run.ActiveRoom.IsInitialized, 1200, "no room");
@@ -215,10 +215,33 @@ namespace Evnonex.Tests
 			GameHost.Wait(6f);
 			small.Hp.Kill();
 			FramesUntil(() => RaidRunContext.Shared.BossKillCouint > 0, 1200, "the boss's death was not reported");
+			return run;
+		}
+
+		[Fact]
+		public void TheRunCountsItsKilledBossOnce()
+		{
+			var run = RunToTheKilledBoss();
 			// The chest drops and the run waits for the hero at the gate: still one boss.
 			GameHost.Wait(5f);
 			Assert.Equal(1, RaidRunContext.Shared.BossKillCouint);
 			Assert.False(run.isBossDead);
+
+			BattleRunTests.ContinueHome(BattleRunTests.KillHero());
+		}
+
+		[Fact]
+		public void AMonsterThatDiesAfterTheBossRoomIsClearedDropsItsSoulsToTheHero()
+		{
+			var run = RunToTheKilledBoss();
+			// The chest's souls are caught and the gate opens: the room's mortals are closed.
+			FramesUntil(() => run.ActiveRoom.exitGate.gameObject.activeSelf && run.RoomMortals == null, 1800, "the gate stays shut");
+			int souls = RaidRunContext.Shared.CollectedSouls;
+
+			// A monster left over from the fight dies.
+			SpawnMonster(BattleStage.Shared.Hero).Hp.Kill();
+			FramesUntil(() => RaidRunContext.Shared.CollectedSouls > souls, 600, "its souls did not reach the hero");
+			KillMonsters();
 
 			BattleRunTests.ContinueHome(BattleRunTests.KillHero());
 		}
