@@ -16,6 +16,15 @@ public class ActionTouchManager : ClosableBase
     /// </summary>
     protected override void DoClose()
     {
+        StageInput stageInput = StageInput.Shared;
+        if(stageInput != null && stageInput.BgTouch != null)
+        {
+            ColliderTouchEvent te = stageInput.BgTouch;
+            te.TouchBegan -= Bgtouch_TouchBegan;
+            te.TouchMoved -= Bgtouch_TouchMoved;
+            te.TouchEnded -= Bgtouch_TouchEnded;
+        }
+
         if(contexts == null){
             return;
         }
@@ -39,6 +48,7 @@ public class ActionTouchManager : ClosableBase
         DidFlick = null;
         DidTap = null;
         DidFingerMove = null;
+        DidFingerUpdate = null;
         DidPadFlick = null;
     }
 
