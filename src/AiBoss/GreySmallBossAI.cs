@@ -87,10 +87,14 @@ namespace Evnonex.AiBoss
 			this.phaseIndex = 0;
 			while (true)
 			{
+				var ranPhase = this.curPhase;
 				yield return CO_RunPattern(curPhase[phaseIndex]);
 				// Wraps to 0 after the last pattern, so phase1 cycles 0,1,2,0 and phase2 cycles
 				// 0..3.
-				phaseIndex++;
+				if (ranPhase == this.curPhase)
+				{
+					phaseIndex++;
+				}
 				if (phaseIndex >= curPhase.Length)
 				{
 					phaseIndex = 0;
