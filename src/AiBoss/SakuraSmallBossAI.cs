@@ -104,10 +104,14 @@ namespace Evnonex.AiBoss
             phaseIndex = 0;
             while (true)
             {
+                var ranPhase = this.curPhase;
                 yield return CO_RunPattern(curPhase[phaseIndex]);
                 // Wraps to 0 after the last entry, e.g. phase1 has 7 entries so index 6 is
                 // followed by 0.
-                this.phaseIndex++;
+                if (ranPhase == this.curPhase)
+                {
+                    this.phaseIndex++;
+                }
                 if (this.phaseIndex >= this.curPhase.Length)
                 {
                     this.phaseIndex = 0;
@@ -234,7 +238,8 @@ namespace Evnonex.AiBoss
         {
             while (true)
             {
-                if (act.ExecutableTime <= Actor.ActorTime && Actor.Stamina.TryPayCost(act.Model.cost))
+                if (act.ExecutableTime <= Actor.ActorTime && Actor.CachedActionController.EnableExecuteAction
+                    && Actor.Stamina.TryPayCost(act.Model.cost))
                 {
                     act.SetupAnyTarget();
 
@@ -242,6 +247,7 @@ namespace Evnonex.AiBoss
                     {
                         break;
                     }
+                    yield return null;
                 }
                 else
                 {
