@@ -100,12 +100,15 @@ namespace Evnonex.AiBoss
 			while( true )
 			{
 				// Each pattern finishes, including its move, before the index advances.
+				var running_phase = curPhase;
 				yield return CO_RunPattern( curPhase[phaseIndex] );
 
 				// Wraps to 0, so a phase repeats forever until SetPhase2 replaces it.
-				phaseIndex++;
-				if ( phaseIndex >= curPhase.Length ) { 
-					phaseIndex = 0; 
+				if ( running_phase == curPhase ) {
+					phaseIndex++;
+					if ( phaseIndex >= curPhase.Length ) { 
+						phaseIndex = 0; 
+					}
 				}
 
 				// A 2 second pause between patterns.
