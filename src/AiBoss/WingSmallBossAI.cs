@@ -117,8 +117,12 @@ namespace Evnonex.AiBoss
 
             while (true)
             {
+                var ranPhase = this.curPhase;
                 yield return CO_RunPattern(curPhase[phaseIndex]);
-                phaseIndex++;
+                if (ranPhase == this.curPhase)
+                {
+                    phaseIndex++;
+                }
                 if (phaseIndex >= curPhase.Length)
                 {
                     phaseIndex = 0;
@@ -267,6 +271,7 @@ namespace Evnonex.AiBoss
 
         private IEnumerator ExecuteAct(ActorMotionActionRunner act)
         {
+            bool paid = false;
             while (true)
             {
                 // Waits for cooldown, then stamina; each check retries on the next frame.
@@ -276,19 +281,20 @@ namespace Evnonex.AiBoss
                     continue;
                 }
 
-                if (!this.Actor.Stamina.TryPayCost(act.Model.cost))
+                if (!paid && !this.Actor.Stamina.TryPayCost(act.Model.cost))
                 {
                     yield return null;
                     continue;
                 }
+                paid = true;
 
                 act.SetupAnyTarget();
 
                 // 뭔가 이유로 실행안됨.
                 if (!this.Actor.CachedActionController.Execute(act))
                 {
-                    // Loops again at once without yielding, so a repeated refusal spins within one
-                    // frame.
+                    // Retries on the next frame; the stamina already paid is not paid again.
+                    yield return null;
                     continue;
                 }
                 break;
