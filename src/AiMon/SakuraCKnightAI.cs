@@ -69,8 +69,7 @@ namespace Evnonex.AiMon
 			foreach (var elem in amodel.Actions.actionMap)
 			{
 				var sensor = ActorMotionActionRunner.GetSensor(this.Actor, elem.Value);
-				// Actions without a sensor get no mask, yet GetExecutableArtsContext reads the
-				// sensor of every action.
+				// Actions without a sensor get no mask, and GetExecutableArtsContext skips them.
 				if (sensor) sensor.detectMask = this.Actor.EntityInfo.GetAttackTargetEntity();
 
 				var context = new WartsActionContext(){
@@ -161,7 +160,7 @@ namespace Evnonex.AiMon
 				var context = wartsContexts[i];
 				// Stamina is spent only when the first two checks pass, so the first ready action
 				// is the only one charged.
-				if (context.sensor.HasTarget && context.executableTime <= time
+				if (context.sensor != null && context.sensor.HasTarget && context.executableTime <= time
 					&& this.Actor.Stamina.TryPayCost(context.model.cost)
 				)
 				{
