@@ -400,8 +400,10 @@ namespace Evnonex
                 // A second request for a bundle still loading rides on the existing job instead of
                 // opening the file again.
                 var dependJob = new InternalAsyncAssetLoadJob(req, null, false);
+                if (token != null)
+                    dependJob.LinkReservedToken(token);
                 existBundleJob.AddChildJob(dependJob);
-                return dependJob.CreateOperationToken();
+                return token ?? dependJob.CreateOperationToken();
             }
 
             // get bundle(loaded, async loading)
