@@ -118,7 +118,9 @@ namespace Evnonex
 #region IClosable Members
 
         public void Clear() {
-            this.SafeStopCoroutine(ref routineFlashing);
+            if (routineFlashing != null) {
+                ClearFlashing();
+            }
             timeline = null;
         }
         
