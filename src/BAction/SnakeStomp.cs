@@ -139,15 +139,15 @@ namespace Evnonex.BAction
 
         protected override IEnumerator CO_Run()
         {
-            // This assumes the hit object carries an FxObject. Its closed state is the only thing
-            // that ends the loop.
+            // Without an FxObject on the hit object the trace does not steer. Its closed state is
+            // the only thing that ends the loop.
             var fx = hit.transform.GetComponent<FxObject>() ;
 
             yield return ScheduleExtension.WaitScaledSec(delay) ;
 
             // The effect may already have ended during the delay. In that case the trace ends
             // without steering.
-            if(fx.IsClosed)
+            if(fx == null || fx.IsClosed)
             {
                 Kill() ;
                 yield break;
