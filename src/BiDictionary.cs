@@ -61,8 +61,12 @@ namespace Evnonex
         return this.keyValueMap[key];
       }
       set {
-        // Unlike Add, this overwrites without checks: the old value of this key, and the old key
-        // of this value, stay in the other map.
+        // Unlike Add, this overwrites: the old value of this key is dropped from the other map, but
+        // the old key of this value stays in the other map.
+        V oldValue;
+        if (this.keyValueMap.TryGetValue(key, out oldValue)) {
+          this.valueKeyMap.Remove(oldValue);
+        }
         this.keyValueMap[key] = value;
         this.valueKeyMap[value] = key;
       }
