@@ -338,8 +338,13 @@ namespace Evnonex
 				return this.rawArray[index].value;
 			}
 			set {
-				// Filling a blank slot this way leaves its index in the free queue, so a later Add
-				// may overwrite it and NotBlankCount drops.
+				// Filling a blank slot this way takes its index out of the free queue.
+				if(this.rawArray[index].isBlank) {
+					for(int i = this.blankIndice.Count; i > 0; i--) {
+						int b = this.blankIndice.Dequeue();
+						if(b != index) this.blankIndice.Enqueue(b);
+					}
+				}
 				this.rawArray[index].isBlank = false;
 				this.rawArray[index].value = value;
 			}
