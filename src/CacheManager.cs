@@ -41,13 +41,13 @@ namespace Evnonex {
         public Transform PoolNode { get; protected set; }
 
         /// <summary>
-        /// Awake destroys the previous shared component, but only Create assigns shared, so a new
-        /// instance does not become Shared here.
+        /// Awake destroys the previous shared component and makes this instance Shared.
         /// </summary>
         private void Awake() {
             if (shared != null) {
                 Destroy(shared);
             }
+            shared = this;
 
             // Looks for an existing pool node first so that a scene which already has one does not
             // get a second.
@@ -197,6 +197,9 @@ namespace Evnonex {
                     var buffer = ClaimObjectsBuffer();
                     New(4, buffer);
                     item = buffer[0];
+                    for (var i = 1; i < buffer.Count; i++) {
+                        Release(buffer[i]);
+                    }
                     ReleaseObjectsBuffer(buffer);
                 }
                 // trigger init
