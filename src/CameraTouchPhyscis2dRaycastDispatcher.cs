@@ -118,12 +118,12 @@ namespace Evnonex
             }
 
             // Dragging starts once the finger's total dragged length reaches dragThreshold, for
-            // example 5 units, and stays on until the touch ends.
-            var justBeginDragging = !context.isDragging && f.totalDraggedLength >= dragThreshold;
+            // example 5 units, with an object under the finger, and stays on until the touch ends.
+            var justBeginDragging = !context.isDragging && context.hover != null && f.totalDraggedLength >= dragThreshold;
             context.isDragging = context.isDragging ? true : justBeginDragging;
 
-            // With nothing under the finger, no over or drag events are sent, though the drag
-            // state above is still updated.
+            // With nothing under the finger, no over or drag events are sent, and dragging does
+            // not start.
             if (context.hover == null) return;
 
             // send events
@@ -189,8 +189,7 @@ namespace Evnonex
                 }
             }
 
-            // Clear leaves isDragging as it was, so a reused context can start in the dragging
-            // state.
+            // Clear resets isDragging, so a reused context starts out not dragging.
             ReleaseTouchContext(context);
         }
 
@@ -205,6 +204,7 @@ namespace Evnonex
             {
                 touchBegan = null;
                 hover = null;
+                isDragging = false;
                 dragItem = null;
             }
 
