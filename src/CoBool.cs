@@ -138,9 +138,9 @@ namespace Evnonex
 
         public void Update(bool force = false)
         {
-            // Without force, an empty token list returns early, because reading tokens.First below
+            // An empty token list returns early, even with force, because reading tokens.First below
             // needs at least one token.
-            if (!force && (!isDirty || tokens.Count == 0)) return;
+            if (tokens.Count == 0 || (!force && !isDirty)) return;
 
             isDirty = false;
             var lastCached = cachedValue;
