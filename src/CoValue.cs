@@ -97,6 +97,7 @@ public abstract class CoValue<T> : IClosable, IClearInit
 
 	#region Copinglize
 	public void Clear(){
+		_cooperateAdditive = null;
 		_cooperateMultiplicative = null;
 		_changed = null;
 		_changedEx = null;
