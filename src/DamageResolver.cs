@@ -76,9 +76,9 @@ namespace Evnonex
         }
 
         /// <summary>
-        /// Applies every queued hit, then returns each record to the pool and empties the queue.
+        /// Applies every queued hit, then returns each record to the pool and removes it from the queue.
         /// Records added while resolving are not reached in this pass, since the count is read once
-        /// up front.
+        /// up front; they stay queued for the next pass.
         /// </summary>
         public void Resolve()
         {
@@ -104,7 +104,7 @@ namespace Evnonex
                 c.Clear();
                 CacheManager.Shared.ReleaseLightPoolItem(c);
             }
-            unresolveHits.Clear();
+            unresolveHits.RemoveRange(0, num);
         }
 
         /// <summary>
