@@ -130,6 +130,7 @@ namespace Evnonex
 
             void WriteSingle(DataProxy<T> k, JsonWriter w)
             {
+                if (k == null) { w.WriteNull(); return; }
                 // An inline proxy whose record cannot be found falls back to writing only its key,
                 // so it reads back as a plain reference.
                 if (k.IsInlineData)
