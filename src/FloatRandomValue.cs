@@ -277,7 +277,7 @@ namespace Evnonex {
 
 				for(int i = 0; i < length; ++i) {
 					if(i < obj.values.Length) {
-						writer.WriteRaw(
+						writer.WriteRawValue(
 							JsonConvert.SerializeObject(
 								obj.values[i],
 								new FloatRandomValue.Converter()
@@ -320,7 +320,7 @@ namespace Evnonex {
 				for(int i=0; i < arr.Length; i++) {
 					// Each inner vector uses a new converter with desireCount -1, so every entry
 					// is written.
-					writer.WriteRaw(JsonConvert.SerializeObject(arr[i], new FloatRandomVector.JsonConverter()));
+					writer.WriteRawValue(JsonConvert.SerializeObject(arr[i], new FloatRandomVector.JsonConverter()));
 				}
 
 				writer.WriteEndArray();
