@@ -9,7 +9,7 @@ namespace Evnonex
     {
         /// <summary>
         /// Every instance property and field, public or not, becomes a JSON member and is forced
-        /// both readable and writable. The attribute-based opt-in and opt-out of the base resolver
+        /// readable, and writable unless it is a property without a setter. The attribute-based opt-in and opt-out of the base resolver
         /// is bypassed. A property and its backing field may both appear.
         /// </summary>
         protected override IList<JsonProperty> CreateProperties(System.Type type, MemberSerialization memberSerialization)
@@ -33,9 +33,9 @@ namespace Evnonex
             for (int i = 0; i < props.Count; i++)
             {
                 var prop = props[i];
-                // Forcing Writable lets get-only properties and readonly or private fields be
-                // filled on deserialize.
-                prop.Writable = true;
+                // Forcing Writable lets properties with non-public setters and readonly or private fields be
+                // filled on deserialize; properties without a setter stay read-only.
+                prop.Writable = i >= PropertyInfos.Length || PropertyInfos[i].CanWrite;
                 prop.Readable = true;
             }
 
