@@ -209,6 +209,13 @@ namespace Evnonex
             this.IsInitialized = false;
             this.WillFadeout = null;
             this.State = States.NONE;
+            this.scaleMod = Vector3.one;
+            if (disablePhysicsOnFade)
+            {
+                var rigidBody = this.GetComponent<Rigidbody2D>();
+                if (rigidBody != null)
+                    rigidBody.simulated = true;
+            }
         }
 
         public void Init()
@@ -225,6 +232,8 @@ namespace Evnonex
             // The token is claimed only once per instance and survives pool cycles.
             if (coScaleToken == null)
                 coScaleToken = this.GetCoScale().ClaimToken(scaleMod.Multiply(baseScale), CoValue<Vector3>.CoModes.MULTIPLICATIVE);
+            else
+                coScaleToken.Value = scaleMod.Multiply(baseScale);
             State = States.WAIT;
             if (cachedSimpleAni != null)
             {
