@@ -90,7 +90,7 @@ namespace Evnonex
             // Flip target falls back in order: the weapon's flip node, then a WobbleUnit child,
             // then this transform.
             if(nodeFlip == null ) {
-                Transform wobble = cachedActor.transform.GetComponentInChildren<WobbleUnit>()?.transform;
+                Transform wobble = cachedActor?.transform.GetComponentInChildren<WobbleUnit>()?.transform;
                 if(wobble != null) {
                     nodeFlip = wobble;
                 } else {
