@@ -31,6 +31,10 @@ namespace Evnonex
 
 		protected override void DoClose ()
 		{
+			Stop ();
+			if (Actor != null) {
+				Actor.TargetingController.TargetChanged -= TargetController_TargetChanged;
+			}
 			heroAi = null;
 		}
 

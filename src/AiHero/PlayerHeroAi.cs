@@ -101,6 +101,7 @@ namespace Evnonex.AiHero
             DestroyFollowers();
 
             weaponEnduranceManager?.Close();
+            aimingController?.Close();
 
             InputController?.Close();
             InputController = null;
