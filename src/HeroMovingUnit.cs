@@ -57,6 +57,7 @@ namespace Evnonex{
         }
 
         protected override void DoClose(){
+            if(this.artsController != null) this.artsController.State.Changed -= this.ActionController_StateChanged;
             this.MovingState?.Close();
             this.MovingState = null;
             
@@ -68,6 +69,7 @@ namespace Evnonex{
         public override void Clear() {
             
             this.heroAi = null;
+            if(this.artsController != null) this.artsController.State.Changed -= this.ActionController_StateChanged;
             this.artsController = null;
             this.inputController = null;
 
@@ -130,9 +132,9 @@ namespace Evnonex{
                     if(!is_action2_active) this.moveDashReadyElapsed += Time.deltaTime;
 
                     if(!is_action2_active && this.moveDashReadyElapsed >= moving.dashTime) {
-                        // Dash speed is capped at walkVelocity * dashScaleMax. Example: walk 4 and
+                        // Total speed is capped at walkVelocity * dashScaleMax. Example: walk 4 and
                         // max 1.5 cap the total at 6.
-                        this.dashVelocity = Mathf.Min(this.dashVelocity + moving.accel * delta, moving.walkVelocity * moving.dashScaleMax);
+                        this.dashVelocity = Mathf.Min(this.dashVelocity + moving.accel * delta, moving.walkVelocity * (moving.dashScaleMax - 1.0f));
                         this.UpdateMoveDust(MoveDustTypes.DASH);
                     }
                     else {
