@@ -182,7 +182,6 @@ namespace Evnonex
             this.cellSize = cellSrc.rTransform.rect.size;
 
             cells = new List<CELL_UI>();
-            cellQueue.Enqueue(cellSrc);
             for (int i = 1; i < kINIT_CELL_POOL_CAPACITY; ++i)
             {
                 var uicell = Instantiate(cellSrc, nodeContents);
