@@ -336,9 +336,9 @@ namespace Evnonex
 			// time scale. Example: HpRegen 5 with a delta of 0.02 adds 0.1 HP.
 			float regen = HpRegen * (CachedActor != null ? CachedActor.ActorDeltaTime : Time.deltaTime);
 
-			// Regen is applied before the death check, so a unit brought to exactly zero can be
-			// lifted above zero by regen in the same frame and survive.
-			if (regen > 0)
+			// Regen is only applied to a unit above zero, so a unit brought to exactly zero still
+			// dies in the death check below.
+			if (regen > 0 && HpCurrent > 0)
 				HpCurrent += regen;
 
 			// Death is only detected here, once per frame in LateUpdate or from Kill, not at the
@@ -471,7 +471,7 @@ namespace Evnonex
 			else
 				HpCurrent = Math.Min(HpMax, HpCurrent + amount);
 
-			if (use_fx)
+			if (use_fx && CachedActor != null)
                 Fx.SpawnHealFx(CachedActor.PositionHead.position);
 
 			if (Healed != null)
