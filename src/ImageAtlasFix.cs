@@ -28,7 +28,9 @@ namespace Evnonex
                 for(int i = 0; i < len; ++i)
                 {
                     Image img           = list[i];
-                    // Throws for any child image whose sprite is null.
+                    // Skips any child image whose sprite is null.
+                    if(img.sprite == null)
+                        continue;
                     img.overrideSprite  = Atlas.GetSprite(img.sprite.name);
                 }
             }
