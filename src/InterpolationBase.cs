@@ -86,8 +86,8 @@ namespace Evnonex
         {
             get
             {
-                // Example: durationSec 2 and yoyoMax 3 give 8 seconds.
-                return (1 + this.yoyoMax) * this.durationSec;
+                // Example: durationSec 2 and yoyoMax 3 give 12 seconds.
+                return this.Yoyo ? (2 * this.yoyoMax * this.durationSec) : this.durationSec;
             }
         }
         public float TotalElapsedSec
@@ -95,9 +95,9 @@ namespace Evnonex
             get
             {
                 // Example: durationSec 2 and CompleteCount 1, moving backward at elapsedSec 0.5,
-                // give 2 + 1.5 = 3.5.
-                return (CompleteCount * this.durationSec)
-                    + (direction > 0 ? elapsedSec : (durationSec - elapsedSec));
+                // give 4 + 2 + 1.5 = 7.5.
+                return this.Yoyo == false ? elapsedSec : (2 * CompleteCount * this.durationSec)
+                    + (direction > 0 ? elapsedSec : (2 * durationSec - elapsedSec));
             }
         }
 
