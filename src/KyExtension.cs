@@ -17,7 +17,7 @@ namespace Evnonex
         public static T Decode<T>(this Hashtable self)
         {
             var s = typeof(T);
-            var o = Activator.CreateInstance<T>();
+            object o = Activator.CreateInstance<T>();
             var members = s.GetMembers(BindingFlags.Public | BindingFlags.Instance | BindingFlags.SetField | BindingFlags.SetProperty);
             foreach (var member in members)
             {
@@ -52,7 +52,7 @@ namespace Evnonex
                     break;
                 }
             }
-            return o;
+            return (T)o;
         }
 
         /// <summary>
