@@ -173,9 +173,8 @@ namespace Evnonex
             List<T> list = new List<T>();
             foreach(var v in t_table.Values)
             {
-                // ChangeType needs the record to be T or to implement IConvertible, so this works
-                // only for records already stored as T.
-                list.Add((T)Convert.ChangeType(v, typeof(T)));
+                // Records in this table were stored as T, so a direct cast is enough.
+                list.Add((T)v);
             }
 
             return list.ToArray();
@@ -292,8 +291,8 @@ namespace Evnonex
         {
             var type = typeof(T);
             var model = GetModel(keyname, type);
-            // The cast throws if the match came from a base-type table whose record is not a T.
-            if (model != null)
+            // A match from a base-type table whose record is not a T yields default.
+            if (model is T)
                 return (T)model;
             return default(T);
         }
