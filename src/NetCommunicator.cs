@@ -654,9 +654,9 @@ namespace Evnonex
                     Debug.LogError("[Response]Dispatch Exception\n"+e);
                 }
 
-                // Disposing closes the request, but its key stays in runningRequests after a
-                // successful reply.
+                // Disposing closes the request, and its key is taken out of runningRequests.
                 response.Dispose();
+                runningRequests.Remove(unique_key);
             }
 
             return true;
