@@ -20,9 +20,9 @@ namespace Evnonex
             }
 
             var p = new ObjectArray<T>();
-            // Only the first element decides whether to deep-clone, so an empty array throws here,
-            // and a null first element means a shallow copy.
-            if ((array[0] as ICloneable) == null) {
+            // Only the first element decides whether to deep-clone; an empty array
+            // and a null first element mean a shallow copy.
+            if (array.Length == 0 || (array[0] as ICloneable) == null) {
                 p.array = array.Copy();
             } else {
                 p.array = new T[array.Length];
