@@ -140,6 +140,10 @@ public class PlayerHeroInputController : IClosable {
   }
   private void StopListenInput() {
     var touchManager = cachedTouchManager;
+    if (touchManager == null) {
+      this.IsActive = false;
+      return;
+    }
     touchManager.DidPadFlick -= this.TouchManager_DidPadFlick;
     touchManager.DidInputReset -= this.TouchManager_DidInputReset;
     touchManager.DidFingerBegin -= this.TouchManager_DidFingerBegin;
@@ -528,7 +532,7 @@ public class PlayerHeroInputController : IClosable {
     artsController.HandleChargingBegan();
   }
   private void CloseCharging() {
-    artsController.HandleChargingEnded();
+    artsController?.HandleChargingEnded();
     DestroyChargingFx();
     chargingLevel = -1;
     chargingBeginTime = 0f;
