@@ -58,6 +58,11 @@ namespace Evnonex
             this.handleDelayHpDamage.Invalidate();
             this.handleUpdate.Invalidate();
 
+            if (cachedPlayerHero != null)
+            {
+                cachedPlayerHero.Hp.HpCurrentChanged -= Hero_HpCurrentChanged;
+                cachedPlayerHero.Hp.Damaged -= Hero_Damaged;
+            }
             cachedPlayerHero = null;
 
             this.hpBarInstant = null;
