@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace Evnonex {
     public class ProjectileDestructor : MonoBehaviour {
-        [HideInInspector]
+        [SerializeField]
         private BattleSideFlags hitMask;
 
         /// <summary>
