@@ -93,23 +93,32 @@ namespace Evnonex.QueueWorker
 			}
 
 			// Runs outside the lock, so other callers can enqueue while work executes.
-			for(var i = 0; i < itemCount; ++i) {
-				var hnd = itemHandles[i];
-				if(hnd.IsValid) {
-					if(!work(items[i], hnd)) {
+			var i = 0;
+			try {
+				for(; i < itemCount; ++i) {
+					var hnd = itemHandles[i];
+					if(hnd.IsValid) {
+						if(!work(items[i], hnd)) {
+							hnd.Dispose();
+						}
+					} else {
 						hnd.Dispose();
 					}
-				} else {
-					hnd.Dispose();
 				}
-			}
-
-			lock(gate) {
-				dequing = false;
-				this.Swap(ref items, ref waitingItems);
-				this.Swap(ref itemHandles, ref waitingHandles);
-				itemCount = waitingCount;
-				waitingCount = 0;
+			} finally {
+				lock(gate) {
+					dequing = false;
+					// When work throws, its item ends; the items after it have not run and stay queued.
+					for(var j = i + 1; j < itemCount; ++j) {
+						ResizeIfNeed(ref waitingItems, ref waitingHandles, waitingCount);
+						waitingItems[waitingCount] = items[j];
+						waitingHandles[waitingCount++] = itemHandles[j];
+					}
+					this.Swap(ref items, ref waitingItems);
+					this.Swap(ref itemHandles, ref waitingHandles);
+					itemCount = waitingCount;
+					waitingCount = 0;
+				}
 			}
 		}
 
