@@ -21,6 +21,7 @@ namespace Evnonex
         }
 
         private void OnDestroy() {
+            handleDrop.Invalidate();
             mover = null;
             aniHelper = null;
             nodeDropPoint = nodeShadow = nodeView = null;
