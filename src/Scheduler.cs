@@ -30,6 +30,7 @@ namespace Evnonex
 
         protected LinkedList<ScheduleContext> schedules = new LinkedList<ScheduleContext>();
         private readonly List<ScheduleContext> reserveAdd = new List<ScheduleContext>(8);
+        private readonly List<LinkedListNode<ScheduleContext>> reserveRemove = new List<LinkedListNode<ScheduleContext>>(8);
         
         private QueueWorker.EnumeratorDispatcher updateDispatcher = new EnumeratorDispatcher(128);
         private QueueWorker.EnumeratorDispatcher lateUpdateDispatcher = new EnumeratorDispatcher(64);
@@ -241,8 +242,19 @@ namespace Evnonex
         {
             var context = node.Value;
             activeSchedules.Remove(context.key);
+            if (isAddLock)
+            {
+                reserveRemove.Add(node);
+                return;
+            }
             schedules.Remove(node);
             context.ReleaseOrClose();
+        }
+
+        private bool IsActive(LinkedListNode<ScheduleContext> node)
+        {
+            LinkedListNode<ScheduleContext> mapped;
+            return activeSchedules.TryGetValue(node.Value.key, out mapped) && mapped == node;
         }
 
 
@@ -276,7 +288,6 @@ namespace Evnonex
             }
             
             var schedules = shared.schedules;
-            var dict = shared.activeSchedules;
 
             LinkedListNode<ScheduleContext> node = schedules.First, next_node;
             while (node != null)
@@ -284,12 +295,9 @@ namespace Evnonex
                 next_node = node.Next;
 
                 var context = node.Value;
-                if (context.owner != null && context.owner == owner)
+                if (context.owner != null && context.owner == owner && shared.IsActive(node))
                 {
-                    dict.Remove(context.key);
-                    schedules.Remove(node);
-                    
-                    context.ReleaseOrClose();
+                    shared.InternalRemove(node);
                 }
                 
                 node = next_node;
@@ -307,10 +315,10 @@ namespace Evnonex
             {
                 var schedule = node_found.Value;
 
-                while (!schedule.ShouldFinish)
+                do
                 {
                     schedule.RunNow();
-                }
+                } while (!schedule.ShouldFinish && schedule.runLimit > 0);
 
                 shared.InternalRemove(node_found);
                 return true;
@@ -343,17 +351,28 @@ namespace Evnonex
             {
                 node_next = node.Next;
                 var schedule = node.Value;
-                schedule.UpdateTime(deltaTimeForScheduler);
-
-                if (schedule.ShouldFinish)
+                if (IsActive(node))
                 {
-                    InternalRemove(node);
+                    schedule.UpdateTime(deltaTimeForScheduler);
+
+                    if (schedule.ShouldFinish && IsActive(node))
+                    {
+                        InternalRemove(node);
+                    }
                 }
 
                 node = node_next;
             }
 
             isAddLock = false;
+
+            for (int i = 0; i < reserveRemove.Count; ++i)
+            {
+                schedules.Remove(reserveRemove[i]);
+                reserveRemove[i].Value.ReleaseOrClose();
+            }
+
+            reserveRemove.Clear();
 
             DispatchReservedSchedule();
         }
@@ -546,6 +565,11 @@ namespace Evnonex
                 if (ShouldFinish)
                 {
                     Completed?.Invoke(this);
+                }
+
+                if (delay <= 0 && runLimit <= 0)
+                {
+                    break;
                 }
             }
         }
