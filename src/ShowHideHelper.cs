@@ -70,6 +70,8 @@ namespace Evnonex
         /// </summary>
         protected override void DoClose()
         {
+            if (routineVisible != null && target != null) { target.StopCoroutine(routineVisible); }
+            routineVisible = null;
             target = null;
             targetRectTransform = null;
             VisibleState = null;
