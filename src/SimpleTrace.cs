@@ -35,8 +35,8 @@ namespace Evnonex
 
             while (true)
             {
-                // This only yields one frame; the rest of the loop body still runs while disabled.
-                if (!Enable.Value) yield return null;
+                // While disabled, wait a frame and skip the rest of the loop body.
+                if (!Enable.Value) { yield return null; continue; }
 
                 if (aiBoard.Target != null)
                     target_pos = aiBoard.Target.WorldPosition2D;
