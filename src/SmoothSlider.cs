@@ -15,6 +15,8 @@ namespace Evnonex
         public void SetImmediately(float v)
         {
             this.targetValue = v;
+            if (this.CachedSlider == null)
+                this.CachedSlider = this.GetComponent<Slider>();
             this.CachedSlider.value = v;
         }
 
