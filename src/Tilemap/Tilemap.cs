@@ -80,8 +80,8 @@ namespace Evnonex.Tilemap
         public Chunk<CellDataType> GetChunkWithTileLocation(IntVector2 tilepos)
         {
             // 타일 포지션을 청크번호화
-            var chunk_x = Mathf.FloorToInt(tilepos.x / Setting.insideChunkDimension.x);
-            var chunk_y = Mathf.FloorToInt(tilepos.y / Setting.insideChunkDimension.y);
+            var chunk_x = Mathf.FloorToInt((float)tilepos.x / Setting.insideChunkDimension.x);
+            var chunk_y = Mathf.FloorToInt((float)tilepos.y / Setting.insideChunkDimension.y);
 
             return GetChunkWithChunkLocation(chunk_x, chunk_y);
         }
@@ -161,26 +161,26 @@ namespace Evnonex.Tilemap
         public void InitChunksWithMapDimensions(int map_dx, int map_dy, int chunk_dx = 0, int chunk_dy = 0)
         {
             int cx, cy;
-            // A chunk size of zero or no larger than the map makes one chunk cover the whole axis.
-            if (chunk_dx <= map_dx)
+            // A chunk size of zero or no smaller than the map makes one chunk cover the whole axis.
+            if (chunk_dx == 0 || chunk_dx >= map_dx)
             {
                 cx = 1;
                 chunk_dx = map_dx;
             }
             else
             {
-                // This integer division runs before rounding.
-                cx = Mathf.CeilToInt(map_dx / chunk_dx);
+                // This division runs in floating point before rounding.
+                cx = Mathf.CeilToInt((float)map_dx / chunk_dx);
             }
 
-            if (chunk_dy <= map_dy)
+            if (chunk_dy == 0 || chunk_dy >= map_dy)
             {
                 cy = 1;
                 chunk_dy = map_dy;
             }
             else
             {
-                cy = Mathf.CeilToInt(map_dy / chunk_dy);
+                cy = Mathf.CeilToInt((float)map_dy / chunk_dy);
             }
 
             Setting.insideChunkDimension = new IntVector2(chunk_dx, chunk_dy);
@@ -191,6 +191,7 @@ namespace Evnonex.Tilemap
         public void InitChunks(int xamount, int yamount)
         {
             this.ChunkMapDimension = new IntVector2(xamount, yamount);
+            this.ChunkViewSize = Setting.insideChunkDimension * Setting.tileViewSize;
 
             // Old chunks are closed before the lists are rebuilt, so earlier chunk references
             // become stale.
