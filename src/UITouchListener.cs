@@ -10,15 +10,16 @@ namespace Evnonex
     public class UITouchListener : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerExitHandler, IPointerClickHandler, IPoolable, IClearInit
     {
         /// <summary>
-        /// Zero means no pointer is being tracked.
+        /// kNO_POINTER means no pointer is being tracked; 0 is a real id (the first finger).
         /// </summary>
-        private int validId;
+        private const int kNO_POINTER = int.MinValue;
+        private int validId = kNO_POINTER;
         public bool IsInPool { get; set; }
         public IPool LinkedPool { get; set; }
 
         public void Clear()
         {
-            this.validId = 0;
+            this.validId = kNO_POINTER;
             // Clears all subscribers so a pooled instance does not call back into its previous
             // owner.
             this.DidTouchDown = this.DidTouchTap = this.DidTouchUp = this.DidTouchCancel = null;
@@ -44,10 +45,11 @@ namespace Evnonex
         {
             // The release is dropped only when the id differs and nothing is tracked; any release
             // is forwarded while a press is tracked.
-            if (d.pointerId != this.validId && this.validId == 0)
+            if (d.pointerId != this.validId && this.validId == kNO_POINTER)
             {
                 return;
             }
+            if (d.pointerId == this.validId) this.validId = kNO_POINTER;
             this.DidTouchUp?.Invoke(this, d);
         }
 
@@ -59,7 +61,7 @@ namespace Evnonex
                 return;
             }
         
-            this.validId = 0;
+            this.validId = kNO_POINTER;
             this.DidTouchCancel?.Invoke(this, d);
         }
 
