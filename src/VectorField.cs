@@ -192,6 +192,8 @@ namespace Evnonex
 
 		private void OnDisable()
 		{
+			if (!this.gameObject.activeInHierarchy)
+				this.IsBuilding = false;
 		}
 
         private void OnDestroy()
@@ -238,9 +240,7 @@ namespace Evnonex
 			for (int i = 0, n = cells.Length; i < n; ++i)
 			{
 				var cell = cells[i];
-				// Uses the current gridSize, not activeData's, so drawing is skewed after a
-				// resize.
-				var xy = i.To2dIndex(this.gridSize.x);
+				var xy = i.To2dIndex(this.activeData.gridSize.x);
 				sz.xMin = gridRect.xMin + cellSize.x * xy.x; sz.yMin = gridRect.yMin + cellSize.y * xy.y; 
 				sz.width = cellSize.x; sz.height = cellSize.y;
 				switch (cell.type)
@@ -329,7 +329,7 @@ namespace Evnonex
 		/// </summary>
 		private void UpdateBuild()
 		{
-			if(!this.IsBuilding && !needBareBuild && this.buildInfo != null)
+			if(!this.IsBuilding && !needBareBuild && this.buildInfo != null && !(needCancelAndRebuild && this.rebuildInfo != null))
 			{
 				this.Build(this.buildInfo);
 			}
@@ -363,6 +363,7 @@ namespace Evnonex
 			VectorBuildData build = is_bare_build ? this.bareData : this.buildingData;
 
 			var gridsize = build.gridSize = this.gridSize;
+			this.buildingGridSize = gridsize;
 			var fieldsize = build.fieldSize = this.fieldSize;
 			build.fieldSizeHalf = build.fieldSize / 2f;
 			int cell_num = build.CellCount;
@@ -376,7 +377,8 @@ namespace Evnonex
 				cells.Add(new BuildingCell());
 
 			var grid_rect = build.GetGridRectWorld(this);
-			var cell_rect = new Rect(grid_rect.xMin, grid_rect.yMin, cell_unitsize.x, cell_unitsize.y);
+			var cell_worldsize = cell_unitsize.Multiply(this.transform.lossyScale.XY());
+			var cell_rect = new Rect(grid_rect.xMin, grid_rect.yMin, cell_worldsize.x, cell_worldsize.y);
 			int count = 0;
 			int xidx, yidx;
 			for (yidx = 0; yidx < gridsize.y; ++yidx)
@@ -390,10 +392,10 @@ namespace Evnonex
 					cell.xindex = xidx;
 					cell.yindex = yidx;
 
-					cell_rect.xMin = grid_rect.xMin + cell_unitsize.x * xidx;
-					cell_rect.yMin = grid_rect.yMin + cell_unitsize.y * yidx;
-					cell_rect.width = cell_unitsize.x;
-					cell_rect.height = cell_unitsize.y;
+					cell_rect.xMin = grid_rect.xMin + cell_worldsize.x * xidx;
+					cell_rect.yMin = grid_rect.yMin + cell_worldsize.y * yidx;
+					cell_rect.width = cell_worldsize.x;
+					cell_rect.height = cell_worldsize.y;
 
 					// Reads this.buildInfo even on a bare build, so a bare build needs a buildInfo
 					// already set. Any collider overlapping the cell area on the mask marks the
@@ -429,7 +431,7 @@ namespace Evnonex
 			for(idx = 0; idx < this.buildInfo.issueCells.Count; ++idx)
 			{
 				var ic = this.buildInfo.issueCells[idx];
-				var cell = this.buildingCells[ic.xindex + this.gridSize.x * ic.yindex];
+				var cell = this.buildingCells[ic.xindex + gridsize.x * ic.yindex];
 				cell.type = ic.type;
 				switch(ic.type)
 				{
@@ -598,7 +600,7 @@ namespace Evnonex
 
 			// 执行回调
 			if (is_bare_build)
-				this.needBareBuild = false;
+				this.needBareBuild = this.gridSize != gridsize;
 			else
 				this.BuildFinished?.Invoke(this);
 			this.IsBuilding = false;
@@ -642,7 +644,7 @@ namespace Evnonex
 		private Vector2 Get8SideCellVectorSum(int col, int row, int self_d)
 		{
 			int c, r;
-			var gridsize = this.gridSize;
+			var gridsize = this.buildingGridSize;
 			int nc = gridsize.x, nr = gridsize.y;
 			var to = Vector2.zero;
 			int v;
@@ -800,7 +802,7 @@ namespace Evnonex
 		private void GetSideCellDistances(int col, int row, out int left, out int right, out int up, out int down)
 		{
 			int c, r;
-			var gridsize = this.gridSize;
+			var gridsize = this.buildingGridSize;
 			int nc = gridsize.x, nr = gridsize.y;
 
 			// ◀
@@ -845,15 +847,15 @@ namespace Evnonex
 		private BuildingCell GetOffsetBuildingCell(int col, int row, int xoffset = 0, int yoffset = 0)
         {
 			col += xoffset; row += yoffset;
-			if (col < 0 || row < 0 || col >= gridSize.x || row >= gridSize.y)
+			if (col < 0 || row < 0 || col >= buildingGridSize.x || row >= buildingGridSize.y)
 				return null;
-			return this.buildingCells[col + this.gridSize.x * row];
+			return this.buildingCells[col + this.buildingGridSize.x * row];
 		}
 
 		private void GetSideBuildingCells(int col, int row, out BuildingCell left_cell, out BuildingCell right_cell, out BuildingCell up_cell, out BuildingCell down_cell)
 		{
 			int c, r;
-			var gridsize = this.gridSize;
+			var gridsize = this.buildingGridSize;
 			int nc = gridsize.x, nr = gridsize.y;
 
 			// ◀
@@ -894,7 +896,7 @@ namespace Evnonex
 				throw new ArgumentOutOfRangeException();
 
 			int c, r;
-			var gridsize = this.gridSize;
+			var gridsize = this.buildingGridSize;
 			int nc = gridsize.x, nr = gridsize.y;
 
 			// ◀
@@ -961,6 +963,7 @@ namespace Evnonex
 		#region Util
 		private bool needBareBuild = true;
 		private List<BuildingCell> buildingCells;
+		private Int2 buildingGridSize;
 		#region WorldPos转化到Cell
 		/// <summary>
 		/// Uses the pivot and offset cached in LateUpdate, so a transform that moved this frame is
@@ -970,21 +973,21 @@ namespace Evnonex
 		{
 			float x = world_pos.x - this.cachedWorldPivot.x;
 			float y = world_pos.y - this.cachedWorldPivot.y;
+			var cell_size = this.activeData.cellUnitSize.Multiply(this.transform.lossyScale.XY());
 			return new Int2(
-				Mathf.FloorToInt((x + this.cachedPivotOffset.x) / this.activeData.cellUnitSize.x),
-				Mathf.FloorToInt((y + this.cachedPivotOffset.y) / this.activeData.cellUnitSize.y)
+				Mathf.FloorToInt((x + this.cachedPivotOffset.x) / cell_size.x),
+				Mathf.FloorToInt((y + this.cachedPivotOffset.y) / cell_size.y)
 			);
 		}
 		private VectorCell queryCell;
 		/// <summary>
-		/// Bounds come from the current gridSize, not activeData.gridSize. They differ after a
-		/// resize until the next build swaps in data.
+		/// Bounds come from activeData.gridSize, the size the active cells were built with.
 		/// </summary>
 		private bool GetActiveCell(int col, int row, ref VectorCell cell)
 		{
-			if (col < 0 || row < 0 || col >= this.gridSize.x || row >= this.gridSize.y)
+			if (col < 0 || row < 0 || col >= this.activeData.gridSize.x || row >= this.activeData.gridSize.y)
 				return false;
-			cell = this.activeData.cells[col + this.gridSize.x * row];
+			cell = this.activeData.cells[col + this.activeData.gridSize.x * row];
 			return true;
 		}
 		#endregion
