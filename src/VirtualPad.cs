@@ -62,7 +62,10 @@ namespace Evnonex
 
         private static void Register(VirtualPad pad)
         {
-            allPads.AddLast(pad);
+            if (!allPads.Contains(pad))
+            {
+                allPads.AddLast(pad);
+            }
         }
 
         private static void Unregister(VirtualPad pad)
