@@ -223,10 +223,10 @@ namespace Evnonex
 
             VkDB.settings = null;
 
-            // dbCache is set to null here and nothing in this class creates it again, so Load
-            // after Close has no cache to use.
+            // dbCache is cleared and replaced with an empty cache here, so a Load after the next
+            // Init reads the stored data again.
             dbCache?.Clear();
-            dbCache = null;
+            dbCache = new Dictionary<Type, Dictionary<string, IDbModel>>();
         }
 
         ////////////////////////////////////////////////////////////////////
@@ -247,8 +247,13 @@ namespace Evnonex
 
         static void Delete(IDbModel model)
         {
-            // Delete passes the raw key without the file format or the settings that Save uses.
-            ES2.Delete(model.GetDbKey());
+            // Delete uses the same file format and settings as Save, and drops the cached model.
+            string key = model.GetDbKey();
+            ES2.Delete(string.Format(kDBFILE_FORMAT, key), VkDB.settings);
+            foreach (var key_to_models in dbCache.Values)
+            {
+                key_to_models.Remove(key);
+            }
         }
 
         static Dictionary<Type, Dictionary<string, IDbModel>> dbCache = new Dictionary<Type, Dictionary<string, IDbModel>>();

@@ -1,5 +1,5 @@
 // Stand-in for ES2 (Easy Save 2): saves, loads, checks and deletes one entry per path. PlayerPrefs
-// saves go to UnityEngine.PlayerPrefs under the path itself; File saves (the default location) are
+// saves go to UnityEngine.PlayerPrefs under the path itself; File saves are
 // files named by the path in ES2Init's folder. Strings are kept as they are, other data as JSON.
 using System.IO;
 using Newtonsoft.Json;
@@ -46,9 +46,14 @@ public static class ES2
         return JsonConvert.DeserializeObject<T>(text);
     }
 
-    /// Deletes with the default settings, which save to a file.
-    public static void Delete(string path)
+    public static void Delete(string path, ES2Settings settings)
     {
+        if (settings.saveLocation == ES2Settings.SaveLocation.PlayerPrefs)
+        {
+            PlayerPrefs.DeleteKey(path);
+            PlayerPrefs.Save();
+            return;
+        }
         string file = FilePath(path);
         if (File.Exists(file))
         {

@@ -33,6 +33,7 @@ namespace UnityEngine
         public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue) { return Values.TryGetValue(key, out object v) ? v as string ?? defaultValue : defaultValue; }
         public static void SetString(string key, string value) { Values[key] = value; }
+        public static void DeleteKey(string key) { Values.Remove(key); }
         public static int GetInt(string key, int defaultValue) { return Values.TryGetValue(key, out object v) && (v is long || v is int) ? System.Convert.ToInt32(v) : defaultValue; }
         public static void SetInt(string key, int value) { Values[key] = (long)value; }
 
