@@ -105,6 +105,16 @@ namespace Evnonex.WeaponArts
             runModel = Model.runner.GetSharedModel<DashMeleeRunModel>();
         }
 
+        protected override void InternalStopExecution(bool motion_finished)
+        {
+            handleDash.Invalidate();
+            movingStopToken?.Release();
+            movingStopToken = null;
+            motionPauseToken?.Release();
+            motionPauseToken = null;
+            base.InternalStopExecution(motion_finished);
+        }
+
         // The key point is that SLASH should be treated as another timing,
         // and upon arriving at that PAUSE timing, it should move at a set speed and stop.
         protected override void InternalHandleGenericEvent(TimingEventData.Info info, MotionVar vars)
