@@ -157,7 +157,7 @@ namespace Evnonex {
 				case States.IDLE:
 					ClearCombo();
 					// Stamina regeneration is switched back on whenever the controller goes idle.
-					enableStaminaRegen.Value = true;
+					if (enableStaminaRegen != null) enableStaminaRegen.Value = true;
 					WActor.StopLookOverride();
 					break;
 				case States.RUNNING:
@@ -341,10 +341,9 @@ namespace Evnonex {
 			}
 
 			// Transitions are also checked when the last combo ended no more than 0.3 seconds ago;
-			// this check runs after the CurrentCombo check, so a match here overrides the earlier
-			// result.
+			// this check runs only when the CurrentCombo check found no next state.
 			const float ComboResetTime = 0.3f;
-			if ((Time.time - lastComboEndTimestamp) <= ComboResetTime)
+			if (nextState == null && (Time.time - lastComboEndTimestamp) <= ComboResetTime)
 			{
 				nextState = GetNextComboFsmState();
 			}
@@ -454,6 +453,7 @@ namespace Evnonex {
 
 			if (!runnerCacheMap.TryGetValue(classType, out result)) {
 				result = model.runner.New();
+				runnerCacheMap[classType] = result;
 			}
 
 			return result;
