@@ -170,12 +170,12 @@ namespace Evnonex
         public T GetNearestEnemy<T>(UnityEngine.Vector2 pos, Predicate<BattleActor> match) where T : BattleActor
         {
 
-            // With one monster it is returned without running match, so the filter is skipped in
-            // that case.
+            // With one monster it is returned directly when it passes match, without using the
+            // buffer.
             if (cachedMonsterUnits.Count == 0)
                 return null;
             else if (cachedMonsterUnits.Count == 1)
-                return cachedMonsterUnits.First.Value as T;
+                return (match == null || match(cachedMonsterUnits.First.Value)) ? cachedMonsterUnits.First.Value as T : null;
 
             // Reserves a little extra capacity so small growth in the monster count does not
             // reallocate the buffer.
