@@ -81,8 +81,9 @@ namespace Evnonex.AiBoss
 			phaseIndex = 0;
 			while(true)
 			{
+				var ranPhase = this.curPhase;
 				yield return CO_RunPattern(curPhase[this.phaseIndex]);
-				this.phaseIndex++;
+				if (ranPhase == this.curPhase) this.phaseIndex++;
 				// Wraps to the start, so the list repeats; with 7 entries in phase1 the eighth run
 				// is AROUND_SHOT again.
 				if (this.phaseIndex >= this.curPhase.Length) this.phaseIndex = 0;
