@@ -91,11 +91,14 @@ namespace Evnonex.AiBoss
 			{
 				// The whole pattern, move and attack, finishes before the index advances; a 2 s
 				// pause follows.
+				var running_phase = curPhase;
 				yield return CO_RunPattern( curPhase[phaseIndex] );
 
-				phaseIndex++;
-				if ( phaseIndex >= curPhase.Length ) { 
-					phaseIndex = 0; 
+				if ( running_phase == curPhase ) {
+					phaseIndex++;
+					if ( phaseIndex >= curPhase.Length ) { 
+						phaseIndex = 0; 
+					}
 				}
 
 				yield return 2f;
