@@ -185,6 +185,24 @@ namespace Evnonex.Tests
 			}
 		}
 
+		[Fact]
+		public void Phase2BeganDuringAPatternOpensWithItsSummon()
+		{
+			var battle = StartBattle(BattleRunComposer.kSNAKE_BOSS_KEY, out _);
+			try {
+				var big = EnterAndWakeTheWitch();
+				big.Hp.Kill();
+				var small = WaitTheSmallBoss(big);
+				GameHost.Wait(1f);
+
+				// Its first pattern is running when its HP falls to 59 %.
+				small.Hp.HpCurrent = small.Hp.HpMax * 0.59f;
+				FramesUntil(() => FindMonster(m => m.modelKey == "WORM@MON") != null, 60 * 12, "phase 2 did not open with its summon");
+			} finally {
+				EndBattle(battle);
+			}
+		}
+
 		/// From home into a run, through the first stage's normal rooms to its boss room, whose
 		/// witch falls in both forms.
 		static BattleRunComposer RunToTheKilledBoss()
