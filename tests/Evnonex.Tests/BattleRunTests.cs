@@ -68,15 +68,9 @@ namespace Evnonex.Tests
 			ContinueHome(KillHero());
 		}
 
-		[Fact]
-		public void ARoomIsClearedWhenItsMonstersDieAndItsChestIsCaught()
+		/// Each wave spawns, then dies to the last monster.
+		static void KillTheWaves(StageRoom room)
 		{
-			var run = StartRun();
-			var user = VKGameSystem.Shared.userData;
-			BigInteger before = user.souls;
-			var room = run.ActiveRoom;
-
-			// Each wave spawns, then dies to the last monster.
 			var world = BattleStage.Shared.World;
 			foreach (var wave in room.Waves) {
 				FramesUntil(() => world.MonsterCount == wave.spawners.Length, 600, "the wave did not spawn");
@@ -84,6 +78,16 @@ namespace Evnonex.Tests
 					mon.Hp.Damage(mon.Hp.HpMax, true);
 				FramesUntil(() => world.MonsterCount == 0, 60, "monsters alive");
 			}
+		}
+
+		[Fact]
+		public void ARoomIsClearedWhenItsMonstersDieAndItsChestIsCaught()
+		{
+			var run = StartRun();
+			var user = VKGameSystem.Shared.userData;
+			BigInteger before = user.souls;
+			var room = run.ActiveRoom;
+			KillTheWaves(room);
 
 			// The chest drops, opens and its souls fly to the hero; then the room is cleared.
 			FramesUntil(() => room.exitGate.gameObject.activeSelf, 1800, "the gate stays shut");
@@ -96,15 +100,33 @@ namespace Evnonex.Tests
 		}
 
 		[Fact]
-		public void ADodgeIntoTheOpenGateLeadsToTheNextRoom()
+		public void GoingHomeFromThePauseWhileTheChestDropsEndsItsDrop()
 		{
 			var run = StartRun();
-			var room = run.ActiveRoom;
+			KillTheWaves(run.ActiveRoom);
+			FramesUntil(() => UnityEngine.Object.FindObjectOfType<RewardChest>() != null, 600, "no chest");
+			GameHost.Frames(2);
+			// Paused as the pause screen does, the chest hangs in its drop until the room goes.
+			BattleStage.Shared.UnityTimeScale = 0f;
+			ContinueHome(KillHero());
+			GameHost.Frames(60);
+		}
+
+		static void OpenTheGate(StageRoom room)
+		{
 			FramesUntil(() => {
 				foreach (var a in BattleStage.Shared.World.cachedMonsterUnits.ToArray())
 					a.Hp.Kill();
 				return room.exitGate.gameObject.activeSelf;
 			}, 3600, "the gate stays shut");
+		}
+
+		[Fact]
+		public void ADodgeIntoTheOpenGateLeadsToTheNextRoom()
+		{
+			var run = StartRun();
+			var room = run.ActiveRoom;
+			OpenTheGate(room);
 			var hero = BattleStage.Shared.Hero;
 			hero.WorldPosition2D = (Vector2)room.exitGate.transform.position + Vector2.down;
 			// Poisoned into the gate: the poison stops as the hero leaves the world for the next room
@@ -118,6 +140,23 @@ namespace Evnonex.Tests
 			Assert.True(AiHero.PlayerHeroAi.Shared.TryEvasionAction(Vector2.up));
 			FramesUntil(() => run.ActiveRoom != room && run.ActiveRoom?.IsInitialized == true, 1200, "no next room");
 			Assert.NotEqual(0f, buildUpAtExit);
+			GameHost.Wait(1f);
+
+			ContinueHome(KillHero());
+		}
+
+		[Fact]
+		public void SwingingIntoTheOpenGateLeadsToTheNextRoom()
+		{
+			var run = StartRun();
+			var room = run.ActiveRoom;
+			OpenTheGate(room);
+			BattleStage.Shared.Hero.WorldPosition2D = room.exitGate.transform.position;
+			// The hero that the next room takes away is still in its swing.
+			FramesUntil(() => {
+				BattleStage.Shared.Hero?.ArtsController.TryExecuteArtsCombo(new InputInfo { type = ComboInputTypes.SHORT }, true);
+				return run.ActiveRoom != room && run.ActiveRoom?.IsInitialized == true;
+			}, 1200, "no next room");
 			GameHost.Wait(1f);
 
 			ContinueHome(KillHero());
