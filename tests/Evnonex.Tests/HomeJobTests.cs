@@ -100,7 +100,6 @@ namespace Evnonex.Tests
 				UserGameData.DeleteServantInstance(s);
 		}
 
-		// J6
 		[Fact]
 		public void OnTheSmithsBoxATapOpensItsScreenAndOffItThePromptGoes()
 		{
@@ -120,7 +119,6 @@ namespace Evnonex.Tests
 			Assert.Null(hero.HeroAi.ActiveActionTrigger);
 		}
 
-		// J7
 		[Fact]
 		public void BackClosesTheTopScreenAndEscapeOnAnIdleHomeAsksToQuit()
 		{
@@ -151,7 +149,6 @@ namespace Evnonex.Tests
 			Assert.Equal(0, Ui.Count);
 		}
 
-		// J8
 		[Fact]
 		public void TheHeroScreenShowsTheSelectedHerosInfoAndSwitchesTabs()
 		{
@@ -182,7 +179,6 @@ namespace Evnonex.Tests
 			HomeIdle();
 		}
 
-		// J9, and J8's pick of the raid hero
 		[Fact]
 		public void ALockedHeroIsUnlockedForItsSoulsAndThenPickedAsTheRaidHero()
 		{
@@ -230,7 +226,6 @@ namespace Evnonex.Tests
 			HomeIdle();
 		}
 
-		// J10
 		[Fact]
 		public void AHeroStatLevelUpTakesItsSoulsOrOpensTheStore()
 		{
@@ -263,7 +258,6 @@ namespace Evnonex.Tests
 			HomeIdle();
 		}
 
-		// J11
 		[Fact]
 		public void AWeaponPickedForAnEmptySlotIsEquippedThere()
 		{
@@ -303,7 +297,6 @@ namespace Evnonex.Tests
 				User.weaponInstanceKeys.Remove(weapon.GetDbKey());
 		}
 
-		// J12
 		[Fact]
 		public void AWeaponIsBuiltForItsSoulsAndCoresOrTheStoreOpens()
 		{
@@ -333,7 +326,6 @@ namespace Evnonex.Tests
 			HomeIdle();
 		}
 
-		// J13
 		[Fact]
 		public void AWeaponUpgradeTakesItsSoulsOrOpensTheStore()
 		{
@@ -361,7 +353,6 @@ namespace Evnonex.Tests
 			HomeIdle();
 		}
 
-		// J13, the last level
 		[Fact]
 		public void TheTenthWeaponLevelIsTheLastAndShowsMastered()
 		{
@@ -382,7 +373,6 @@ namespace Evnonex.Tests
 			VkDB.SaveInstanceDB(weapon);
 		}
 
-		// J14
 		[Fact]
 		public void AServantLevelUpTakesItsSoulsOrOpensTheStore()
 		{
@@ -411,7 +401,6 @@ namespace Evnonex.Tests
 			DropServants();
 		}
 
-		// J15
 		[Fact]
 		public void ConvertingAServantGivesAThousandSoulsAndRemovesIt()
 		{
@@ -439,7 +428,6 @@ namespace Evnonex.Tests
 			HomeIdle();
 		}
 
-		// J15, with two servants
 		[Fact]
 		public void AfterAConversionTheShownServantIsSelectedAndTheLastOnesConvertToo()
 		{
@@ -467,7 +455,6 @@ namespace Evnonex.Tests
 			HomeIdle();
 		}
 
-		// J16
 		[Fact]
 		public void ASummonTakesThreeCoresAndGivesANewServantOrOpensTheStore()
 		{
@@ -500,7 +487,6 @@ namespace Evnonex.Tests
 			DropServants();
 		}
 
-		// J16, every kind owned
 		[Fact]
 		public void ASummonByAUserOwningEveryKindStillEndsWithAServant()
 		{
@@ -523,7 +509,6 @@ namespace Evnonex.Tests
 			DropServants();
 		}
 
-		// J17
 		[Fact]
 		public void ACashPurchaseEndsUnpaidAndOnlyAPaidOneCreditsItsCores()
 		{
@@ -547,7 +532,6 @@ namespace Evnonex.Tests
 			HomeIdle();
 		}
 
-		// J18
 		[Fact]
 		public void ACorePricedItemIsPaidAfterItsConfirmOrSaysTheCoresAreShort()
 		{
@@ -573,7 +557,6 @@ namespace Evnonex.Tests
 			HomeIdle();
 		}
 
-		// J19
 		[Fact]
 		public void TheRewardedAdGivesNothingWhileNoAdIsReady()
 		{
@@ -590,7 +573,6 @@ namespace Evnonex.Tests
 			HomeIdle();
 		}
 
-		// J20
 		[Fact]
 		public void SettingsApplyTheLanguageAndToggleSoundVibrationAndShowCredits()
 		{
@@ -642,7 +624,6 @@ namespace Evnonex.Tests
 			HomeIdle();
 		}
 
-		// J21
 		[Fact]
 		public void CloudSaveNeedsASignInThatNeverComes()
 		{
@@ -659,7 +640,6 @@ namespace Evnonex.Tests
 			HomeIdle();
 		}
 
-		// J22
 		[Fact]
 		public void TheLeaderboardOnlyStartsASignInThatFails()
 		{
@@ -671,7 +651,6 @@ namespace Evnonex.Tests
 			Assert.Equal(0, Ui.Count);
 		}
 
-		// J23
 		[Fact]
 		public void TipsPageBothWaysAndWrap()
 		{
@@ -689,7 +668,6 @@ namespace Evnonex.Tests
 			HomeIdle();
 		}
 
-		// J24
 		[Fact]
 		public void TheTestClearButtonShowsTheClearSceneAndGivesNothing()
 		{
