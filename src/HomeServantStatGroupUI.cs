@@ -88,7 +88,7 @@ public class HomeServantStatGroupUI : SerializedMonoBehaviour
         tAtk.text = $"{(int)model.AttackPower}";
         // DPS is attack divided by the shot recast. For example, attack 50 with recast 0.5 gives
         // 100. A recast of zero gives infinity, which the int cast does not handle.
-        float speed = ((float)1 / (float)model.baseModel.servantShot.recast) * model.AttackPower;
+        float speed = (1f / model.baseModel.servantShot.recast) * model.AttackPower;
         tDps.text = $"{(int)speed}";
 
         int cur = model.instanceModel.level;
