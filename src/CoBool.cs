@@ -138,8 +138,8 @@ namespace Evnonex
 
         public void Update(bool force = false)
         {
-            // An empty token list returns early, even with force, because reading tokens.First below
-            // needs at least one token.
+            // An empty token list returns early, even with force, because reading tokens.First
+            // below needs at least one token.
             if (tokens.Count == 0 || (!force && !isDirty)) return;
 
             isDirty = false;

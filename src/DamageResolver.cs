@@ -76,9 +76,9 @@ namespace Evnonex
         }
 
         /// <summary>
-        /// Applies every queued hit, then returns each record to the pool and removes it from the queue.
-        /// Records added while resolving are not reached in this pass, since the count is read once
-        /// up front; they stay queued for the next pass.
+        /// Applies every queued hit, then returns each record to the pool and removes it from the
+        /// queue. Records added while resolving are not reached in this pass, since the count is
+        /// read once up front; they stay queued for the next pass.
         /// </summary>
         public void Resolve()
         {

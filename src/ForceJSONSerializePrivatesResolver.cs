@@ -9,8 +9,9 @@ namespace Evnonex
     {
         /// <summary>
         /// Every instance property and field, public or not, becomes a JSON member and is forced
-        /// readable, and writable unless it is a property without a setter. The attribute-based opt-in and opt-out of the base resolver
-        /// is bypassed. A property and its backing field may both appear.
+        /// readable, and writable unless it is a property without a setter. The attribute-based
+        /// opt-in and opt-out of the base resolver is bypassed. A property and its backing field
+        /// may both appear.
         /// </summary>
         protected override IList<JsonProperty> CreateProperties(System.Type type, MemberSerialization memberSerialization)
         {
@@ -33,8 +34,8 @@ namespace Evnonex
             for (int i = 0; i < props.Count; i++)
             {
                 var prop = props[i];
-                // Forcing Writable lets properties with non-public setters and readonly or private fields be
-                // filled on deserialize; properties without a setter stay read-only.
+                // Forcing Writable lets properties with non-public setters and readonly or private
+                // fields be filled on deserialize; properties without a setter stay read-only.
                 prop.Writable = i >= PropertyInfos.Length || PropertyInfos[i].CanWrite;
                 prop.Readable = true;
             }

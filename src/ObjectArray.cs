@@ -20,8 +20,8 @@ namespace Evnonex
             }
 
             var p = new ObjectArray<T>();
-            // Only the first element decides whether to deep-clone; an empty array
-            // and a null first element mean a shallow copy.
+            // Only the first element decides whether to deep-clone; an empty array and a null
+            // first element mean a shallow copy.
             if (array.Length == 0 || (array[0] as ICloneable) == null) {
                 p.array = array.Copy();
             } else {
