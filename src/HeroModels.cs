@@ -167,8 +167,7 @@ namespace Evnonex
 		public int TotalLevel {
 			get {
 				// Every upgrade level adds one to a starting level of 1, so all zeros give 1.
-				// aimLevel is not included.
-				return 1 + hpLevel + staminaLevel + attackLevel +  spLevel;
+				return 1 + hpLevel + staminaLevel + attackLevel +  spLevel + aimLevel;
 			}
 		}
 

@@ -255,6 +255,13 @@ namespace Evnonex.Tests
 			Assert.Equal(string.Format("{0:#,##0}", VkDB.levelupCostTable[LevelupCostTypes.HERO][level + 1].CostScaled), levelup.hpGroup.tLevelupCost.text);
 			var item = ui.GetComponentsInChildren<HomeHeroSelectItem>().First(i => i.Data?.liveModel.instanceModel == hero);
 			Assert.Equal($"LV.{hero.TotalLevel:00}", item.tLevel.text);
+
+			// An aim level counts toward the total level as the other stats do.
+			int total = hero.TotalLevel;
+			User.souls = levelup.aimGroup.cost;
+			Assert.True(GameHost.Click("btnLevelupAim"));
+			Assert.Equal(total + 1, hero.TotalLevel);
+			Assert.Equal($"LV.{total + 1:00}", item.tLevel.text);
 			HomeIdle();
 		}
 
