@@ -38,10 +38,12 @@ namespace Evnonex {
 
 
         /// <summary>
-        /// Never filled here, so every entry holds the enum's default value unless other code
-        /// writes to it; CurrentStageTheme reads it by stageIndex.
+        /// The room theme of each stage, indexed by stageIndex; CurrentStageTheme reads it.
         /// </summary>
-        private static readonly StageThemeTypes[] stageSequence = new StageThemeTypes[6];
+        private static readonly StageThemeTypes[] stageSequence = new StageThemeTypes[] {
+            StageThemeTypes.CFOREST, StageThemeTypes.RWORKSHOP, StageThemeTypes.CFOREST,
+            StageThemeTypes.RWORKSHOP, StageThemeTypes.CFOREST, StageThemeTypes.RWORKSHOP
+        };
 
         /// <summary>
         /// Normal-room counts per stage, indexed by stageIndex; each stage also gets one boss room

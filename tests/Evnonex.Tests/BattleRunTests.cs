@@ -60,6 +60,9 @@ namespace Evnonex.Tests
 			Assert.Equal(6, bosses.Count);
 			Assert.Equal("GREY@BOSS", bosses.Last().GetDbKey());
 			Assert.Equal(6, bosses.Select(b => b.GetDbKey()).Distinct().Count());
+			// The stages' rooms come from both themes of the room table.
+			var themes = (StageThemeTypes[])typeof(BattleRunComposer).GetField("stageSequence", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+			Assert.Equal(VkDB.roomTable.themeMap.Keys.OrderBy(t => t), themes.Distinct().OrderBy(t => t));
 			// The first stage: four normal rooms and its boss room, from the first.
 			Assert.Equal(5, run.StageRoomCount);
 			Assert.Equal(0, run.CurrentStageRoomIndex);
