@@ -34,9 +34,9 @@ namespace Evnonex
         private System.Collections.IEnumerator CO_Alert() {
             float sinf = 0f;
             while (true) {
-                // The phase grows by 360*freq per second but Mathf.Sin takes radians, so the real
-                // pulse rate is not freq Hz.
-                sinf += Time.deltaTime * 360f * freq;
+                // The phase grows by 360*freq degrees per second, in radians for Mathf.Sin, so the
+                // alpha pulses at freq Hz.
+                sinf += Time.deltaTime * 360f * freq * Mathf.Deg2Rad;
                 // Maps the sine to an alpha between 0 and 1.
                 var s = (1f + Mathf.Sin(sinf)) * 0.5f;
                 

@@ -122,5 +122,27 @@ namespace Evnonex.Tests
 			Assert.NotNull(runner.Model.sensorName);
 			Assert.Contains(runner.Model, mon.LiveModel.Actions.actionMap.Values);
 		}
+
+		[Fact]
+		public void AMonstersAlertSignPulsesThreeTimesASecond()
+		{
+			var hero = TestGame.StartHero();
+			var mon = TestGame.SpawnMonster(hero);
+			// A monster's warning before its strike, for a second.
+			var alert = new Evnonex.Effects.ActorAlert { dir = Vector2.right, pos = mon.Actor.BodyCenterPosition };
+			alert.Run(mon.Actor, AlertTimingFlags.FRONT | AlertTimingFlags.LEVEL3);
+			Stage.Shared.AddMortalObject(alert);
+			GameHost.Frames(1);
+			var sign = UnityEngine.Object.FindObjectOfType<SpriteAlert>().GetComponent<SpriteRenderer>();
+
+			// At 60 frames a second, one whole pulse takes 20 frames, a little each frame.
+			var alphas = new List<float>();
+			for (int i = 0; i < 20; i++) {
+				GameHost.Frames(1);
+				alphas.Add(sign.color.a);
+			}
+			Assert.True(alphas.Max() - alphas.Min() > 0.9f, "the sign did not pulse");
+			Assert.All(alphas.Zip(alphas.Skip(1)), p => Assert.True(MathF.Abs(p.First - p.Second) < 0.2f, "the sign flickers"));
+		}
 	}
 }
