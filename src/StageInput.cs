@@ -110,7 +110,7 @@ namespace Evnonex {
         void BackgroundTouch_TouchEnded(ColliderTouchEvent collider_touch_event, TouchFinger touch_finger)
         {
             if( this.bgEventListeners.Count > 0 ) {
-                this.bgEventListeners.Last.Value.HandleStageBackgroundTouchBegan(touch_finger);
+                this.bgEventListeners.Last.Value.HandleStageBackgroundTouchEnded(touch_finger);
             }
         }
         void BackgroundTouch_TouchMoved(ColliderTouchEvent collider_touch_event, TouchFinger touch_finger)
@@ -123,7 +123,7 @@ namespace Evnonex {
         {
             KyExtension.DLog($"[BG.TOUCH TOUCH-BEGAN]: {this.bgEventListeners.Count}");
             if( this.bgEventListeners.Count > 0 ) {
-                this.bgEventListeners.Last.Value.HandleStageBackgroundTouchEnded(touch_finger);
+                this.bgEventListeners.Last.Value.HandleStageBackgroundTouchBegan(touch_finger);
             }
         }
     }
