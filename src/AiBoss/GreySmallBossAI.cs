@@ -55,6 +55,10 @@ namespace Evnonex.AiBoss
 
 		protected override void DoClose()
 		{
+			this.handleThink?.Invalidate();
+			this.handleThink = null;
+			this.actionContext?.Dispose();
+			this.actionContext = null;
 			this.WitchBattle = null;
 			this.BossRoomSetting = null;
 			base.DoClose();

@@ -34,7 +34,6 @@ namespace Evnonex.AiBoss
 				this.handleThink.Invalidate();
 			}
 			this.handleThink = null;
-			// The action context is disposed here, unlike in the small boss AIs.
 			if (this.actionContext != null)
 			{
 				this.actionContext.Dispose();

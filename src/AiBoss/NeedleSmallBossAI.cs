@@ -39,6 +39,10 @@ namespace Evnonex.AiBoss
 
 		protected override void DoClose()
 		{
+			handleThink?.Invalidate();
+			handleThink = null;
+			actionContext?.Dispose();
+			actionContext = null;
 			WitchBattle = null;
 			BossRoomSetting = null;
 			

@@ -63,11 +63,15 @@ namespace Evnonex.AiBoss
         public Evnonex.Boss.SakuraWitchBattle WitchBattle { get; set; }
 
         /// <summary>
-        /// Drops the battle back-reference so the closed AI no longer reaches the servant through
-        /// it.
+        /// Stops the think job, closes the action runners and drops the battle back-reference so
+        /// the closed AI no longer reaches the servant through it.
         /// </summary>
         protected override void DoClose()
         {
+            handleThink?.Invalidate();
+            handleThink = null;
+            actionContext?.Dispose();
+            actionContext = null;
             WitchBattle = null;
             base.DoClose();
         }

@@ -52,6 +52,8 @@ namespace Evnonex.AiBoss
 		{
 			if ( this.handleThink != null ) { this.handleThink.Invalidate(); }
 			this.handleThink = null;
+			if ( this.actionContext != null ) { this.actionContext.Dispose(); }
+			this.actionContext = null;
 			this.BossRoomSetting = null;
 			this.WitchBattle = null;
 			

@@ -45,6 +45,11 @@ namespace Evnonex.AiBoss
 				this.handleThink.Invalidate();
 			}
 			this.handleThink = null;
+			if (this.actionContext != null)
+			{
+				this.actionContext.Dispose();
+			}
+			this.actionContext = null;
 			this.BossRoomSetting = null;
 			this.WitchBattle = null;
 			base.DoClose();
