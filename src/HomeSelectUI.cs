@@ -104,8 +104,15 @@ namespace Evnonex
         private void OnDisable()
         {
             // Disabling clears IsInitialized, which stops Update from touching items until
-            // re-initialised.
+            // enabled again.
             IsInitialized = false;
+        }
+
+        private void OnEnable()
+        {
+            // Start runs Init only once, so enabling again restores the flag once Init has built
+            // the data.
+            IsInitialized = datas != null;
         }
 
         private void Init()
