@@ -166,7 +166,7 @@ namespace Evnonex
             var lastHoverGo = !isHit ? null : hit.transform.gameObject;
 
             // Ended, drag ended, drop and tap events need an object under the finger at release;
-            // otherwise the context is just returned to the pool.
+            // otherwise only a drag item's creator hears the drop, with no target.
             if (lastHoverGo != null)
             {
                 ExecuteEvents.Execute<ICameraTouchEnded>(lastHoverGo, null, (handler, data) => { handler.OnCameraTouchEnded(f); });
@@ -187,6 +187,10 @@ namespace Evnonex
                     if (is_tap)
                         ExecuteEvents.Execute<ICameraTouchTapped>(lastHoverGo, null, (handler, data) => { handler.OnCameraTouchTapped(f); });
                 }
+            }
+            else if (context.dragItem != null)
+            {
+                context.dragItem.Creator.OnDragItemDropped(context.dragItem, null);
             }
 
             // Clear resets isDragging, so a reused context starts out not dragging.
