@@ -387,9 +387,9 @@ namespace Evnonex
 		}
 
 		public IEnumerator GetEnumerator() {
-			// The non-generic enumerator yields IndexValue pairs while the generic one yields
-			// plain values.
-			return this.GetNotBlankIndexValueEnumerator();
+			// Yields the plain values, as the generic enumerator does, so a foreach typed as T
+			// works.
+			return this.GetNotBlankValueEnumerator();
 		}
 
 		protected int TryGetBlankIndex() {
