@@ -57,6 +57,8 @@ namespace Evnonex {
 			var value0 = raw_value as string;
 			if(value0 != null) {
 				value0 = value0.Trim();
+				// An empty string stays UNKNOWN, which reads as 0.
+				if(value0.Length == 0) return;
 				switch(value0[0]) {
 					case '(': //range random
 						// Drops the first and last characters, so "(1~3)" becomes "1~3" and
